@@ -1,0 +1,10 @@
+using System.Runtime.CompilerServices;
+
+namespace dorvoVel.Runtime
+{
+    class ModuleInitializer
+    {
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static void Initialize() { }
+    }
+}
