@@ -126,7 +126,7 @@ namespace iSTCPServer
             this.mlClient.Disconnected += new System.EventHandler<ML_Connection.Net.MLEventArgs>(MLClient_Disconnected);
             this.mlClient.NameChanged += new System.EventHandler<ML_Connection.Net.MLEventArgs>(MLClient_NameChanged);
             this.mlClient.HostChanged += new System.EventHandler<ML_Connection.Net.MLEventArgs>(MLClient_HostChanged);
-            this.mlClient.DataReceived += new System.EventHandler<ML_Connection.Net.MLEventArgs>(MLClient_DataReceived);
+            this.mlClient.DataReceived += new System.EventHandler<ML_Connection.Net.MLDataReceivedArgs>(MLClient_DataReceived);
             this.mlClient.Registered += new System.EventHandler<ML_Connection.Net.MLEventArgs>(MLClient_Registered);
             this.mlClient.PresentationStarted += new System.EventHandler(MLClient_PresentationStarted);
             this.mlClient.PresentationStopped += new System.EventHandler(MLClient_PresentationStopped);
@@ -174,7 +174,7 @@ namespace iSTCPServer
             this.mlClient.Disconnected -= new System.EventHandler<ML_Connection.Net.MLEventArgs>(MLClient_Disconnected);
             this.mlClient.NameChanged -= new System.EventHandler<ML_Connection.Net.MLEventArgs>(MLClient_NameChanged);
             this.mlClient.HostChanged -= new System.EventHandler<ML_Connection.Net.MLEventArgs>(MLClient_HostChanged);
-            this.mlClient.DataReceived -= new System.EventHandler<ML_Connection.Net.MLEventArgs>(MLClient_DataReceived);
+            this.mlClient.DataReceived -= new System.EventHandler<ML_Connection.Net.MLDataReceivedArgs>(MLClient_DataReceived);
             this.mlClient.Registered -= new System.EventHandler<ML_Connection.Net.MLEventArgs>(MLClient_Registered);
             this.mlClient.PresentationStarted -= new System.EventHandler(MLClient_PresentationStarted);
             this.mlClient.PresentationStopped -= new System.EventHandler(MLClient_PresentationStopped);

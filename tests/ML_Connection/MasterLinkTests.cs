@@ -1,0 +1,58 @@
+using System.Collections.Generic;
+using iSObjects.Net;
+using ML_Connection.Net;
+using Xunit;
+
+namespace Tests.ML_Connection
+{
+    public class MasterLinkTests
+    {
+        [Fact]
+        public void SplitKeepsQuotedSlashesAndRejectsOpenQuotes()
+        {
+            MLCommandArgs args = new MLCommandArgs();
+            SplitParams.SplitMLCommand("Play/\"a/b\\\"c\"/'00:00:05:00'/3", args);
+            Assert.Equal(new[] { "Play", "\"a/b\\\"c\"", "'00:00:05:00'", "3" }, args);
+            Assert.Equal("a/b\"c", args[1].QDeSlash());
+            Assert.Equal("a/b\"c", "a/b\"c".QSlash().QDeSlash());
+
+            SplitParams.SplitMLCommand("Play/\"open", args);
+            Assert.Empty(args);
+        }
+
+        [Fact]
+        public void CommandsGoToTheHandlerOfTheirNameAndCountAndErrorsBecomeNack()
+        {
+            using (FakeMaster master = new FakeMaster())
+            {
+                List<string> calls = new List<string>();
+                MasterLink link = new MasterLink("dev", "Test v1.0", 1, false);
+                link.AddCommand(new MLCommand(null, "Add", "/[STRING]", "", (s, a) => { calls.Add("one " + a[1]); return 0; }));
+                link.AddCommand(new MLCommand(null, "Add", "[STRING]/[INTEGER]", "", (s, a) => { calls.Add("two " + a[2]); return 0; }));
+                link.AddCommand(new MLCommand(null, "Fail", null, "", (s, a) => { a.Error = "no/way"; return -1; }));
+                link.Registered += (s, e) => link.Connect();
+                link.AttachMasterlink();
+
+                master.SendCommand("dev", "Add/\"x\"/5");
+                master.SendCommand("dev", "Add/\"y\"");
+                master.SendCommand("dev", "Fail");
+                master.SendCommand("dev", "Nope/1");
+                master.WaitFor(l => l == "dev: event\tNack/\"Unknown command Nope\"");
+                master.WaitFor(l => l == "dev: event\tNack/\"no/way\"");
+                Assert.Equal(new[] { "two 5", "one \"y\"" }, calls);
+                Assert.True(link.IsConnected);
+                Assert.Equal("FakeMaster", link.Master);
+                link.DetachMasterlink();
+            }
+        }
+
+        [Fact]
+        public void TimecodesConvertBothWays()
+        {
+            Assert.Equal("01:02:03:12", TC_Functions.Time2Timecode(25, 3723480));
+            Assert.Equal(3723, TC_Functions.Timecode2Time(25, "'01:02:03:12'"));
+            Assert.Equal(-1, TC_Functions.Timecode2Time(25, "'01:02'"));
+            Assert.Equal(new System.TimeSpan(0, 0, 0, 5, 480), TC_Functions.iSyTC2TimeSpan("'00:00:05:12'"));
+        }
+    }
+}
