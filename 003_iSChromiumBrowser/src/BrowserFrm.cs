@@ -67,6 +67,8 @@ namespace iSChromiumBrowser
 				browser.Name = "Browser";
 				browser.Dock = DockStyle.Fill;
 				browser.ConsoleMessage += OnBrowserConsoleMessage;
+				browser.JsDialogHandler = new JsDialogHandler();
+				browser.LifeSpanHandler = new PopupHandler();
 				browser.KeyPress += new KeyPressEventHandler(keyPress);
 				// KeyUp is wired to the method named keyDown.
 				this.KeyUp += new KeyEventHandler(keyDown);

@@ -214,7 +214,7 @@ namespace iSChromiumBrowser
 			if (Value.Contains("http"))
 				return Value;
 			else
-				return "http:\\" + Value;
+				return "http://" + Value;
 		}
 
 
@@ -400,12 +400,12 @@ namespace iSChromiumBrowser
 		  this.GBControl.Enabled = true;
 		  // Handlers are detached while Checked is set in code so the change is not echoed back as
 		  // a Connect/Disconnect call.
-		  this.rbLocal.CheckedChanged -= new EventHandler(this.rbLocal_CheckedChanged);
-		  this.rbMaster.CheckedChanged -= new EventHandler(this.rbMaster_CheckedChanged);
+		  this.rbLocal.Click -= new EventHandler(this.rbLocal_CheckedChanged);
+		  this.rbMaster.Click -= new EventHandler(this.rbMaster_CheckedChanged);
 		  this.rbLocal.Checked = false;
 		  this.rbMaster.Checked = true;
-		  this.rbLocal.CheckedChanged += new EventHandler(this.rbLocal_CheckedChanged);
-		  this.rbMaster.CheckedChanged += new EventHandler(this.rbMaster_CheckedChanged);
+		  this.rbLocal.Click += new EventHandler(this.rbLocal_CheckedChanged);
+		  this.rbMaster.Click += new EventHandler(this.rbMaster_CheckedChanged);
 		  this.BChangeName.Enabled = false;
 		}
 
@@ -415,12 +415,12 @@ namespace iSChromiumBrowser
 		  MLConnectedPicture.Visible = false;
 		  LMasterIP.Visible = false;
 		  this.GBControl.Enabled = true;
-		  this.rbLocal.CheckedChanged -= new EventHandler(this.rbLocal_CheckedChanged);
-		  this.rbMaster.CheckedChanged -= new EventHandler(this.rbMaster_CheckedChanged);
+		  this.rbLocal.Click -= new EventHandler(this.rbLocal_CheckedChanged);
+		  this.rbMaster.Click -= new EventHandler(this.rbMaster_CheckedChanged);
 		  this.rbLocal.Checked = true;
 		  this.rbMaster.Checked = false;
-		  this.rbLocal.CheckedChanged += new EventHandler(this.rbLocal_CheckedChanged);
-		  this.rbMaster.CheckedChanged += new EventHandler(this.rbMaster_CheckedChanged);
+		  this.rbLocal.Click += new EventHandler(this.rbLocal_CheckedChanged);
+		  this.rbMaster.Click += new EventHandler(this.rbMaster_CheckedChanged);
 		  this.BChangeName.Enabled = true;
 		}
 
@@ -494,7 +494,7 @@ namespace iSChromiumBrowser
 		}
 		private int fn_Open_Browser_with_URL(MasterLink sender, MLCommandArgs mlcommandargs)
 		{
-			logger.Trace("Enter fn_Open_Browser_with_HomeURL");
+			logger.Trace("Enter fn_Open_Browser_with_URL");
 
 			try
 			{
@@ -512,12 +512,12 @@ namespace iSChromiumBrowser
 			}
 			finally
 			{
-				logger.Trace("Leave fn_Open_Browser_with_HomeURL");
+				logger.Trace("Leave fn_Open_Browser_with_URL");
 			}
 		}
 		private int fn_Hide_Browser(MasterLink sender, MLCommandArgs mlcommandargs)
 		{
-			logger.Trace("Enter fn_Close_Browser");
+			logger.Trace("Enter fn_Hide_Browser");
 
 			try
 			{
@@ -537,13 +537,13 @@ namespace iSChromiumBrowser
 			}
 			finally
 			{
-				logger.Trace("Leave fn_Close_Browser");
+				logger.Trace("Leave fn_Hide_Browser");
 			}
 		}
 
 		private int fn_Show_Browser(MasterLink sender, MLCommandArgs mlcommandargs)
 		{
-			logger.Trace("Enter fn_Close_Browser");
+			logger.Trace("Enter fn_Show_Browser");
 
 			try
 			{
@@ -559,7 +559,7 @@ namespace iSChromiumBrowser
 			}
 			finally
 			{
-				logger.Trace("Leave fn_Close_Browser");
+				logger.Trace("Leave fn_Show_Browser");
 			}
 		}
 		private int fn_Update_Browser_URL(MasterLink sender, MLCommandArgs mlcommandargs)
@@ -728,12 +728,13 @@ namespace iSChromiumBrowser
 		  this.GBControl.TabStop = false;
 		  this.GBControl.Text = " Control ";
 		  this.LMasterIP.Font = new Font("Microsoft Sans Serif", 6.75f, FontStyle.Regular, GraphicsUnit.Point, (byte) 0);
-		  this.LMasterIP.Location = new Point(154, 59);
+		  this.LMasterIP.Location = new Point(71, 59);
 		  this.LMasterIP.Name = "LMasterIP";
 		  this.LMasterIP.Size = new Size(74, 12);
 		  this.LMasterIP.TabIndex = 2;
 		  this.LMasterIP.Text = "192.168.100.106";
 		  this.LMasterIP.TextAlign = ContentAlignment.MiddleRight;
+		  this.LMasterIP.Visible = false;
 		  this.rbMaster.AutoSize = true;
 		  this.rbMaster.Location = new Point(10, 43);
 		  this.rbMaster.Name = "rbMaster";

@@ -196,7 +196,7 @@ namespace iSContentControl
 
 		void ContentManagementClient_DeleteFailed(object sender, GUILink.Events.TransferEventArgs e)
 		{
-			if (e.State is FileSystemEntry)
+			if (e.State is List<string>)
 			{
 				this.Dispatcher.BeginInvoke(new Action(() =>
 				{
@@ -410,6 +410,24 @@ namespace iSContentControl
 			e.CanExecute = true;
 		}
 
+		/// <summary>
+		/// Creates "New Folder" (or "New Folder (2)", ... when taken) in the current remote folder;
+		/// the entry is the state that CreateDirectoryCompleted/Failed test for.
+		/// </summary>
+		void CreateDirRemote()
+		{
+			string name = "New Folder";
+			for (int i = 2; this.RemoteFiles.Any(f => f.Name == name); i++)
+			{
+				name = "New Folder (" + i + ")";
+			}
+			var fse = new FileSystemEntry();
+			fse.Name = name;
+			fse.Typ = FileSystemEntry.FileSystemEntryType.Directory;
+			fse.IsLocal = false;
+			this.FM.ContentManagementClient.CreateDirectory(name, fse);
+		}
+
 		public void RenameItem_Executed(object sender, RoutedEventArgs e)
 		{
 			RenameItem();
@@ -426,6 +444,46 @@ namespace iSContentControl
 			if (fse != null)
 			{
 				fse.IsEditActive = true;
+			}
+		}
+
+		/// <summary>
+		/// Ends the edit started by RenameItem: Enter or leaving the box sends the new name, Escape
+		/// drops it. The entry keeps its old Name until the list is refreshed.
+		/// </summary>
+		void RenameBox_KeyDown(object sender, KeyEventArgs e)
+		{
+			var tb = (TextBox)sender;
+			if (e.Key == Key.Return)
+			{
+				RenameBox_LostFocus(sender, e);
+			}
+			else if (e.Key == Key.Escape)
+			{
+				tb.Text = ((FileSystemEntry)tb.DataContext).Name;
+				((FileSystemEntry)tb.DataContext).IsEditActive = false;
+			}
+		}
+
+		void RenameBox_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
+		{
+			if ((bool)e.NewValue)
+			{
+				((TextBox)sender).Focus();
+				((TextBox)sender).SelectAll();
+			}
+		}
+
+		void RenameBox_LostFocus(object sender, RoutedEventArgs e)
+		{
+			var tb = (TextBox)sender;
+			var fse = tb.DataContext as FileSystemEntry;
+			if (fse == null || !fse.IsEditActive)
+				return;
+			fse.IsEditActive = false;
+			if (!string.IsNullOrEmpty(tb.Text) && tb.Text != fse.Name)
+			{
+				this.FM.ContentManagementClient.Rename(fse.Name, tb.Text, fse);
 			}
 		}
 		
@@ -531,7 +589,7 @@ namespace iSContentControl
 				mf.Progress = 0.0;
 				mf.Direction = "Upload";
 				mf.Typ = FileSystemEntry.FileSystemEntryType.File;
-				if (this.RemoteData.Items.Contains(fse))
+				if (this.RemoteFiles.Any(r => r.Name == fse.Name))
 				{
 					return;
 				}
@@ -569,7 +627,7 @@ namespace iSContentControl
                 mf.Typ = FileSystemEntry.FileSystemEntryType.File;
 				mf.IsEditActive = false;
 
-				if (this.LocalData.Items.Contains(fse))
+				if (this.LocalFiles.Any(l => l.Name == fse.Name))
 				{
 					return;
 				}

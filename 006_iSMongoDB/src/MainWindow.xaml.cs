@@ -97,8 +97,9 @@ namespace iSMongoDB
             ml.AddCommand(new MLCommand("DB", "ClearInsertDocument", "",
                 "Delete all Key/Value pairs of the Insert-document",
                new MLCommand.MLCommandHandler(ClearInsertDocument)));
-            ml.AddCommand(new MLCommand("DB", "GetInsertDocument", "",
-                "Get Key/Value pairs of the Insert-document",
+            ml.AddCommand(new MLCommand("DB", "GetInsertDocument", "/[STRING]",
+                "Get Key/Value pairs of the Insert-document" +
+                "[nr][STRING] = communication ID for the Event",
                 new MLCommand.MLCommandHandler(GetInsertDocument)));
 
             ml.AddCommand(new MLCommand("DB", "AddInsertDocumentToCollection", "/[STRING]",
@@ -253,13 +254,13 @@ namespace iSMongoDB
             ml.AddCommand(new MLCommand("DateTime", "AddDateTime", "/[STRING]/[STRING]/[STRING]/[INTEGER]",
                 "[STRING1] = communication ID" +
                 "[nr][STRING2] = DateTime value" +
-                "[nr][STRING3] = \"Days\", \"Month\", \"Year\", \"Hours\", \"Minutes\", \"Seconds\"" +
+                "[nr][STRING3] = \"Days\", \"Months\", \"Years\", \"Hours\", \"Minutes\", \"Seconds\"" +
                 "[nr][INTEGER] = value to add or negative for substract",
                 new MLCommand.MLCommandHandler(AddDateTime)));
             ml.AddCommand(new MLCommand("DateTime", "SetDateTime", "/[STRING]/[STRING]/[STRING]/[INTEGER]",
                 "[STRING1] = communication ID" +
                 "[nr][STRING2] = DateTime value" +
-                "[nr][STRING3] = \"Days\", \"Month\", \"Year\", \"Hours\", \"Minutes\", \"Seconds\"" +
+                "[nr][STRING3] = \"Days\", \"Months\", \"Years\", \"Hours\", \"Minutes\", \"Seconds\"" +
                 "[nr][INTEGER] = set to value",
                 new MLCommand.MLCommandHandler(SetDateTime)));
             ml.AddCommand(new MLCommand("DateTime", "FindNextDateTimeInit", "[STRING]",
@@ -326,7 +327,7 @@ namespace iSMongoDB
                  "A Document can't be added because it already exits" +
                  "[nr][STRING1] = In this collection" +
                  "[nr][STRING2] = key:value"));
-            ml.AddEvent(new MLEvent(null, "FindDocumentDone", "/[STRING]/[INTEGERG]",
+            ml.AddEvent(new MLEvent(null, "FindDocumentDone", "/[STRING]/[INTEGER]",
                  "[STRING1] = communication ID" +
                  "[nr][INTEGER] = number of found documents"));
 
@@ -380,6 +381,15 @@ namespace iSMongoDB
             ml.AddEvent(new MLEvent("DateTime", "DateTime", "/[STRING]/[STRING]",
                 "[STRING1] = communication ID" +
                 "[nr][STRING2] = DateTime Value"));
+            ml.AddEvent(new MLEvent("DateTime", "DateTime", "/[STRING]/[STRING]/[STRING]",
+                "[STRING1] = communication ID" +
+                "[nr][STRING2] = Info type can be: Time, Date, DayOfWeek, CalendarWeek" +
+                "[nr][STRING3] = value"));
+            ml.AddEvent(new MLEvent("DateTime", "InitNextDateTime", "/[STRING]",
+                "[STRING] = DateTime the search starts from"));
+            ml.AddEvent(new MLEvent("DateTime", "NextDateTime", "/[INTEGER]/[STRING]",
+                "[INTEGER] = comparison of the previous next DateTime and the given one" +
+                "[nr][STRING] = next DateTime"));
             ml.AddEvent(new MLEvent("DateTime", "DateOfCalenderWeek", "/[STRING]/[STRING]/[STRING]/[STRING]/[INTEGER]",
                 "[STRING1] = day as string long" +
                 "[nr][STRING2] = day as string short (localized)" +
@@ -395,6 +405,8 @@ namespace iSMongoDB
 
             ml.AddEvent(new MLEvent(null, "Nack", "/[STRING]/[STRING]",
                "Not Acknolaged with different Parameters"));
+            ml.AddEvent(new MLEvent(null, "Nack", "/[STRING]/[STRING]/[STRING]/[STRING]",
+               "Not Acknolaged: message, command, communication ID, value"));
             ml.AddEvent(new MLEvent(null, "Ack", "/[STRING]/[STRING]",
                "Not Acknolaged with different Parameters"));
         }
@@ -671,7 +683,7 @@ namespace iSMongoDB
               DocumentValueType dv = doc.Value;
               SendEvent(sender, "Document/" + Params[1] + "/" + Slash.QSlash(doc.Key) + "/" + Slash.QSlash(dv.StringValue));
             }
-            SendEvent(sender, "DocumentDone");
+            SendEvent(sender, "DocumentDone/" + Params[1] + "/1/1");
             return 0;
         }
         private int ClearInsertDocument(MasterLink sender, MLCommandArgs Params)
@@ -987,13 +999,13 @@ namespace iSMongoDB
             int? pageSize = iSquery.GetLimit();
             int? pageNumber = iSquery.GetSkip();
 
-            var col = await MoCollection.Find(filter).Sort(Sortdef).Skip(pageNumber).Limit(pageSize).ToListAsync();
+            var col = await MoCollection.Find(filter).Project(iSquery.GetProjection()).Sort(Sortdef).Skip(pageNumber).Limit(pageSize).ToListAsync();
 
             SendEvent(sender, "QueryStarted/"+Slash.QSlash(iSquery.Name)+"/"+col.Count().ToString());
             
             SendDocumentEvents(sender,Params[1],col);
 
-            SendEvent(sender, "QueryDone/" + Params[1]);
+            SendEvent(sender, "QueryDone/" + Params[1] + "/" + Params[2]);
 
             return 0;
         }
@@ -1127,7 +1139,7 @@ namespace iSMongoDB
             {
                 DirectoryInfo TempDir = new DirectoryInfo(Slash.QDeSlash(Params[2]));
                 FileInfo[] sFiles = TempDir.GetFiles(filter, SO);
-                SendEvent(sender, "GetFilesStart/" + Params[1]+"/"+sFiles.Count());
+                SendEvent(sender, "GetFileInfoStart/" + Params[1]+"/"+sFiles.Count());
                 foreach (FileInfo file in sFiles)
                 {
                     SendEvent(sender, "FileInfo/" + Params[1] + "/\"FileName\"/" + Slash.QSlash(file.Name));
@@ -1753,14 +1765,14 @@ namespace iSMongoDB
             string sType="";
             if (dtStart < dtOn)
             {
-                sTime = Slash.QSlash(dtOn.ToLocalTime().ToShortDateString());
-                sDate = Slash.QSlash(dtOn.ToLocalTime().ToLongTimeString());
+                sDate = Slash.QSlash(dtOn.ToLocalTime().ToShortDateString());
+                sTime = Slash.QSlash(dtOn.ToLocalTime().ToLongTimeString());
                 sType = "\"On\"";
             }
             else
             {
-                sTime = Slash.QSlash(dtOff.ToLocalTime().ToShortDateString());
-                sDate = Slash.QSlash(dtOff.ToLocalTime().ToLongTimeString());
+                sDate = Slash.QSlash(dtOff.ToLocalTime().ToShortDateString());
+                sTime = Slash.QSlash(dtOff.ToLocalTime().ToLongTimeString());
                 sType = "\"Off\"";
             }
 

@@ -7,6 +7,8 @@ using System.Windows;
 using System.Windows.Controls;
 using ML_Connection.Net;
 using iSObjects.Net;
+using dorvoVel.MMTimer;
+using Timer = dorvoVel.MMTimer.Timer;
 
 namespace PandoraWPFConn
 {
@@ -41,11 +43,11 @@ namespace PandoraWPFConn
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            // MasterLink is created and attached before the fade list exists. A FadeParamDouble
-            // command that arrives before line 57 would find fadeCommands still null.
-            InitMasterLink();
-
+            // The fade list exists before MasterLink is created and attached, so a FadeParamDouble
+            // command that arrives at once finds it.
             fadeCommands = new List<FadeCommand>();
+
+            InitMasterLink();
 
             // Each tick advances every running fade by one step, so the period sets how often
             // parameter values are sent: at 20 ms, a fade of 1 second produces about 50 updates.
@@ -103,6 +105,7 @@ namespace PandoraWPFConn
             ml.AddCommand(new MLCommand(null, "InitializeTCP", @"/[STRING]/[INTEGER]/[BOOL]", "Initializes the connection to a Pandoras Box Master System using TCP. First String= IP Address of the machine running, Integer: Domain ID, BOOL: True= start a background thread to wait for a new connection", InitializeTCP));
             ml.AddCommand(new MLCommand(null, "UnInitialize", @"", "Close All Connections", UnInitialize));
             ml.AddCommand(new MLCommand(null, "MoveSequenceToCue", @"/[INTEGER]/[INTEGER]", "Moves the nowpointer to the position of the cue with given ID", MoveSequenceToCue));
+            ml.AddCommand(new MLCommand(null, "MoveSequenceToTime", @"/[INTEGER]/[INTEGER]/[INTEGER]/[INTEGER]/[INTEGER]", "Moves the nowpointer of the sequence with given ID to the time hours/minutes/seconds/frames", MoveSequenceToTime));
             ml.AddCommand(new MLCommand(null, "ActivateAll", @"", "", ActivateAll));
             ml.AddCommand(new MLCommand(null, "ChangeFullScreenStateByID", @"/[INTEGER]/[BOOL]", "", ChangeFullScreenStateByID));
             ml.AddCommand(new MLCommand(null, "ChangeFullScreenStateByIP", @"/[STRING]/[BOOL]", "", ChangeFullScreenStateByIP));

@@ -94,8 +94,7 @@ namespace alroNo
 		}
 
 		/// <summary>
-		/// This handler is not attached in the code shown, so UI-thread exceptions reach it only if
-		/// it is wired up elsewhere.
+		/// Attached in App.xaml, so UI-thread exceptions are logged too.
 		/// </summary>
 		void App_DispatcherUnhandledException (object sender, DispatcherUnhandledExceptionEventArgs e)
 		{

@@ -150,7 +150,7 @@ namespace jalneLor
             Masterlink.NameChanged += new EventHandler<MLEventArgs>(myML_NameChanged);
             Masterlink.ConnectionClosed += new EventHandler(myML_ConnectionClosed);
             Masterlink.HostChanged += new EventHandler<MLEventArgs>(myML_HostChanged);
-            Masterlink.DataReceived += new EventHandler<MLEventArgs>(myML_DataReceived);
+            Masterlink.DataReceived += new EventHandler<MLDataReceivedArgs>(myML_DataReceived);
             Masterlink.PresentationStarted += new EventHandler(myML_PresentationStarted);
             Masterlink.PresentationStopped += new EventHandler(myML_PresentationStopped);
         }
@@ -162,7 +162,7 @@ namespace jalneLor
             Masterlink.NameChanged -= new EventHandler<MLEventArgs>(myML_NameChanged);
             Masterlink.ConnectionClosed -= new EventHandler(myML_ConnectionClosed);
             Masterlink.HostChanged -= new EventHandler<MLEventArgs>(myML_HostChanged);
-            Masterlink.DataReceived -= new EventHandler<MLEventArgs>(myML_DataReceived);
+            Masterlink.DataReceived -= new EventHandler<MLDataReceivedArgs>(myML_DataReceived);
             Masterlink.PresentationStarted -= new EventHandler(myML_PresentationStarted);
             Masterlink.PresentationStopped -= new EventHandler(myML_PresentationStopped);
         }
@@ -266,6 +266,8 @@ namespace jalneLor
              @"Count of Rows that have been added"));
             ml.AddEvent(new MLEvent(null, "DeleteDataDone", "[INTEGER]",
              @"Count of Rows that have been deleted"));
+            ml.AddEvent(new MLEvent(null, "Nack", @"/[STRING]/[STRING]",
+             @"[STRING1] = Command name[nr][STRING2] = Error message"));
         }
 
         RFIDReaderList RFIDReaders = new RFIDReaderList();
@@ -410,7 +412,7 @@ namespace jalneLor
             using (SqlCeConnection conn = new SqlCeConnection(Properties.Settings.Default.jalneLor_DBConnectionString))
             {
                 conn.Open();
-                using (SqlCeCommand command = new SqlCeCommand("INSERT into Tbl_Data(Date, Data1, Data2, Data3, Data4, Data5, Data6) values (@Val0, @Val1, @val2, @val3, @val4, @val5, @val6)", conn))
+                using (SqlCeCommand command = new SqlCeCommand("INSERT into Tbl_Data(Date, Data1, Data2, Data3, Data4, Data5, Data6) values (@Val0, @Val1, @Val2, @Val3, @Val4, @Val5, @Val6)", conn))
                 {
                     // The creation time is set by the service and not taken from the command.
                     command.Parameters.AddWithValue("@Val0", DateTime.Now);
@@ -840,7 +842,7 @@ namespace jalneLor
             using (SqlCeConnection conn = new SqlCeConnection(Properties.Settings.Default.jalneLor_DBConnectionString))
             {
                 conn.Open();
-                using (SqlCeCommand command = new SqlCeCommand("INSERT into Tbl_Readers(IP, Port, MLName) values (@Val1, @val2, @val3)", conn))
+                using (SqlCeCommand command = new SqlCeCommand("INSERT into Tbl_Readers(IP, Port, MLName) values (@Val1, @Val2, @Val3)", conn))
                 {
                     command.Parameters.AddWithValue("@Val1", TB_IP.Text);
                     // The port text is stored as given. The parsed value above is what the

@@ -50,7 +50,7 @@ namespace iSws2ml
 
         public void Dispose()
         {
-            Close();
+            Context.WebSocket.Close();
             CleanupMasterLink();
         }
 

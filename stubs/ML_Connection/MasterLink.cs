@@ -31,7 +31,7 @@ namespace ML_Connection.Net
 
         private readonly string typeAndVersion;
         private readonly int deviceType;
-        private readonly bool raiseOnUiContext;
+        private readonly SynchronizationContext context;
         private readonly List<MLCommand> commands = new List<MLCommand>();
         private readonly List<MLEvent> events = new List<MLEvent>();
         private readonly object sendLock = new object();
@@ -45,7 +45,7 @@ namespace ML_Connection.Net
             this.name = name;
             this.typeAndVersion = typeAndVersion;
             this.deviceType = deviceType;
-            this.raiseOnUiContext = raiseOnUiContext;
+            this.context = raiseOnUiContext ? uiContext : null;
         }
 
         public event EventHandler<MLEventArgs> Registered;
@@ -167,11 +167,11 @@ namespace ML_Connection.Net
 
         private void Run()
         {
+            string[] master = MasterAddress().Split(':');
             while (attached)
             {
                 try
                 {
-                    string[] master = MasterAddress().Split(':');
                     TcpClient c = new TcpClient();
                     c.Connect(master[0], int.Parse(master[1]));
                     StreamReader reader = new StreamReader(c.GetStream(), new UTF8Encoding(false));
@@ -294,7 +294,6 @@ namespace ML_Connection.Net
 
         private void Raise(Action action)
         {
-            SynchronizationContext context = raiseOnUiContext ? uiContext : null;
             if (context != null)
                 context.Send(_ => action(), null);
             else

@@ -20,10 +20,7 @@ namespace Tests.iSTCPServer
                 settingsType.GetProperty("TCPServerPort").SetValue(settings, port);
                 settingsType.GetProperty("MLName").SetValue(settings, "tcp");
 
-                Form form = null;
-                Thread ui = new Thread(() => { form = new global::iSTCPServer.MainForm(); Application.Run(form); });
-                ui.SetApartmentState(ApartmentState.STA);
-                ui.Start();
+                Form form = UiThread.Invoke(() => { Form f = new global::iSTCPServer.MainForm(); f.Show(); return f; });
                 try
                 {
                     master.WaitFor(l => l == "tcp: connect");
@@ -50,8 +47,7 @@ namespace Tests.iSTCPServer
                 }
                 finally
                 {
-                    form.Invoke(new Action(form.Close));
-                    ui.Join(10000);
+                    UiThread.Invoke(form.Close);
                 }
             }
         }

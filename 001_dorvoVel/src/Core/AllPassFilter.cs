@@ -45,7 +45,7 @@ namespace dorvoVel.Core
             // walks the stream list.
             CountOfInputs = 1 ;
             CountOfOutputs = 1 ;
-            Type = "BandPassFilter";
+            Type = "AllPassFilter";
             bp = new BASS_BFX_BQF();
             bp.lChannel = BASSFXChan.BASS_BFX_CHANALL;
             bp.lFilter = BASSBFXBQF.BASS_BFX_BQF_ALLPASS;
@@ -211,10 +211,10 @@ namespace dorvoVel.Core
         [MethodImpl(MethodImplOptions.NoInlining)]
         private bool SetFilter(List<string> param, bool bFromMaster)
         {
-            // The values are read from indices 2 and 4, with the centre first and the bandwidth
+            // The values are read from indices 2 and 3, with the centre first and the bandwidth
             // second.
             float _center = XmlConvert.ToSingle(param[2]);
-            float _quality = XmlConvert.ToSingle(param[4]);
+            float _quality = XmlConvert.ToSingle(param[3]);
 
             // Bandwidth is accepted in 0 to 1.0 inclusive, and anything outside is answered with a
             // Nack event. For example, 0.5 passes and 1.5 is rejected.

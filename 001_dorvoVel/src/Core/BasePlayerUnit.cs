@@ -5,7 +5,6 @@ using System.Xml;
 
 using Un4seen.Bass;
 
-using iSObjects;
 using iSObjects.Net;
 
 using GUILink;

@@ -2,16 +2,12 @@ using Un4seen.Bass;
 using Un4seen.Bass.AddOn.Fx;
 using System;
 using System.Xml;
-using ASPureNet;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
 using System.Linq.Expressions;
-using ErrorMgmnt;
-using TaskMgmnt;
 using iSObjects.Net;
 using Un4seen.Bass.AddOn.Mix;
-using iSCommons;
 using System.Runtime.Remoting.Messaging;
 using System.Globalization;
 
@@ -73,12 +69,11 @@ namespace dorvoVel.Core
                 //Setup Compressor
                 CPR = new Un4seen.Bass.AddOn.Fx.BASS_BFX_COMPRESSOR2();
                 BassFx.BASS_FX_GetVersion();
-                // The first effect handle is created on _output, while SetBypass later attaches
-                // and removes it on _input; the unit starts with isActive false, i.e. bypassed in
-                // the terms of Save and GetBypass.
-                _fx = Bass.BASS_ChannelSetFX(_output, BASSFXType.BASS_FX_BFX_COMPRESSOR2, 1);
+                // The effect sits on _input, where SetBypass removes and attaches it; the unit
+                // starts active.
+                _fx = Bass.BASS_ChannelSetFX(_input, BASSFXType.BASS_FX_BFX_COMPRESSOR2, 1);
                 Bass.BASS_FXSetParameters(_fx, CPR);
-                isActive = false;
+                isActive = true;
                 // _input is mixed into _output, so audio written to the input pin reaches the
                 // output pin through this one mixer link.
                 BassMix.BASS_Mixer_StreamAddChannel(_output, _input, BASSFlag.BASS_DEFAULT);
@@ -101,13 +96,13 @@ namespace dorvoVel.Core
                 Commands.Add(new ASCommand(null, "GetConfig", "", "", false, GetConfig));
                 Commands.Add(new ASCommand(null, "Destroy", "", "", false, TimeDelay_Destroy));
 
-                Events.Add(new ASPureNet.ASEvent(null, "GetAttackTime", "/[FLOAT]", ResManager.GetEvtHelp("Compressor_GetAttackTimeResp")));
-                Events.Add(new ASPureNet.ASEvent(null, "GetReleaseTime", "/[FLOAT]", ResManager.GetEvtHelp("Compressor_GetReleaseTimeResp")));
-                Events.Add(new ASPureNet.ASEvent(null, "GetThreshold", "/[FLOAT]", ResManager.GetEvtHelp("Compressor_GetThresholdResp")));
-                Events.Add(new ASPureNet.ASEvent(null, "GetRatio", "/[INTEGER]", ResManager.GetEvtHelp("Compressor_GetRatioResp")));
-                Events.Add(new ASPureNet.ASEvent(null, "GetGain", "/[FLOAT]", ResManager.GetEvtHelp("Compressor_GetGainResp")));
-                Events.Add(new ASPureNet.ASEvent(null, "GetBypass", "/[BOOL]", ResManager.GetEvtHelp("Gen_BypassResp")));
-                Events.Add(new ASPureNet.ASEvent(null, "Nack", "/[STRING]", ResManager.GetEvtHelp("Gen_NAckResp")));
+                Events.Add(new dorvoVel.ASEventArgs.ASEvent(null, "GetAttackTime", "/[FLOAT]", ResManager.GetEvtHelp("Compressor_GetAttackTimeResp")));
+                Events.Add(new dorvoVel.ASEventArgs.ASEvent(null, "GetReleaseTime", "/[FLOAT]", ResManager.GetEvtHelp("Compressor_GetReleaseTimeResp")));
+                Events.Add(new dorvoVel.ASEventArgs.ASEvent(null, "GetThreshold", "/[FLOAT]", ResManager.GetEvtHelp("Compressor_GetThresholdResp")));
+                Events.Add(new dorvoVel.ASEventArgs.ASEvent(null, "GetRatio", "/[INTEGER]", ResManager.GetEvtHelp("Compressor_GetRatioResp")));
+                Events.Add(new dorvoVel.ASEventArgs.ASEvent(null, "GetGain", "/[FLOAT]", ResManager.GetEvtHelp("Compressor_GetGainResp")));
+                Events.Add(new dorvoVel.ASEventArgs.ASEvent(null, "GetBypass", "/[BOOL]", ResManager.GetEvtHelp("Gen_BypassResp")));
+                Events.Add(new dorvoVel.ASEventArgs.ASEvent(null, "Nack", "/[STRING]", ResManager.GetEvtHelp("Gen_NAckResp")));
             
                 
             }
@@ -130,7 +125,7 @@ namespace dorvoVel.Core
                 XmlAttribute Attribute;
               
                 Config.Attributes.Append(Attribute = Config.OwnerDocument.CreateAttribute("Bypass"));
-                Attribute.Value = XmlConvert.ToString(isActive);
+                Attribute.Value = XmlConvert.ToString(!isActive);
 
                 Config.Attributes.Append(Attribute = Config.OwnerDocument.CreateAttribute("AttackTime"));
                 Attribute.Value = XmlConvert.ToString(CPR.fAttack);

@@ -41,7 +41,7 @@ namespace dorvoVel.Core
             // is created at this sample rate and the timecode conversions use this frame rate.
             this._samplerate = samplerate;
             this._fps = fps;
-            this._fpsInMs = (1 / _fps) * 1000;
+            this._fpsInMs = 1000 / _fps;
 
             if (numInChans > 0) this.CountOfInputs = numInChans;
             else this.CountOfInputs = 1;
@@ -421,16 +421,16 @@ namespace dorvoVel.Core
                                   Convert.ToInt32(vs[2]),
                                   Convert.ToInt32(vs[3]));
 
-                skf.x = Convert.ToDouble(param[5]);
-                skf.y = Convert.ToDouble(param[6]);
-                skf.Range = Convert.ToDouble(param[7]);
+                skf.x = Convert.ToDouble(param[4]);
+                skf.y = Convert.ToDouble(param[5]);
+                skf.Range = Convert.ToDouble(param[6]);
 
                 if (DPC.Sources.ContainsKey(SourceName))
                 {
                     // KeyFrames is keyed by time, so a second keyframe at the same time throws.
                     // That exception ends up in the catch and is answered with a Nack.
-                    this.DPC.Sources[skf.Name].KeyFrames.Add(skf.t, skf);
-                    this.PreCalculation(skf.Name);
+                    this.DPC.Sources[SourceName].KeyFrames.Add(skf.t, skf);
+                    this.PreCalculation(SourceName);
                 }
                 else
                 {

@@ -86,7 +86,7 @@ namespace dorvoVel.Core
                 CountOfOutputs = 1;
 
             //DynPanning-Einheit mit Eigenschaften belegen
-            Type = "DynPanning";
+            Type = "DynPanning2";
 
             _input = new int[CountOfInputs];
             _output = new int[CountOfOutputs];
@@ -174,6 +174,7 @@ namespace dorvoVel.Core
             Commands.Add(new ASCommand(null, "Destroy", "", "Zerstört DynPanning" ,false, DynPanning_Destroy));
             Commands.Add(new ASCommand(null, "SetStartTime", "/[TIMECODE]", "Setzt die Startzeit des dynamischen Pannings" , true, SetStartTime));
             Commands.Add(new ASCommand(null, "SetEndTime", "/[TIMECODE]", "Setzt die Endzeit des dynamischen Pannings", true, SetEndTime));
+            Commands.Add(new ASCommand(null, "SetSpeakerPosition", "/[INTEGER]/[FLOAT]/[FLOAT]", "Setzt die Position eines Lautsprechers", true, SetSpeakerPosition));
             Commands.Add(new ASCommand(null, "SetInput", "/[INTEGER]", "Setzt die aktuell gewählte Quelle des Pannings", true, SetInput));
             Commands.Add(new ASCommand(null, "CalcVolume", "/[TIMECODE]/[FLOAT]/[FLOAT]", "", true, RecordVolume));
 

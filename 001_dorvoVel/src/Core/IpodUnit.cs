@@ -43,8 +43,7 @@ namespace dorvoVel.Core
         /// </summary>
         private bool pauseflag;
         /// <summary>
-        /// Full path of the track chosen by Play. Play only sets this value and never creates a
-        /// stream from it.
+        /// Full path of the track chosen by Play, from which Play creates the source stream.
         /// </summary>
         private string currfile;
 
@@ -324,11 +323,11 @@ namespace dorvoVel.Core
             if (XmlConvert.ToBoolean(param[2]))
             {
                 // IntPtr.Zero is passed as the window handle.
-                Device.ListenForDeviceChanges(IntPtr.Zero);
+                SharePodLib.Device.ListenForDeviceChanges(IntPtr.Zero);
             }
             else
             {
-                Device.StopListeningForDeviceChanges();
+                SharePodLib.Device.StopListeningForDeviceChanges();
             }
 
             return true;
@@ -553,6 +552,9 @@ namespace dorvoVel.Core
                         var path = Path.Combine(_iPod.DriveLetter, _iPod.Tracks[i].FilePath);
                         //Datensatz gefunden
                         currfile = path;
+                        Stop(param, bFromMaster);
+                        _sourceStream = Bass.BASS_StreamCreateFile(currfile, 0L, 0L, BASSFlag.BASS_SAMPLE_FLOAT | BASSFlag.BASS_STREAM_DECODE);
+                        BassMix.BASS_Mixer_StreamAddChannel(_output, _sourceStream, BASSFlag.BASS_MIXER_DOWNMIX);
 
                         return true;
                     }

@@ -49,7 +49,6 @@ namespace dorvoVel.Core
             bp.lChannel = BASSFXChan.BASS_BFX_CHANALL;      // all channels
             bp.lFilter = BASSBFXBQF.BASS_BFX_BQF_LOWSHELF;   // set filter type
             bp.fCenter = 2000f;                       // frequency 
-            // Q starts at 1; SetQuality writes fS instead, and Save stores fQ.
             bp.fQ = 1f;                               // bandwidth 0.1 ~ n, best setting 0.5 to 1.0
             
             
@@ -133,7 +132,6 @@ namespace dorvoVel.Core
             attr.Value = XmlConvert.ToString(bp.fCenter);
 
             Config.Attributes.Append(attr = Config.OwnerDocument.CreateAttribute("Quality"));
-            // fQ is saved, yet SetQuality loads it into fS.
             attr.Value = XmlConvert.ToString(bp.fQ);
 
         }
@@ -325,7 +323,7 @@ namespace dorvoVel.Core
             Bass.BASS_FXGetParameters(_fxEQ, bp);
 
             // und gewünschte Einstellung übernehmen
-            bp.fS = Quality;
+            bp.fQ = Quality;
             Bass.BASS_FXSetParameters(_fxEQ, bp);
 
             RespSetFilter = new List<string>();

@@ -133,6 +133,7 @@ namespace dorvoVel.Core
 
 			// command management
 			// set single volume to all channels, value 0.0 to 1.0, no channel concept
+            this.Commands.Add(new ASCommand(null, "Destroy", "", "", false, MasterVolume_Destroy));
             this.Commands.Add(new ASCommand(null, "SetVolume", "/[FLOAT]", ResManager.GetCmdHelp("Gen_SetSingleVolume"), true,
 					new MLCommandHandler(this.SetVolume)));
             // volume in dB
@@ -249,7 +250,7 @@ namespace dorvoVel.Core
         }
 
         //----------------------------------------------------
-        private bool MasterVolume_Destroy( List<string> param )
+        private bool MasterVolume_Destroy( List<string> param, bool bFromMaster )
         {
             // own destroy method
             this.Dispose();

@@ -73,6 +73,7 @@ namespace dorvoVel.Core
             this.Commands.Add(new ASCommand(null, "Destroy", "", "Zerstört den Splitter", false, this.MatrixSwitcher_Destroy));
             this.Commands.Add(new ASCommand(null, "SetRoute", "/[INTEGER]/[INTEGER]", ResManager.GetCmdHelp("MatrixSwitcher_SetRoute"), true, this.SetRoute));
             this.Commands.Add(new ASCommand(null, "DeleteRoute", "/[INTEGER]/[INTEGER]", ResManager.GetCmdHelp("MatrixSwitcher_DeleteRoute"), true, this.DeleteRoute));            
+            this.Commands.Add(new ASCommand(null, "GetRoute", "/[INTEGER]/[INTEGER]", ResManager.GetCmdHelp("MatrixSwitcher_GetRoute"), true, this.GetRoute));
             this.Commands.Add(new ASCommand(null, "GetConfig", "", "", false, this.GetConfig));
             this.Events.Add(new ASEvent(null, "Route", "/[INTEGER]/[INTEGER]", ResManager.GetEvtHelp("Gen_RouteResp")));
             this.Events.Add(new ASEvent(null, "Nack", "/[STRING]", ResManager.GetEvtHelp("Gen_NAckResp")));
@@ -275,8 +276,8 @@ namespace dorvoVel.Core
         }
 
         /// <summary>
-        /// Numbers are always taken as 1-based, whatever bFromMaster says. Unlike SetRoute, the
-        /// response echoes the 1-based values from before the shift.
+        /// Like SetRoute, commands from the master are 1-based and get shifted down by one. The
+        /// response echoes the values from before the shift.
         /// </summary>
         private bool DeleteRoute(List<string> param, bool bFromMaster)
         {
@@ -289,8 +290,11 @@ namespace dorvoVel.Core
             int o = XmlConvert.ToInt32(param[3]);
             ResDeleteRoute.Add(XmlConvert.ToString(i));
             ResDeleteRoute.Add(XmlConvert.ToString(o));
-            i -= 1;
-            o -= 1;
+            if (bFromMaster)
+            {
+                i -= 1;
+                o -= 1;
+            }
             if ((i < 0) || (o < 0) || (i >= CountOfInputs) || (o >= CountOfOutputs))
             {
                 return (false);

@@ -254,7 +254,7 @@ namespace dorvoVel.Core
             ResMute = new List<string>() { this.Name, "ResMute" };
             // With only the name and the command, mute toggles. With a third entry, it parses as
             // an XML boolean ("true", "false", "1" or "0"). Unmuting writes back _volumePuffer.
-            if (param.Count <= 1)//toggle
+            if (param.Count <= 2)//toggle
             {
                 if (_muteState == false)
                 {

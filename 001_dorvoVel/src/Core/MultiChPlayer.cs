@@ -1,4 +1,3 @@
-using iSCommons.Net;
 using iSObjects.Net;
 using System;
 using System.Collections.Generic;
@@ -289,50 +288,50 @@ namespace dorvoVel.Core
 
     private void AddCommands()
     {
-      this.Commands.Add(new ASCommand((Core.BaseUnit) null, "Destroy", "", "", false, new MLCommandHandler(this.MultiChPlayer_Destroy)));
-      this.Commands.Add(new ASCommand((Core.BaseUnit) null, "LoadFile", "/[STRING]", ResManager.GetCmdHelp("MultiChPlayer_LoadFile"), true, new MLCommandHandler(this.AddFileFast)));
-      this.Commands.Add(new ASCommand((Core.BaseUnit) null, "RemoveFromPlaylist", "", ResManager.GetCmdHelp("Player_RemoveFromPlaylist"), true, new MLCommandHandler(this.RemoveFromPlaylist)));
-      this.Commands.Add(new ASCommand((Core.BaseUnit) null, "SetMute", "/[BOOL]", ResManager.GetCmdHelp("Gen_SetSingleMute"), true, new MLCommandHandler(this.SetMute)));
-      this.Commands.Add(new ASCommand((Core.BaseUnit) null, "GetMute", "", ResManager.GetCmdHelp("Gen_GetSingleMute"), true, new MLCommandHandler(this.GetMute)));
-      this.Commands.Add(new ASCommand((Core.BaseUnit) null, "ToggleMute", "", ResManager.GetCmdHelp("Gen_SetSingleMuteTog"), true, new MLCommandHandler(this.SetMute)));
-      this.Commands.Add(new ASCommand((Core.BaseUnit) null, "SetLoopFlag", "/[BOOL]", ResManager.GetCmdHelp("Player_SetLoopFlag"), true, new MLCommandHandler(this.SetLoopFlag)));
-      this.Commands.Add(new ASCommand((Core.BaseUnit) null, "GetLoopFlag", "", ResManager.GetCmdHelp("Player_GetLoopFlag"), true, new MLCommandHandler(this.GetLoopFlag)));
-      this.Commands.Add(new ASCommand((Core.BaseUnit) null, "GetState", "", ResManager.GetCmdHelp("Player_GetState"), true, new MLCommandHandler(this.GetState)));
-      this.Commands.Add(new ASCommand((Core.BaseUnit) null, "SetVolume", "/[FLOAT]", ResManager.GetCmdHelp("Gen_SetSingleVolume"), true, new MLCommandHandler(this.SetVolume)));
-      this.Commands.Add(new ASCommand((Core.BaseUnit) null, "SetVolumedB", "/[FLOAT]", ResManager.GetCmdHelp("Gen_SetSingleVolumedB"), true, new MLCommandHandler(this.SetVolumedB)));
-      this.Commands.Add(new ASCommand((Core.BaseUnit) null, "GetVolume", "", ResManager.GetCmdHelp("Gen_GetSingleVolume"), true, new MLCommandHandler(this.GetVolume)));
-      this.Commands.Add(new ASCommand((Core.BaseUnit) null, "GetVolumedB", "", ResManager.GetCmdHelp("Gen_GetSingleVolumedB"), true, new MLCommandHandler(this.GetVolumedB)));
-      this.Commands.Add(new ASCommand((Core.BaseUnit) null, "Pause", "", ResManager.GetCmdHelp("Player_Pause"), true, new MLCommandHandler(this.Pause)));
-      this.Commands.Add(new ASCommand((Core.BaseUnit) null, "Play", "", ResManager.GetCmdHelp("Player_Play"), true, new MLCommandHandler(this.Play)));
-      this.Commands.Add(new ASCommand((Core.BaseUnit) null, "Resume", "", ResManager.GetCmdHelp("Player_Resume"), true, new MLCommandHandler(this.Resume)));
-      this.Commands.Add(new ASCommand((Core.BaseUnit) null, "Stop", "", ResManager.GetCmdHelp("Player_Stop"), true, new MLCommandHandler(this.Stop)));
-      this.Commands.Add(new ASCommand((Core.BaseUnit) null, "SetPosition", "/[TIMECODE]", ResManager.GetCmdHelp("Player_SetPosition"), true, new MLCommandHandler(this.SetPos)));
-      this.Commands.Add(new ASCommand((Core.BaseUnit) null, "GetPosition", "", ResManager.GetCmdHelp("Player_GetPos"), true, new MLCommandHandler(this.GetPos)));
-      this.Commands.Add(new ASCommand((Core.BaseUnit) null, "SetConfig", "", "", false, new MLCommandHandler(this.SetConfig)));
-      this.Commands.Add(new ASCommand((Core.BaseUnit) null, "GetConfig", "", "", false, new MLCommandHandler(this.GetConfig)));
-      this.Commands.Add(new ASCommand((Core.BaseUnit) null, "SkipBackward", "/[TIMECODE]", ResManager.GetCmdHelp("Player_SkipBackward"), true, new MLCommandHandler(this.SkipBackward)));
-      this.Commands.Add(new ASCommand((Core.BaseUnit) null, "SkipForward", "/[TIMECODE]", ResManager.GetCmdHelp("Player_SkipForward"), true, new MLCommandHandler(this.SkipForward)));
-      this.Commands.Add(new ASCommand((Core.BaseUnit) null, "FadeOut", "/[TIMECODE]", ResManager.GetCmdHelp("Player_FadeOut"), true, new MLCommandHandler(this.FadeOut)));
-      this.Commands.Add(new ASCommand((Core.BaseUnit) null, "FadeTo", "/[TIMECODE]/[INTEGER]", ResManager.GetCmdHelp("Player_FadeTo"), true, new MLCommandHandler(this.FadeTo)));
-      this.Commands.Add(new ASCommand((Core.BaseUnit) null, "FadeToF", "/[TIMECODE]/[FLOAT]", ResManager.GetCmdHelp("Player_FadeToF"), true, new MLCommandHandler(this.FadeToFloat)));
-      this.Commands.Add(new ASCommand((Core.BaseUnit) null, "SetFadeInFlag", "/[BOOL]", ResManager.GetCmdHelp("Player_SetFadeInFlag"), true, new MLCommandHandler(this.SetFadeInFlag)));
-      this.Commands.Add(new ASCommand((Core.BaseUnit) null, "SetFadeInTime", "/[TIMECODE]", ResManager.GetCmdHelp("Player_SetFadeInTime"), true, new MLCommandHandler(this.SetFadeInTime)));
-      this.Commands.Add(new ASCommand((Core.BaseUnit) null, "GetLength", "", ResManager.GetCmdHelp("Player_GetLength"), true, new MLCommandHandler(this.GetLength)));
+      this.Commands.Add(new ASCommand((string) null, "Destroy", "", "", false, new MLCommandHandler(this.MultiChPlayer_Destroy)));
+      this.Commands.Add(new ASCommand((string) null, "LoadFile", "/[STRING]", ResManager.GetCmdHelp("MultiChPlayer_LoadFile"), true, new MLCommandHandler(this.AddFileFast)));
+      this.Commands.Add(new ASCommand((string) null, "RemoveFromPlaylist", "", ResManager.GetCmdHelp("Player_RemoveFromPlaylist"), true, new MLCommandHandler(this.RemoveFromPlaylist)));
+      this.Commands.Add(new ASCommand((string) null, "SetMute", "/[BOOL]", ResManager.GetCmdHelp("Gen_SetSingleMute"), true, new MLCommandHandler(this.SetMute)));
+      this.Commands.Add(new ASCommand((string) null, "GetMute", "", ResManager.GetCmdHelp("Gen_GetSingleMute"), true, new MLCommandHandler(this.GetMute)));
+      this.Commands.Add(new ASCommand((string) null, "ToggleMute", "", ResManager.GetCmdHelp("Gen_SetSingleMuteTog"), true, new MLCommandHandler(this.SetMute)));
+      this.Commands.Add(new ASCommand((string) null, "SetLoopFlag", "/[BOOL]", ResManager.GetCmdHelp("Player_SetLoopFlag"), true, new MLCommandHandler(this.SetLoopFlag)));
+      this.Commands.Add(new ASCommand((string) null, "GetLoopFlag", "", ResManager.GetCmdHelp("Player_GetLoopFlag"), true, new MLCommandHandler(this.GetLoopFlag)));
+      this.Commands.Add(new ASCommand((string) null, "GetState", "", ResManager.GetCmdHelp("Player_GetState"), true, new MLCommandHandler(this.GetState)));
+      this.Commands.Add(new ASCommand((string) null, "SetVolume", "/[FLOAT]", ResManager.GetCmdHelp("Gen_SetSingleVolume"), true, new MLCommandHandler(this.SetVolume)));
+      this.Commands.Add(new ASCommand((string) null, "SetVolumedB", "/[FLOAT]", ResManager.GetCmdHelp("Gen_SetSingleVolumedB"), true, new MLCommandHandler(this.SetVolumedB)));
+      this.Commands.Add(new ASCommand((string) null, "GetVolume", "", ResManager.GetCmdHelp("Gen_GetSingleVolume"), true, new MLCommandHandler(this.GetVolume)));
+      this.Commands.Add(new ASCommand((string) null, "GetVolumedB", "", ResManager.GetCmdHelp("Gen_GetSingleVolumedB"), true, new MLCommandHandler(this.GetVolumedB)));
+      this.Commands.Add(new ASCommand((string) null, "Pause", "", ResManager.GetCmdHelp("Player_Pause"), true, new MLCommandHandler(this.Pause)));
+      this.Commands.Add(new ASCommand((string) null, "Play", "", ResManager.GetCmdHelp("Player_Play"), true, new MLCommandHandler(this.Play)));
+      this.Commands.Add(new ASCommand((string) null, "Resume", "", ResManager.GetCmdHelp("Player_Resume"), true, new MLCommandHandler(this.Resume)));
+      this.Commands.Add(new ASCommand((string) null, "Stop", "", ResManager.GetCmdHelp("Player_Stop"), true, new MLCommandHandler(this.Stop)));
+      this.Commands.Add(new ASCommand((string) null, "SetPosition", "/[TIMECODE]", ResManager.GetCmdHelp("Player_SetPosition"), true, new MLCommandHandler(this.SetPos)));
+      this.Commands.Add(new ASCommand((string) null, "GetPosition", "", ResManager.GetCmdHelp("Player_GetPos"), true, new MLCommandHandler(this.GetPos)));
+      this.Commands.Add(new ASCommand((string) null, "SetConfig", "", "", false, new MLCommandHandler(this.SetConfig)));
+      this.Commands.Add(new ASCommand((string) null, "GetConfig", "", "", false, new MLCommandHandler(this.GetConfig)));
+      this.Commands.Add(new ASCommand((string) null, "SkipBackward", "/[TIMECODE]", ResManager.GetCmdHelp("Player_SkipBackward"), true, new MLCommandHandler(this.SkipBackward)));
+      this.Commands.Add(new ASCommand((string) null, "SkipForward", "/[TIMECODE]", ResManager.GetCmdHelp("Player_SkipForward"), true, new MLCommandHandler(this.SkipForward)));
+      this.Commands.Add(new ASCommand((string) null, "FadeOut", "/[TIMECODE]", ResManager.GetCmdHelp("Player_FadeOut"), true, new MLCommandHandler(this.FadeOut)));
+      this.Commands.Add(new ASCommand((string) null, "FadeTo", "/[TIMECODE]/[INTEGER]", ResManager.GetCmdHelp("Player_FadeTo"), true, new MLCommandHandler(this.FadeTo)));
+      this.Commands.Add(new ASCommand((string) null, "FadeToF", "/[TIMECODE]/[FLOAT]", ResManager.GetCmdHelp("Player_FadeToF"), true, new MLCommandHandler(this.FadeToFloat)));
+      this.Commands.Add(new ASCommand((string) null, "SetFadeInFlag", "/[BOOL]", ResManager.GetCmdHelp("Player_SetFadeInFlag"), true, new MLCommandHandler(this.SetFadeInFlag)));
+      this.Commands.Add(new ASCommand((string) null, "SetFadeInTime", "/[TIMECODE]", ResManager.GetCmdHelp("Player_SetFadeInTime"), true, new MLCommandHandler(this.SetFadeInTime)));
+      this.Commands.Add(new ASCommand((string) null, "GetLength", "", ResManager.GetCmdHelp("Player_GetLength"), true, new MLCommandHandler(this.GetLength)));
     }
 
     private void AddEvents()
     {
-      this.Events.Add(new dorvoVel.ASEventArgs.ASEvent((Core.BaseUnit) null, "AudioPath", "/[STRING]", ResManager.GetEvtHelp("Player_AudioPathResp")));
-      this.Events.Add(new dorvoVel.ASEventArgs.ASEvent((Core.BaseUnit) null, "MuteState", "/[BOOL]", ResManager.GetEvtHelp("Gen_SingleMuteResp")));
-      this.Events.Add(new dorvoVel.ASEventArgs.ASEvent((Core.BaseUnit) null, "TrackEnd", "", ResManager.GetEvtHelp("Player_TrackEndResp")));
-      this.Events.Add(new dorvoVel.ASEventArgs.ASEvent((Core.BaseUnit) null, "Pos", "/[TIMECODE]", ResManager.GetEvtHelp("Player_PosResp")));
-      this.Events.Add(new dorvoVel.ASEventArgs.ASEvent((Core.BaseUnit) null, "State", "/[STRING]", ResManager.GetEvtHelp("Player_StateResp")));
-      this.Events.Add(new dorvoVel.ASEventArgs.ASEvent((Core.BaseUnit) null, "Volume", "/[FLOAT]", ResManager.GetEvtHelp("Gen_SingleVolumeResp")));
-      this.Events.Add(new dorvoVel.ASEventArgs.ASEvent((Core.BaseUnit) null, "VolumedB", "/[FLOAT]", ResManager.GetEvtHelp("Gen_SingleVolumedBResp")));
-      this.Events.Add(new dorvoVel.ASEventArgs.ASEvent((Core.BaseUnit) null, "Nack", "/[STRING]", ResManager.GetEvtHelp("Gen_NAckResp")));
-      this.Events.Add(new dorvoVel.ASEventArgs.ASEvent((Core.BaseUnit) null, "FadeInFlag", "/[BOOL]", ResManager.GetEvtHelp("Player_FadeInFlagResp")));
-      this.Events.Add(new dorvoVel.ASEventArgs.ASEvent((Core.BaseUnit) null, "FadeInTime", "/[TIMECODE]", ResManager.GetEvtHelp("Player_FadeInTimeResp")));
-      this.Events.Add(new dorvoVel.ASEventArgs.ASEvent((Core.BaseUnit) null, "Length", "/[TIMECODE]", ResManager.GetEvtHelp("Player_FileLengthResp")));
+      this.Events.Add(new dorvoVel.ASEventArgs.ASEvent((string) null, "AudioPath", "/[STRING]", ResManager.GetEvtHelp("Player_AudioPathResp")));
+      this.Events.Add(new dorvoVel.ASEventArgs.ASEvent((string) null, "MuteState", "/[BOOL]", ResManager.GetEvtHelp("Gen_SingleMuteResp")));
+      this.Events.Add(new dorvoVel.ASEventArgs.ASEvent((string) null, "TrackEnd", "", ResManager.GetEvtHelp("Player_TrackEndResp")));
+      this.Events.Add(new dorvoVel.ASEventArgs.ASEvent((string) null, "Pos", "/[TIMECODE]", ResManager.GetEvtHelp("Player_PosResp")));
+      this.Events.Add(new dorvoVel.ASEventArgs.ASEvent((string) null, "State", "/[STRING]", ResManager.GetEvtHelp("Player_StateResp")));
+      this.Events.Add(new dorvoVel.ASEventArgs.ASEvent((string) null, "Volume", "/[FLOAT]", ResManager.GetEvtHelp("Gen_SingleVolumeResp")));
+      this.Events.Add(new dorvoVel.ASEventArgs.ASEvent((string) null, "VolumedB", "/[FLOAT]", ResManager.GetEvtHelp("Gen_SingleVolumedBResp")));
+      this.Events.Add(new dorvoVel.ASEventArgs.ASEvent((string) null, "Nack", "/[STRING]", ResManager.GetEvtHelp("Gen_NAckResp")));
+      this.Events.Add(new dorvoVel.ASEventArgs.ASEvent((string) null, "FadeInFlag", "/[BOOL]", ResManager.GetEvtHelp("Player_FadeInFlagResp")));
+      this.Events.Add(new dorvoVel.ASEventArgs.ASEvent((string) null, "FadeInTime", "/[TIMECODE]", ResManager.GetEvtHelp("Player_FadeInTimeResp")));
+      this.Events.Add(new dorvoVel.ASEventArgs.ASEvent((string) null, "Length", "/[TIMECODE]", ResManager.GetEvtHelp("Player_FileLengthResp")));
     }
 
     internal override void Save(XmlElement Config)

@@ -5,7 +5,6 @@ using Un4seen.Bass;
 using Un4seen.Bass.AddOn.Fx;
 using Un4seen.Bass.AddOn.Mix;
 using Un4seen.BassWasapi;
-using Un4seen.Bass.AddOn.Midi;
 using Un4seen.Bass.AddOn.Enc;
 using dorvoVel.ASEventArgs;
 using dorvoVel.Core;
@@ -37,7 +36,7 @@ namespace dorvoVel.Core
         private string sFileName = "Multichannel";
         private string sNo = "0000";
         private int i = 1;
-        private string sPath = @"C:\iSData\AudioRecording\";
+        private string sPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), Properties.Settings.Default.AudioRecordingPath) + Path.DirectorySeparatorChar;
         private string sExt = ".wav";
         private bool _isWorking = false, _attention = false;
 
@@ -94,12 +93,12 @@ namespace dorvoVel.Core
                     _output[c] = BassMix.BASS_Split_StreamCreate(_record, BASSFlag.BASS_SAMPLE_FLOAT | BASSFlag.BASS_STREAM_DECODE, tabChannels);
                     Streams.Add(new PinHandle(Name, c + 1, PinTyp.Out, _output[c]));
                 }
-                if (!Directory.Exists(@"C:\iSData\AudioRecording"))
-                    Directory.CreateDirectory(@"C:\iSData\AudioRecording");
+                if (!Directory.Exists(sPath))
+                    Directory.CreateDirectory(sPath);
                 Commands.Add(new ASCommand(null, "Destroy", "", "Zerstört den Splitter", false, MultiChRecorder_Destroy));
                 Commands.Add(new ASCommand(null, "SetAudioPath", "/[STRING]", ResManager.GetCmdHelp("Player_SetAudiopath"), true, SetAudiopath));
                 Commands.Add(new ASCommand(null, "SetFileName", "/[STRING]", ResManager.GetCmdHelp("MultiChRecorder_SetFileName"), true, SetFileName));
-                Commands.Add(new ASCommand(null, "StartRecording", "", ResManager.GetCmdHelp("MultiChRecorder_StartRecording"), true, StartRecord));
+                Commands.Add(new ASCommand(null, "StartRecording", "/[STRING]", ResManager.GetCmdHelp("MultiChRecorder_StartRecording"), true, StartRecord));
                 Commands.Add(new ASCommand(null, "StartRecordTimer", "", ResManager.GetCmdHelp("MultiChRecorder_StartRecordTimer"), true, StartRecordTimer));
                 Commands.Add(new ASCommand(null, "StopRecording", "", ResManager.GetCmdHelp("MultiChRecorder_StopRecording"), true, StopRecord));
                 Commands.Add(new ASCommand(null, "SetStartTime", "/[TIMECODE]", ResManager.GetCmdHelp("Gen_SetStartTime"), true, SetStartTime));

@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ML_Connection.Net;
-using dorvoVel.Interfaces;
 using System.Xml;
 using dorvoVel.ASEventArgs;
 using iSObjects.Net;
-using dorvoVel.AS2Exception;
 using Un4seen.Bass;
 using Un4seen.BassWasapi;
 using Un4seen.BassAsio;
@@ -240,7 +238,7 @@ namespace dorvoVel.Core
             }
 
             Bass.BASS_FXGetParameters(_fxEQ, bp);
-            bp.fBandwidth = _quality;          // Quality eingelesen   
+            bp.fQ = _quality;          // Quality eingelesen   
             Bass.BASS_FXSetParameters(_fxEQ, bp);
 
             this.RespSetFilter = new List<string> { Name, "RespSetQuality" };

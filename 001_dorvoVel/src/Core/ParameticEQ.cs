@@ -65,8 +65,20 @@ namespace dorvoVel.Core
 
             Bass.BASS_ChannelLock(_output, false);
 
+            // The band count comes as free text, as with OctaveEQ; the peaking EQ sits on the output.
+            this.FreeParam = baender;
+            int.TryParse(baender, out countOfBaender);
+            BassFx.BASS_FX_GetVersion();
+            _fxEQ = Bass.BASS_ChannelSetFX(_output, BASSFXType.BASS_FX_BFX_PEAKEQ, 0);
+            Create_EQ(countOfBaender);
+
             // AudioUnitBaseCommands 
             Commands.Add(new ASCommand(null, "Destroy", "", "Zerstört den EQ", false, new MLCommandHandler(ParameticEQ_Destroy)));
+            Commands.Add(new ASCommand(null, "SetEQBand", "/[INTEGER]/[FLOAT]/[FLOAT]/[FLOAT]", "Setzt ein EQ-Band /Band/Mitte/Gain/Güte, Gain-Wert von -15dB bis 15dB", true, new MLCommandHandler(SetEQBand)));
+            Commands.Add(new ASCommand(null, "SetBypass", "/[BOOL]", "Setzt EQ bypass", true, new MLCommandHandler(SetBypass)));
+            Commands.Add(new ASCommand(null, "SetBypass", "", "Toggelt EQ bypass", true, new MLCommandHandler(SetBypass)));
+            Commands.Add(new ASCommand(null, "GetEQBand", "/[INTEGER]", "Abfrage der Mittenfrequenz, Gain und Güte des übermittelten Bandes", true, new MLCommandHandler(GetEQBand)));
+            Commands.Add(new ASCommand(null, "GetConfig", "", "Kommando für die Gui", false, new MLCommandHandler(GetConfig)));
 
             Events.Add(new ASEventArgs.ASEvent(null, "GetEQBand", "/[INTEGER]/[FLOAT]/[FLOAT]", "Mittenfrequenz und Gain des geforderten Bandes"));
         }
@@ -192,7 +204,7 @@ namespace dorvoVel.Core
         }
         
         /// <summary>
-        /// A parameter list with one entry toggles the bypass; a longer one reads param[2] as a
+        /// A parameter list with no value toggles the bypass; a longer one reads param[2] as a
         /// boolean, where true switches the EQ off and false switches it on.
         /// </summary>
         private bool SetBypass(List<string> param, bool bFromMaster)
@@ -208,7 +220,7 @@ namespace dorvoVel.Core
             }
 
 
-            if (param.Count <= 1) // einfacher Befehl
+            if (param.Count <= 2) // einfacher Befehl
             {
 
 
@@ -271,12 +283,13 @@ namespace dorvoVel.Core
         }
 
         /// <summary>
-        /// param[2] is echoed back unchanged in the event, while the values are read from the
-        /// zero-based band it names.
+        /// param[2] is echoed back unchanged in the event; as in SetEQBand, the master counts
+        /// bands from one.
         /// </summary>
         private bool GetEQBand(List<string> param, bool bFromMaster)
         {
             int band = XmlConvert.ToInt32(param[2]);
+            if (bFromMaster) band -= 1;
             
             BASS_BFX_PEAKEQ eq1 = new BASS_BFX_PEAKEQ();
              eq1.lBand = band;

@@ -7,7 +7,6 @@ using dorvoVel.ASEventArgs;
 using Un4seen.Bass;
 using Un4seen.Bass.AddOn.Cd;
 using Un4seen.Bass.AddOn.Fx;
-using Un4seen.Bass.AddOn.Midi;
 using Un4seen.Bass.AddOn.Mix;
 using Un4seen.Bass.AddOn.Tags;
 using System.Xml;
@@ -1032,7 +1031,7 @@ namespace dorvoVel.Core
 			lock (TrklistLock)
 			{
 				Trklist.Clear();
-				AddFile(param, false);
+				AddFile(param, bFromMaster);
 				streamIt(0);
 			}
 

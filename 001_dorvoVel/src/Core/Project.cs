@@ -168,8 +168,8 @@ namespace dorvoVel.Core
 			Close();
 			if (PrjDoc["obteLor"] == null) throw new FileFormatException("invalid project file");
 
-			XmlElement ProjectInfo = PrjDoc.DocumentElement.GetXmlBranch("ProjectInfo");
-			XmlElement SystemInfo = PrjDoc.DocumentElement.GetXmlBranch("SystemInfo");
+			XmlElement ProjectInfo = PrjDoc.DocumentElement.GetXmlBranch("ProjectInfo", false);
+			XmlElement SystemInfo = PrjDoc.DocumentElement.GetXmlBranch("SystemInfo", false);
 
 			this.LoadProjectInfo(ProjectInfo);
 			this.LoadSystemInfo(SystemInfo);

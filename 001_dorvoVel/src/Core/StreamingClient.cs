@@ -11,7 +11,6 @@ using Un4seen.Bass.Misc;
 using Un4seen.Bass.AddOn.Mix;
 using Un4seen.Bass.AddOn.Tags;
 using Un4seen.Bass.AddOn.Fx;
-using Un4seen.Bass.AddOn.Wma;
 using Un4seen.BassAsio;
 using Un4seen.BassWasapi;
 
@@ -248,6 +247,11 @@ namespace dorvoVel.Core
             Commands.Add(new ASCommand(null, "SetVolumePercent", "/[INTEGER]", ResManager.GetCmdHelp("Gen_SetSingleVolume"), true, SetVolumePercentage));	// Word = 1
             Commands.Add(new ASCommand(null, "SetVolumedB", "/[FLOAT]", ResManager.GetCmdHelp("Gen_SetSingleVolumedB"), true, SetVolumedB));					// Word = 1
             Commands.Add(new ASCommand(null, "ToggleMute", "", ResManager.GetCmdHelp("Gen_SetSingleMuteTog"), true, SetMute));	 					// Word = 1
+            Commands.Add(new ASCommand(null, "SetContinueFlag", "/[BOOL]", ResManager.GetCmdHelp("Player_SetContinueFlag"), true, ContinueFlag));
+            Commands.Add(new ASCommand(null, "SetLoopFlag", "/[BOOL]", ResManager.GetCmdHelp("Player_SetLoopFlag"), true, LoopFlag));
+            Commands.Add(new ASCommand(null, "SetNormalisation", "/[BOOL]", ResManager.GetCmdHelp("Player_SetNormalisation"), true, SetNormalize));
+            Commands.Add(new ASCommand(null, "SetPosition", "/[TIMECODE]", ResManager.GetCmdHelp("Player_SetPosition"), true, SetPos));
+            Commands.Add(new ASCommand(null, "SetRandomFlag", "/[BOOL]", ResManager.GetCmdHelp("Player_SetRandomFlag"), true, RandomFlag));
         }
 
         void AddEvents()
@@ -670,13 +674,6 @@ namespace dorvoVel.Core
             _outputR = 0;
             CountOfOutputs = 0;
 
-            Bass.BASS_PluginFree(plugflac);
-            Bass.BASS_PluginFree(plugwma);
-            Bass.BASS_PluginFree(plugaac);
-            Bass.BASS_PluginFree(plugac3);
-            Bass.BASS_PluginFree(plugalac);
-            Bass.BASS_PluginFree(plugape);
-
             base.DestroyUnit();
             return true;
         }
@@ -863,7 +860,7 @@ namespace dorvoVel.Core
                 Trklist[i].Year = tagInfo.year;
             }
 
-            if (tagInfo.NativeTags.Count != 0)
+            if (tagInfo.NativeTags.Length != 0)
             {
                 foreach (string tag in tagInfo.NativeTags)
                 {

@@ -111,7 +111,7 @@ namespace dorvoVel.Core
             bitrate = 128;
             serverBuffer = 4;
 
-            LamePath = Path.Combine(Application.StartupPath, @"lame\Lame.exe");
+            LamePath = Path.Combine(Application.StartupPath, Properties.Settings.Default.LamePath, "Lame.exe");
 
             input = new int[CountOfInputs];
             output = new int[CountOfOutputs];
@@ -142,7 +142,7 @@ namespace dorvoVel.Core
 
         }
 
-        private void AddEvents()
+        private void AddCommand()
         {
             Commands.Add(new ASCommand(null, "Destroy", "", "Zerstört den Splitter", false, new MLCommandHandler(StreamingServer_Destroy)));
             Commands.Add(new ASCommand(null, "SetLamePath", "/[STRING]", ResManager.GetCmdHelp("Streaming_SetLamePath"), true, new MLCommandHandler(SetLamePath)));
@@ -160,7 +160,7 @@ namespace dorvoVel.Core
             Commands.Add(new ASCommand(null, "GetConfig", "", "", false, new MLCommandHandler(GetConfig)));
         }
 
-        private void AddCommand()
+        private void AddEvents()
         {
             Events.Add(new ASEvent(null, "Info", "/[STRING]", ResManager.GetEvtHelp("Streaming_Info")));
             Events.Add(new ASEvent(null, "Error", "/[STRING]", ResManager.GetEvtHelp("Streaming_Error")));
@@ -265,7 +265,7 @@ namespace dorvoVel.Core
                     evtArg = iSObjects.Net.Slash.QSlash(evtArg);
                     OnEvent("Error/" + evtArg);
                 }
-                gdEventInfo = new List<string> { Name, "ResStreamLameState", lameExist.ToString(), "LAME.exe not found (" + LamePath + ")" };
+                gdEventInfo = new List<string> { Name, "ResStreamLameState", LameExist.ToString(), "LAME.exe not found (" + LamePath + ")" };
                 OnGUIEvent(gdEventInfo);
                 LameExist = false;
                 return false;
@@ -329,7 +329,7 @@ namespace dorvoVel.Core
                     evtArg = iSObjects.Net.Slash.QSlash(evtArg);
                     OnEvent("Error/" + evtArg);
                 }
-                gdEventInfo = new List<string> { Name, "ResStreamLameState", lameExist.ToString() };
+                gdEventInfo = new List<string> { Name, "ResStreamLameState", LameExist.ToString() };
                 OnGUIEvent(gdEventInfo);
                 return false;
             }

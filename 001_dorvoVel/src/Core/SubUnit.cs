@@ -145,8 +145,6 @@ namespace dorvoVel.Core
 
             if (_sourcePins.Contains(inputPin))
             {
-                // The mixer removal is issued with this pin's own stream rather than inputPin's,
-                // unlike RemoveAllSourcePins.
                 BassMix.BASS_Mixer_ChannelRemove(this.StreamID);
                 _sourcePins.Remove(inputPin);
                 inputPin.SourcePins.Remove(this);
@@ -159,11 +157,11 @@ namespace dorvoVel.Core
             if (this.PinType == PinTyp.In)
                 return;
           
-            // Each linked stream is pulled from its mixer, and this pin is dropped from that pin's
-            // list, before the local list is cleared.
+            // This pin's stream is pulled from the linked mixers, and this pin is dropped from each
+            // linked pin's list, before the local list is cleared.
             foreach (PinHandle pin in _sourcePins)
             {
-                BassMix.BASS_Mixer_ChannelRemove(pin.StreamID);
+                BassMix.BASS_Mixer_ChannelRemove(this.StreamID);
                 pin.SourcePins.Remove(this);
             }
             _sourcePins.Clear();

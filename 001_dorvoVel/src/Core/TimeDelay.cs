@@ -3,8 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using iSObjects.Net;
-using iSCommons.Connectable;
-using iSCommons.Entities;
 using dorvoVel.ASEventArgs;
 using Un4seen.Bass;
 using Un4seen.Bass.Misc;

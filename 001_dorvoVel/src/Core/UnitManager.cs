@@ -4,12 +4,10 @@ using System.Linq;
 using System.Xml;
 using Un4seen.Bass;
 using dorvoVel.ASEventArgs;
-using iSTools2.iSStructs;
 using Un4seen.Bass.AddOn.Vst;
 using System.IO;
 using System.Diagnostics;
 using dorvoVel.Core.Tools;
-using dorvoVel.Core.SoundCard;
 using radio42.Multimedia.Midi;
 
 

@@ -53,11 +53,11 @@ namespace dorvoVel.Core
 
             // Decode-only and nonstop, so the mixer keeps producing data even while no input has a
             // source; its channel count equals the number of output pins.
-            int vstDummyHandle = BassMix.BASS_Mixer_StreamCreate(_samplerate, CountOfOutputs, BASSFlag.BASS_SAMPLE_FLOAT | BASSFlag.BASS_STREAM_DECODE | BASSFlag.BASS_MIXER_NONSTOP);
+            _vstDummyHandle = BassMix.BASS_Mixer_StreamCreate(_samplerate, CountOfOutputs, BASSFlag.BASS_SAMPLE_FLOAT | BASSFlag.BASS_STREAM_DECODE | BASSFlag.BASS_MIXER_NONSTOP);
 
             // The plug-in is attached as DSP to the internal mixer, so every split output sees the
             // processed signal. A return of 0 leaves BVI unset and the parameter lists empty.
-            _vstHandle = BassVst.BASS_VST_ChannelSetDSP(vstDummyHandle, pluginfile, BASSVSTDsp.BASS_VST_DEFAULT, 1);
+            _vstHandle = BassVst.BASS_VST_ChannelSetDSP(_vstDummyHandle, pluginfile, BASSVSTDsp.BASS_VST_DEFAULT, 1);
             
             if (_vstHandle != 0)
             {
@@ -70,7 +70,7 @@ namespace dorvoVel.Core
             {
                 // The channel map { i, -1 } gives this split stream only channel i of the mixer,
                 // e.g. output pin 2 carries mixer channel 1.
-                _outputs[i] = BassMix.BASS_Split_StreamCreate(vstDummyHandle, BASSFlag.BASS_SAMPLE_FLOAT | BASSFlag.BASS_STREAM_DECODE, new int[] { i, -1 });
+                _outputs[i] = BassMix.BASS_Split_StreamCreate(_vstDummyHandle, BASSFlag.BASS_SAMPLE_FLOAT | BASSFlag.BASS_STREAM_DECODE, new int[] { i, -1 });
                 Streams.Add(new PinHandle(this.Name, i + 1, PinTyp.Out, _outputs[i]));
             }
 
@@ -82,7 +82,7 @@ namespace dorvoVel.Core
                 Streams.Add(new PinHandle(this.Name, i + 1, PinTyp.In, _inputs[i]));
                 // Added with matrix mixing so the matrix set below decides which mixer channel the
                 // mono input lands on.
-                BassMix.BASS_Mixer_StreamAddChannel(vstDummyHandle, _inputs[i], BASSFlag.BASS_MIXER_MATRIX);
+                BassMix.BASS_Mixer_StreamAddChannel(_vstDummyHandle, _inputs[i], BASSFlag.BASS_MIXER_MATRIX);
 
                 if (i == 0)
                 {
@@ -374,7 +374,7 @@ namespace dorvoVel.Core
             {
                 if (Streams[i] != null)
                 {
-                    BassVst.BASS_VST_ChannelRemoveDSP(Streams[i].StreamID, _vstHandle);
+                    BassVst.BASS_VST_ChannelRemoveDSP(_vstDummyHandle, _vstHandle);
                     BassMix.BASS_Mixer_ChannelRemove(Streams[i].StreamID);
                     Bass.BASS_StreamFree(Streams[i].StreamID);
                     Streams[i].Dispose();

@@ -1,4 +1,3 @@
-using iSCommons.Extensions;
 
 namespace dorvoVel.Core
 {

@@ -54,8 +54,8 @@ namespace obtaTra.GUIClasses
             CW.Left = Position.X;
             CW.Top = Position.Y;
 
-            this.OnCoreEvent(new List<string> { "Controller", "GetSoundcards" });
-            this.OnCoreEvent(new List<string> { "Controller", "GetVSTPlugins" });
+            this.OnCoreEvent(new List<string> { "Controller", "GetAvailableSoundcards" });
+            this.OnCoreEvent(new List<string> { "Controller", "GetAvailableVSTPlugins" });
             CW.CoreEvent += new System.EventHandler<GUILink.Events.GUIEventArgs>(CW_CoreEvent);
             try
             {
@@ -110,9 +110,8 @@ namespace obtaTra.GUIClasses
 
         private void CreateNewCoreItem()
         {
-            // Nothing is sent only when both type and name are null. One of them is enough to
-            // proceed.
-            if (this.UnitTyp != null || this.UnitName != null)
+            // Nothing is sent unless both type and name are set.
+            if (this.UnitTyp != null && this.UnitName != null)
             {
                 // Pin counts are formatted with XmlConvert, so the text does not depend on the
                 // current culture.
@@ -122,7 +121,7 @@ namespace obtaTra.GUIClasses
 
         private UserControls.UserItem CreateNewGUIItem()
         {
-            if (this.UnitTyp != null || this.UnitName != null)
+            if (this.UnitTyp != null && this.UnitName != null)
             {
                 // -2 means the outputs follow the inputs, so UnitInP 4 gives UnitOutP 4. This
                 // overwrites the field, so anything that reads UnitOutP afterwards sees the

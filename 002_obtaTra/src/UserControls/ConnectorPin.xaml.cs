@@ -41,9 +41,7 @@ namespace obtaTra.UserControls
 
             set
             {
-                // This assigns the property to itself, so any set recurses until the stack
-                // overflows.
-                this.Orientation = value;
+                // The side follows from the pin name (see get), so a set value is not kept.
             }
         }
 

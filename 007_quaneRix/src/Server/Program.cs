@@ -19,7 +19,7 @@ namespace Server
         /// </summary>
         static readonly TransportType TransportType = TransportType.Udp;
 
-        static readonly IPAddress MulticastAddress = IPAddress.Parse("224.25.26.27");
+        static readonly IPAddress MulticastAddress = IPAddress.Parse(System.Configuration.ConfigurationManager.AppSettings["MulticastAddress"] ?? "224.25.26.27");
         static readonly int Port = 5103;
         static readonly IPEndPoint Destination = new IPEndPoint(MulticastAddress, Port);
 
@@ -35,7 +35,7 @@ namespace Server
         static OscClient sOscClient;
 
 
-        static void MainServer(string[] args)
+        static void Main(string[] args)
         {
             sSendMessages = true;
             if (TransportType == TransportType.Tcp)

@@ -103,7 +103,7 @@ namespace quaneRix
 			Masterlink.NameChanged 		  += new EventHandler<MLEventArgs> (myML_NameChanged);
 			Masterlink.ConnectionClosed   += new EventHandler 			  (myML_ConnectionClosed);
 			Masterlink.HostChanged 		  += new EventHandler<MLEventArgs> (myML_HostChanged);
-			Masterlink.DataReceived 	  += new EventHandler<MLEventArgs> (myML_DataReceived);
+			Masterlink.DataReceived 	  += new EventHandler<MLDataReceivedArgs> (myML_DataReceived);
 			Masterlink.PresentationStarted+= new EventHandler				(myML_PresentationStarted);
 			Masterlink.PresentationStopped+= new EventHandler				(myML_PresentationStopped);
 		}
@@ -116,7 +116,7 @@ namespace quaneRix
 			Masterlink.NameChanged 			-= new EventHandler<MLEventArgs> (myML_NameChanged);
 			Masterlink.ConnectionClosed		-= new EventHandler 			 (myML_ConnectionClosed);
 			Masterlink.HostChanged 			-= new EventHandler<MLEventArgs> (myML_HostChanged);
-			Masterlink.DataReceived 		-= new EventHandler<MLEventArgs> (myML_DataReceived);
+			Masterlink.DataReceived 		-= new EventHandler<MLDataReceivedArgs> (myML_DataReceived);
 			Masterlink.PresentationStarted 	-= new EventHandler				 (myML_PresentationStarted);
 			Masterlink.PresentationStopped 	-= new EventHandler				 (myML_PresentationStopped);
 		}

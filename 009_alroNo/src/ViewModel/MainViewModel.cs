@@ -189,7 +189,7 @@ namespace alroNo.ViewModel
             ml.Disconnected += new EventHandler<MLEventArgs>(MLClient_Disconnected);
             ml.NameChanged += new EventHandler<MLEventArgs>(MLClient_NameChanged);
             ml.HostChanged += new EventHandler<MLEventArgs>(MLClient_HostChanged);
-            ml.DataReceived += new EventHandler<MLEventArgs>(MLClient_DataReceived);
+            ml.DataReceived += new EventHandler<MLDataReceivedArgs>(MLClient_DataReceived);
             ml.Registered += new EventHandler<MLEventArgs>(MLClient_Registered);
             ml.PresentationStarted += new EventHandler(MLClient_PresentationStarted);
             ml.PresentationStopped += new EventHandler(MLClient_PresentationStopped);
@@ -574,7 +574,7 @@ namespace alroNo.ViewModel
                 ml.Disconnected -= new EventHandler<MLEventArgs>(MLClient_Disconnected);
                 ml.NameChanged -= new EventHandler<MLEventArgs>(MLClient_NameChanged);
                 ml.HostChanged -= new EventHandler<MLEventArgs>(MLClient_HostChanged);
-                ml.DataReceived -= new EventHandler<MLEventArgs>(MLClient_DataReceived);
+                ml.DataReceived -= new EventHandler<MLDataReceivedArgs>(MLClient_DataReceived);
                 ml.Registered -= new EventHandler<MLEventArgs>(MLClient_Registered);
                 ml.PresentationStarted -= new EventHandler(MLClient_PresentationStarted);
                 ml.PresentationStopped -= new EventHandler(MLClient_PresentationStopped);

@@ -16,7 +16,7 @@ namespace jalneLor.Properties {
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.SpecialSettingAttribute(global::System.Configuration.SpecialSetting.ConnectionString)]
-        [global::System.Configuration.DefaultSettingValueAttribute("Data Source=c:\\zalnoTec\\jalneLor_DB.sdf")]
+        [global::System.Configuration.DefaultSettingValueAttribute("Data Source=|DataDirectory|jalneLor_DB.sdf")]
         public string jalneLor_DBConnectionString {
             get {
                 return ((string)(this["jalneLor_DBConnectionString"]));

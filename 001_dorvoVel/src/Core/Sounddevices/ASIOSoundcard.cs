@@ -7,7 +7,6 @@ using Un4seen.Bass;
 using Un4seen.Bass.AddOn.Mix;
 using Un4seen.BassAsio;
 using Un4seen.BassWasapi;
-using Un4seen.BassWasapi.Handlers;
 
 namespace dorvoVel.Core.Sounddevices
 {

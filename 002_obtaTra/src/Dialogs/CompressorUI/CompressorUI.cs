@@ -165,7 +165,7 @@ namespace obtaTra.Dialogs.CompressorUI
         /// </summary>
         private void TB_AttackTime_KeyDown(object sender, KeyEventArgs e)
         {
-            if (e.Key == Key.Return || e.Key == Key.Return)
+            if (e.Key == Key.Return)
             {
                 TextBox tb = sender as TextBox;
                 double inpdouble = 0;
@@ -225,7 +225,7 @@ namespace obtaTra.Dialogs.CompressorUI
 
         private void TB_ReleaseTime_KeyDown(object sender, KeyEventArgs e)
         {
-            if ( e.Key == Key.Return  || e.Key == Key.Return  )
+            if ( e.Key == Key.Return )
             {
                 TextBox tb = sender as TextBox;
                 double inpdouble = 0;
@@ -278,7 +278,7 @@ namespace obtaTra.Dialogs.CompressorUI
 
         private void TB_Threshold_KeyDown(object sender, KeyEventArgs e)
         {
-            if (e.Key == Key.Return || e.Key == Key.Return)
+            if (e.Key == Key.Return)
             {
                 TextBox tb = sender as TextBox;
                 double inpdouble = 0;
@@ -335,7 +335,7 @@ namespace obtaTra.Dialogs.CompressorUI
 
         private void TB_Ratio_KeyDown(object sender, KeyEventArgs e)
         {
-            if (e.Key == Key.Return || e.Key == Key.Return)
+            if (e.Key == Key.Return)
             {
                 TextBox tb = sender as TextBox;
                 double inpdouble = 0;
@@ -388,7 +388,7 @@ namespace obtaTra.Dialogs.CompressorUI
 
         private void TB_Gain_KeyDown(object sender, KeyEventArgs e)
         {
-            if (e.Key == Key.Return || e.Key == Key.Return)
+            if (e.Key == Key.Return)
             {
                 TextBox tb = sender as TextBox;
                 double inpdouble = 0;

@@ -200,7 +200,7 @@ namespace obtaTra.Dialogs.DynamicPanningUI
     public abstract class KeyFrame
     {
         string name;
-        public string Name { get { return name ?? String.Empty; } private set { name = Name; } }
+        public string Name { get { return name ?? String.Empty; } private set { name = value; } }
         public TimeSpan t { get; set; }
         public double x { get; set; }
         public double y { get; set; }

@@ -1,4 +1,4 @@
-using obtaTra.Interfaces;
+using obtaTra.Dialogs;
 using GUILink;
 using GUILink.Events;
 using System;
@@ -361,24 +361,24 @@ namespace obtaTra.Dialogs.InputUI
 
         private void SetOutputVolume(int channel, float volume)
         {
-            // Channel numbers are sent as "Out" plus the invariant text of the number, so channel
-            // 3 becomes "Out3". Volume here is the 0..1 fraction, not dB.
-            OnCoreEvent(new List<string>() { UnitName, "SetOutputVolume", "Out" + XmlConvert.ToString(channel), XmlConvert.ToString(volume) });
+            // The Input unit counts channels from 0 for GUI commands; the buttons count from 1.
+            // Volume here is the 0..1 fraction, not dB.
+            OnCoreEvent(new List<string>() { UnitName, "SetVolume", XmlConvert.ToString(channel - 1), XmlConvert.ToString(volume) });
         }
 
         private void SetOutputVolumedB(int channel, float volume)
         {
-            OnCoreEvent(new List<string>() { UnitName, "SetOutputVolumedB", "Out" + XmlConvert.ToString(channel), XmlConvert.ToString(volume) });
+            OnCoreEvent(new List<string>() { UnitName, "SetVolumedB", XmlConvert.ToString(channel - 1), XmlConvert.ToString(volume) });
         }
 
         private void SetOutputMute(int channel)
         {
-            OnCoreEvent(new List<string>() { UnitName, "SetOutputMute", "Out" + XmlConvert.ToString(channel) });
+            OnCoreEvent(new List<string>() { UnitName, "SetMute", XmlConvert.ToString(channel - 1), "true" });
         }
 
         private void SetOutputUnMute(int channel)
         {
-            OnCoreEvent(new List<string>() { UnitName, "SetOutputUnMute", "Out" + XmlConvert.ToString(channel) });
+            OnCoreEvent(new List<string>() { UnitName, "SetMute", XmlConvert.ToString(channel - 1), "false" });
         }
 
         private void SetInputGaindB(int channel, float gain_dB)

@@ -9,6 +9,7 @@ using System.Windows.Media.Animation;
 using System.Windows.Controls.Primitives;
 using System.Xml;
 using obtaTra.GUIClasses;
+using iSContentControl.UserControls;
 
 
 

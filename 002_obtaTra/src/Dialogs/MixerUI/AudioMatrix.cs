@@ -92,6 +92,7 @@ namespace obtaTra.Dialogs.MixerUI
                     b = ResSetUnMuteCrosspoint( Commands );
                     break;
                 case "ResSetOutputVolume":
+                case "ResSetVolumeOutputMixer":
                     b = ResSetOutputVolumedB( Commands );
                     break;
                 case "ResSetOutputMute":
@@ -474,7 +475,7 @@ namespace obtaTra.Dialogs.MixerUI
                     cp.Volume = volume;
                     // The text is computed from the stored level, not from the received dB value.
                     // The added 0.000001 keeps the logarithm finite when the level is 0.
-                    cp.VolumeTxt = ( 10 * Math.Log( ( float )volume + 0.000001, 2 ) ).ToString( "0.0", CultureInfo.InvariantCulture );
+                    cp.VolumeTxt = ( 20 * Math.Log10( ( float )volume + 0.000001 ) ).ToString( "0.0", CultureInfo.InvariantCulture );
                 }
             }
             catch

@@ -11,6 +11,7 @@ using obtaTra.GUIClasses;
 using System.Collections.ObjectModel;
 using System.Xml;
 using iSContentControl;
+using iSContentControl.UserControls;
 using GUILink.Client;
 using System.Windows.Threading;
 using iSObjects.Net;

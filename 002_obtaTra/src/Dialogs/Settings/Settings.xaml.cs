@@ -164,8 +164,8 @@ namespace obtaTra.Dialogs.Settings
 
         private void Btn_OK_Click(object sender, RoutedEventArgs e)
         {
-            // Field order has to match what SetAudioProperties reads: sample rate, bitrate, fps,
-            // connection design, buffer size.
+            // Field order has to match what SetAudioProperties reads and the server takes: sample
+            // rate, buffer size, fps, connection design, bitrate.
             List<string> Core = new List<string>() { "Controller", "SetAudioProperty" };
 
             // The value is the suffix of the button name, so "RBtn_Sampler_48000" sends "48000".
@@ -180,6 +180,26 @@ namespace obtaTra.Dialogs.Settings
                     break;
                 }
 
+            Core.Add(Buffersize.ToString());
+
+            if (RBtn_fps_pal.IsChecked == true)
+                Core.Add("25");
+            else
+                Core.Add("30");
+
+            // The server keeps this field as ConnectionDesignRect: Polyline sends "true" and
+            // Bezier sends "false", which is the mapping SetAudioProperties reads back.
+            if (RBtn_connDes_PL.IsChecked == true)
+            {
+                GUIClasses.Connection.ConnectorDesignRect = true;
+                Core.Add("true");
+            }
+            else
+            {
+                GUIClasses.Connection.ConnectorDesignRect = false;
+                Core.Add("false");
+            }
+
             foreach (RadioButton item in StP_Bitrate.Children)
                 if (item.IsChecked == true)
                 {
@@ -188,26 +208,6 @@ namespace obtaTra.Dialogs.Settings
                     Core.Add(Text);
                     break;
                 }
-
-            if (RBtn_fps_pal.IsChecked == true)
-                Core.Add("25");
-            else
-                Core.Add("30");
-
-            // Polyline sends "false" and Bezier sends "true", which is the mapping
-            // SetAudioProperties reads back.
-            if (RBtn_connDes_PL.IsChecked == true)
-            {
-                GUIClasses.Connection.ConnectorDesignRect = true;
-                Core.Add("false");
-            }
-            else
-            {
-                GUIClasses.Connection.ConnectorDesignRect = false;
-                Core.Add("true");
-            }
-
-            Core.Add(Buffersize.ToString());
             OnCoreEvent(Core);
 
             List<string> MidiConnect = new List<string>();
@@ -290,15 +290,22 @@ namespace obtaTra.Dialogs.Settings
             }
         }
 
+        void SetPathProperties(List<string> commands)
+        {
+            // Field 2 is the VST plug-in folder and field 3 the audio recording folder.
+            TB_VSTPath.Text = commands[2];
+            TB_Recordings.Text = commands[3];
+        }
+
         void SetAudioProperties(List<string> commands)
         {
             // Fixed positions 2 to 6. XmlConvert parses in invariant form and throws on text that
             // is not a number or boolean.
             int samplerate = XmlConvert.ToInt32(commands[2]);
-            int bitrate = XmlConvert.ToInt32(commands[3]);
+            Buffersize = XmlConvert.ToInt32(commands[3]);
             int fps = XmlConvert.ToInt32(commands[4]);
             bool connectionDesign = XmlConvert.ToBoolean(commands[5]);
-            Buffersize = XmlConvert.ToInt32(commands[6]);
+            int bitrate = XmlConvert.ToInt32(commands[6]);
 
             // A value not listed here leaves the buttons as they are.
             switch (samplerate)
@@ -350,9 +357,9 @@ namespace obtaTra.Dialogs.Settings
                 RBtn_fps_ntsc.IsChecked = true;
 
             if (connectionDesign)            
-                RBtn_connDes_BZ.IsChecked = true;
-            else
                 RBtn_connDes_PL.IsChecked = true;
+            else
+                RBtn_connDes_BZ.IsChecked = true;
         }
 
     }

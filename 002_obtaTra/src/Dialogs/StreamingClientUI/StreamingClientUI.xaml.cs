@@ -421,7 +421,7 @@ namespace obtaTra.Dialogs.StreamingClientUI
         {
             // Converts zero-based positions to the one-based numbers the server uses. For example,
             // 0 becomes "1".
-            OnCoreEvent(new List<string>() { UnitName, "MovePlaylistFile", XmlConvert.ToString(oldindex + 1), XmlConvert.ToString(newindex + 1) });
+            OnCoreEvent(new List<string>() { UnitName, "MoveURLEntry", XmlConvert.ToString(oldindex + 1), XmlConvert.ToString(newindex + 1) });
         }
         private void RemoveFromPlaylist(int index)
         {
@@ -460,11 +460,11 @@ namespace obtaTra.Dialogs.StreamingClientUI
         }
         private void Next()
         {
-            OnCoreEvent(new List<string>() { UnitName, "NextTrack" });
+            OnCoreEvent(new List<string>() { UnitName, "NextUrl" });
         }
         private void LastTrack()
         {
-            OnCoreEvent(new List<string>() { UnitName, "LastTrack" });
+            OnCoreEvent(new List<string>() { UnitName, "LastUrl" });
         }
 
         private void SetRandomFlag()

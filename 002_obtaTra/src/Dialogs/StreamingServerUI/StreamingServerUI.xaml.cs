@@ -281,8 +281,9 @@ namespace obtaTra.Dialogs.StreamingServerUI
                     }
                 case "ResStreamLameState":
                     {
-                        Lamepath = Commands[2] + "2";
-                        LameExist = XmlConvert.ToBoolean(Commands[2] + "1");
+                        // [2] is the server's bool.ToString() ("True"/"False"), [3] the message when LAME is missing.
+                        if (Commands.Count > 3) Lamepath = Commands[3];
+                        LameExist = bool.Parse(Commands[2]);
                         break;
                     }
 

@@ -12,6 +12,7 @@ namespace SLPlayer.Model
     using System.ServiceModel.Channels;
     using System.ServiceModel.Description;
     using System.Runtime.Serialization;
+    using GalaSoft.MvvmLight.Messaging;
 
     /// <summary>
     /// Only a Message member is declared; it is the only field this type carries through data
@@ -80,12 +81,13 @@ namespace SLPlayer.Model
         }
 
         /// <summary>
-        /// Decodes only the first DataSize bytes; the decoded text is not used any further.
+        /// Decodes only the first DataSize bytes and hands the text on to the view model.
         /// </summary>
         void iSConnectDataServiceClient_Send2ClientReceived(object sender, Send2ClientReceivedEventArgs e)
         {
             UTF8Encoding enc = new UTF8Encoding();
             string data = enc.GetString(e.Data, 0, e.DataSize);
+            Messenger.Default.Send(new NotificationMessage(this, data));
         }
 
         /// <summary>

@@ -99,6 +99,7 @@ namespace SLPlayer.ViewModel
             Uri uri = Application.Current.Host.Source;
 
             client = new SLPlayerClient();
+            Messenger.Default.Register<NotificationMessage>(this, message => CurrentTitle = message.Notification);
             client.Connect(uri.Host, servicePort);
 
             CreateCommands();

@@ -1,0 +1,143 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Net.Sockets;
+using System.Text;
+using System.Xml;
+using dorvoVel;
+using dorvoVel.Core;
+using GUILink.Client;
+using Tests;
+using Xunit;
+
+namespace dorvoVel.Tests
+{
+    /// <summary>The audio server started once through its console program's start, with its
+    /// config folder in a temporary profile, ports chosen free and the master on 127.0.0.1.</summary>
+    public sealed class ObteLorFixture : IDisposable
+    {
+        static readonly string[] Settings = { "XDG_CONFIG_HOME", "GUILINK_PORT", "ISCONNECT_PORT", "GUILINK_FILESERVICE_PORT", "GUILINK_FILESERVICE_ROOT" };
+        readonly Dictionary<string, string> saved = Settings.ToDictionary(s => s, Environment.GetEnvironmentVariable);
+        public readonly string Profile = Path.Combine(Path.GetTempPath(), "obteLor-test-" + Guid.NewGuid().ToString("N"));
+        public readonly FakeMaster Master;
+        internal readonly ObteLor Host;
+
+        public ObteLorFixture()
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Profile);
+            Environment.SetEnvironmentVariable("GUILINK_PORT", "0");
+            Environment.SetEnvironmentVariable("ISCONNECT_PORT", "0");
+            Environment.SetEnvironmentVariable("GUILINK_FILESERVICE_PORT", "0");
+            Environment.SetEnvironmentVariable("GUILINK_FILESERVICE_ROOT", Path.Combine(Profile, "files"));
+            Master = new FakeMaster();
+            Host = ObteLor.Start();
+        }
+
+        public void Dispose()
+        {
+            Host.Dispose();
+            Master.Dispose();
+            foreach (var s in saved) Environment.SetEnvironmentVariable(s.Key, s.Value);
+            try { Directory.Delete(Profile, true); } catch (IOException) { }
+        }
+    }
+
+    public class ObteLorTests : IClassFixture<ObteLorFixture>
+    {
+        readonly ObteLorFixture fx;
+
+        public ObteLorTests(ObteLorFixture fx) { this.fx = fx; }
+
+        static bool Run(params string[] command) { return Controller.Instance.Execute(command.ToList()); }
+
+        [Fact]
+        public void Start_RegistersTheControlLinkWithTheUnlicensedChannels()
+        {
+            // No licence library: all 4 channels of the stand-in card (2 in, 2 out) are unlicensed.
+            string line = fx.Master.WaitFor(l => l.StartsWith("ControlChannel: register"));
+            Assert.Equal("ControlChannel: register\tControlChannel\tiSAud\t" + (4 << 8 | 32), line);
+        }
+
+        [Fact]
+        public void GUILink_CreatedAndConnectedUnitAnswersItsCommands()
+        {
+            var events = new BlockingCollection<string>();
+            Environment.SetEnvironmentVariable("GUILINK_PORT", fx.Host.GUILinkServer.Port.ToString());
+            using (var client = new GUILinkClient("127.0.0.1"))
+            {
+                client.CoreEvent += (s, e) => events.Add(string.Join("/", e.RecommitEventParams));
+                client.Connect();
+                Assert.True(client.Execute(new List<string> { "Controller", "CreateUnit", "Player", "GL_P", "", "", "0", "1" }));
+                Assert.True(client.Execute(new List<string> { "Controller", "CreateUnit", "LowPassFilter", "GL_LP", "", "", "1", "1" }));
+                Assert.True(client.Execute(new List<string> { "Controller", "ConnectPins", "GL_P.Out1", "GL_LP.In1" }));
+                Assert.True(client.Execute(new List<string> { "GL_LP", "SetCutOff", "1234" }));
+
+                string e1;
+                while (events.TryTake(out e1, 10000) && e1 != "GL_LP/RespSetCutOff/1234") { }
+                Assert.Equal("GL_LP/RespSetCutOff/1234", e1);
+            }
+        }
+
+        static string UnitsAndConnections(string file)
+        {
+            var doc = new XmlDocument();
+            using (var z = new GZipStream(File.OpenRead(file), CompressionMode.Decompress)) doc.Load(z);
+            return doc.DocumentElement["Units"].OuterXml + doc.DocumentElement["Connections"].OuterXml;
+        }
+
+        [Fact]
+        public void Project_LoadsIntoTheUnitGraphAndSavesBackTheSame()
+        {
+            Assert.True(Run("Controller", "ProjectNew", "RoundTrip"));
+            Assert.True(Run("Controller", "CreateUnit", "AllPassFilter", "RT_AP", "", "", "1", "1"));
+            Assert.True(Run("Controller", "CreateUnit", "DynPanning2", "RT_DP", "", "", "2", "2"));
+            Assert.True(Run("Controller", "CreateUnit", "Mixer", "RT_MX", "", "", "2", "1"));
+            Assert.True(Run("Controller", "ConnectPins", "RT_AP.Out1", "RT_MX.In1"));
+            Assert.True(Run("RT_AP", "SetCutOff", "321"));
+            Assert.True(Run("Controller", "ProjectSave", "RoundTrip"));
+            string file = Path.Combine(fx.Profile, "obraFen", "obteLor", "RoundTrip.asz");
+            string saved = UnitsAndConnections(file);
+
+            Assert.True(Run("Controller", "ProjectNew", "Empty"));
+            Assert.True(Run("Controller", "ProjectLoad", "RoundTrip"));
+            Assert.True(Run("Controller", "ProjectSave", "RoundTrip"));
+
+            Assert.Equal(saved, UnitsAndConnections(file));
+            Assert.Contains("Type=\"AllPassFilter\"", saved);
+            Assert.Contains("Type=\"DynPanning2\"", saved);
+            Assert.Contains("RT_AP.Out1", saved);
+        }
+
+        [Fact]
+        public void ML_CommandReachesTheUnit_AndAnErrorAnswersNack()
+        {
+            Assert.True(Run("Controller", "CreateUnit", "LowPassFilter", "ML_LP", "", "", "1", "1"));
+            fx.Master.SendCommand("ML_LP", "SetCutOff/500");
+            fx.Master.SendCommand("ML_LP", "GetCutOff");
+            fx.Master.WaitFor(l => l == "ML_LP: event\tGetCutOff/500.0000");
+            fx.Master.SendCommand("ML_LP", "SetCutOff/-5");
+            fx.Master.WaitFor(l => l.StartsWith("ML_LP: event\tNack/"));
+        }
+
+        [Fact]
+        public void ISConnect_BranchMessageReachesItsUnit_AndAnUnknownUnitAnswersNack()
+        {
+            Assert.True(Run("Controller", "CreateUnit", "LowPassFilter", "IC_LP", "", "", "1", "1"));
+            using (var tcp = new TcpClient("127.0.0.1", fx.Host.ISConnect.Port))
+            {
+                var stream = tcp.GetStream();
+                byte[] pdu = Encoding.UTF8.GetBytes("IC_LP=SetCutOff/777\u0003IC_LP=GetCutOff\u0003NoSuchUnit=GetCutOff\u0003");
+                stream.Write(pdu, 0, pdu.Length);
+                stream.ReadTimeout = 10000;
+                var got = new StringBuilder();
+                var buffer = new byte[4096];
+                while (!got.ToString().Contains("Nack/"))
+                    got.Append(Encoding.UTF8.GetString(buffer, 0, stream.Read(buffer, 0, buffer.Length)));
+                Assert.Equal("IC_LP=GetCutOff/777.0000\u0003Nack/\"Unknown unit\"\u0003", got.ToString());
+            }
+        }
+    }
+}
