@@ -321,7 +321,8 @@ namespace dorvoVel.Tests
             Run("LM", "GetConfig");
             Assert.Equal("LM/ResLabel/Links/Rechts", Wait(gui, "LM/ResLabel/"));
             Run("LM", "StartUpdate");
-            Assert.Equal("LM/ResSetPeak/0/0", Wait(data, "LM/ResSetPeak/"));  // silence through the stand-in
+            // silence through the stand-in; a channel with no new reading yet sends -1
+            Assert.Equal("LM/ResSetPeak/0/0", Wait(data, "LM/ResSetPeak/0/0"));
             Run("LM", "StopUpdate");
 
             Create("Scope", "SC", "", 1, 1);
