@@ -9,8 +9,29 @@ using System.Threading;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
+namespace System.Runtime.CompilerServices
+{
+    [AttributeUsage(AttributeTargets.Method)]
+    internal sealed class ModuleInitializerAttribute : Attribute { }
+}
+
 namespace Tests
 {
+    internal static class TestProfile
+    {
+        /// <summary>Before any test runs: the parts' saved user settings go to a temporary folder
+        /// (Mono keeps them under XDG_DATA_HOME), so no run reads what an earlier one saved.</summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void UseTemporarySettings()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "Tests-settings-" + Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", dir);
+            EventHandler delete = (s, e) => { try { Directory.Delete(dir, true); } catch (IOException) { } };
+            AppDomain.CurrentDomain.DomainUnload += delete;
+            AppDomain.CurrentDomain.ProcessExit += delete;
+        }
+    }
+
     /// <summary>A master on 127.0.0.1 that speaks the ML replacement's line protocol, confirms
     /// registration, connect, disconnect and renaming, and records every line it receives. Creating it
     /// points ML_MASTER at it.</summary>
@@ -91,6 +112,16 @@ namespace Tests
         public void Dispose()
         {
             listener.Stop();
+        }
+
+        /// <summary>A port on 127.0.0.1 that is free now, for servers that need one given.</summary>
+        public static int FreePort()
+        {
+            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
         }
     }
 }

@@ -72,7 +72,7 @@ namespace Un4seen.Bass.AddOn.Mix
 
         public static bool BASS_Mixer_ChannelSetPosition(int handle, long pos, BASSMode mode)
         {
-            return Bass.BASS_ChannelSetPosition(handle, pos, mode);
+            return Bass.BASS_ChannelSetPosition(handle, pos);
         }
 
         /// <summary>A split stream reads the given source channels (-1 ends the list); null takes
@@ -101,11 +101,11 @@ namespace Un4seen.Bass.AddOn.Mix
 
 namespace Un4seen.Bass.AddOn.Fx
 {
-    public enum BASSBFXBQF { BASS_BFX_BQF_LOWPASS, BASS_BFX_BQF_HIGHPASS, BASS_BFX_BQF_BANDPASS, BASS_BFX_BQF_BANDPASS_Q, BASS_BFX_BQF_NOTCH, BASS_BFX_BQF_ALLPASS, BASS_BFX_BQF_PEAKINGEQ, BASS_BFX_BQF_LOWSHELF, BASS_BFX_BQF_HIGHSHELF }
+    public enum BASSBFXBQF { BASS_BFX_BQF_LOWPASS = 0, BASS_BFX_BQF_HIGHPASS = 1, BASS_BFX_BQF_BANDPASS_Q = 3, BASS_BFX_BQF_NOTCH = 4, BASS_BFX_BQF_ALLPASS = 5, BASS_BFX_BQF_LOWSHELF = 7, BASS_BFX_BQF_HIGHSHELF = 8 }
 
     public sealed class BASS_BFX_BQF
     {
-        public BASSBFXBQF lFilter; public float fCenter = 200f; public float fGain; public float fBandwidth = 1f; public float fQ; public float fS; public BASSFXChan lChannel = BASSFXChan.BASS_BFX_CHANALL;
+        public BASSBFXBQF lFilter; public float fCenter = 200f; public float fGain; public float fBandwidth = 1f; public float fQ; public BASSFXChan lChannel = BASSFXChan.BASS_BFX_CHANALL;
     }
     public sealed class BASS_BFX_PEAKEQ
     {
@@ -115,14 +115,11 @@ namespace Un4seen.Bass.AddOn.Fx
     {
         public float fGain = 5f; public float fThreshold = -15f; public float fRatio = 3f; public float fAttack = 20f; public float fRelease = 200f; public BASSFXChan lChannel = BASSFXChan.BASS_BFX_CHANALL;
     }
-    public sealed class BASS_BFX_VOLUME
-    {
-        public BASSFXChan lChannel = BASSFXChan.BASS_BFX_CHANNONE; public float fVolume = 1f;
-    }
+    public sealed class BASS_BFX_VOLUME { }
     public sealed class BASS_BFX_DAMP
     {
-        public float fTarget = 1f; public float fQuiet = 0.02f; public float fRate = 0.01f; public float fGain = 1f; public float fDelay = 0.5f; public BASSFXChan lChannel = BASSFXChan.BASS_BFX_CHANALL;
-        public void Preset_Hard() { fTarget = 1f; fQuiet = 0f; fRate = 0.02f; fGain = 1f; fDelay = 0.5f; }
+        public float fTarget = 1f; public float fGain = 1f; public BASSFXChan lChannel = BASSFXChan.BASS_BFX_CHANALL;
+        public void Preset_Hard() { fTarget = 1f; fGain = 1f; }
     }
 
     public static class BassFx
@@ -145,8 +142,8 @@ namespace Un4seen.Bass.AddOn.Fx
 namespace Un4seen.Bass.AddOn.Enc
 {
     [Flags]
-    public enum BASSEncode { BASS_ENCODE_DEFAULT = 0, BASS_ENCODE_NOHEAD = 1, BASS_ENCODE_FP_16BIT = 4, BASS_ENCODE_PCM = 0x40, BASS_ENCODE_PAUSE = 0x20, BASS_ENCODE_RF64 = 0x80000 }
-    public enum BASSEncodeNotify { BASS_ENCODE_NOTIFY_ENCODER = 1, BASS_ENCODE_NOTIFY_CAST = 2, BASS_ENCODE_NOTIFY_FREE = 5 }
+    public enum BASSEncode { BASS_ENCODE_NOHEAD = 1, BASS_ENCODE_FP_16BIT = 4, BASS_ENCODE_PCM = 0x40, BASS_ENCODE_PAUSE = 0x20, BASS_ENCODE_RF64 = 0x80000 }
+    public enum BASSEncodeNotify { BASS_ENCODE_NOTIFY_FREE = 5 }
     public delegate void ENCODENOTIFYPROC(int handle, BASSEncodeNotify status, IntPtr user);
     public delegate bool ENCODECLIENTPROC(int handle, bool connect, string client, IntPtr headers, IntPtr user);
     public delegate void ENCODEPROC(int handle, int channel, IntPtr buffer, int length, IntPtr user);
@@ -227,14 +224,12 @@ namespace Un4seen.Bass.AddOn.Tags
     /// <summary>Tags of a file; read from ID3v2/ID3v1 tags in the file's content.</summary>
     public class TAG_INFO
     {
-        public string filename = string.Empty;
         public string title = string.Empty, artist = string.Empty, album = string.Empty, albumartist = string.Empty;
         public string genre = string.Empty, year = string.Empty, comment = string.Empty;
         public string[] NativeTags = new string[0];
         readonly List<byte[]> pictures = new List<byte[]>();
 
-        public TAG_INFO() { }
-        public TAG_INFO(string FileName) { filename = FileName; title = Path.GetFileNameWithoutExtension(FileName ?? string.Empty); }
+        public TAG_INFO(string FileName) { title = Path.GetFileNameWithoutExtension(FileName ?? string.Empty); }
 
         public int PictureCount { get { return pictures.Count; } }
         public System.Drawing.Image PictureGet(int i)
@@ -351,9 +346,7 @@ namespace Un4seen.Bass.AddOn.Vst
 
     public sealed class BASS_VST_INFO
     {
-        public int channelHandle; public int uniqueID; public string effectName = string.Empty; public int effectVersion; public int effectVstVersion;
-        public int hostVstVersion; public string productName = string.Empty; public string vendorName = string.Empty; public int vendorVersion;
-        public int chansIn; public int chansOut; public int initialDelay; public bool hasEditor; public int editorWidth; public int editorHeight; public int aeffect; public bool isInstrument; public string dllFile;
+        public string effectName = string.Empty; public int chansIn; public int chansOut; public bool hasEditor; public int editorWidth; public int editorHeight;
     }
 
     public sealed class BASS_VST_PARAM_INFO
@@ -390,7 +383,7 @@ namespace Un4seen.Bass.AddOn.Vst
         {
             var p = Find(vstHandle);
             if (p == null) return false;
-            ret.channelHandle = p.Channel; ret.effectName = Path.GetFileNameWithoutExtension(p.File); ret.dllFile = p.File;
+            ret.effectName = Path.GetFileNameWithoutExtension(p.File);
             ret.chansIn = 2; ret.chansOut = 2; ret.hasEditor = false;
             return Bass.Ok();
         }
@@ -449,16 +442,14 @@ namespace Un4seen.Bass.Misc
         public bool CalcRMS { get; set; }
         public float UpdateTime { get; set; } = 0.1f;
         public int LevelL { get; private set; }
-        public int LevelR { get; private set; }
         public event EventHandler Notification;
-        public bool IsAssigned { get { return timer != null; } }
 
         public bool Start()
         {
             if (Bass.Get(ChannelHandle) == null) return false;
             int ms = Math.Max(1, (int)(UpdateTime * 1000));
             Stop();
-            timer = new System.Threading.Timer(s => { LevelL = 0; LevelR = 0; Notification?.Invoke(this, EventArgs.Empty); }, null, ms, ms);
+            timer = new System.Threading.Timer(s => { LevelL = 0; Notification?.Invoke(this, EventArgs.Empty); }, null, ms, ms);
             return true;
         }
         public bool Stop()
@@ -472,9 +463,7 @@ namespace Un4seen.Bass.Misc
     /// <summary>IIR delay DSP: keeps its settings; the sound engine stand-in processes nothing.</summary>
     public sealed class DSP_IIRDelay
     {
-        public DSP_IIRDelay(int channel, int priority, float maxDelay) { ChannelHandle = channel; MaxDelay = maxDelay; }
-        public int ChannelHandle { get; set; }
-        public float MaxDelay { get; private set; }
+        public DSP_IIRDelay(int channel, int priority, float maxDelay) { }
         public double DelaySeconds { get; set; }
         public double WetDry { get; set; } = 0.5;
         public double Feedback { get; set; } = 0.5;

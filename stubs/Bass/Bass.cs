@@ -18,7 +18,7 @@ namespace Un4seen.Bass
         BASS_STREAM_PRESCAN = 0x20000, BASS_STREAM_STATUS = 0x800000, BASS_MIXER_NONSTOP = 0x20000,
         BASS_MIXER_RESUME = 0x1000, BASS_MIXER_MATRIX = 0x10000, BASS_MIXER_DOWNMIX = 0x400000
     }
-    public enum BASSAttribute { BASS_ATTRIB_FREQ = 1, BASS_ATTRIB_VOL = 2, BASS_ATTRIB_PAN = 3, BASS_ATTRIB_TEMPO = 0x10000, BASS_ATTRIB_TEMPO_PITCH = 0x10001 }
+    public enum BASSAttribute { BASS_ATTRIB_VOL = 2, BASS_ATTRIB_PAN = 3, BASS_ATTRIB_TEMPO_PITCH = 0x10001 }
     public enum BASSConfig { BASS_CONFIG_UPDATEPERIOD = 6, BASS_CONFIG_FLOATDSP = 24, BASS_CONFIG_NET_PLAYLIST = 21, BASS_CONFIG_NET_AGENT = 16 }
     [Flags] public enum BASSInit { BASS_DEVICE_DEFAULT = 0 }
     public enum BASSError
@@ -30,21 +30,18 @@ namespace Un4seen.Bass
     public enum BASSActive { BASS_ACTIVE_STOPPED = 0, BASS_ACTIVE_PLAYING = 1, BASS_ACTIVE_PAUSED = 3 }
     public enum BASSMode { BASS_POS_BYTE = 0 }
     public enum BASSTag { BASS_TAG_META = 5 }
-    public enum BASSFXType { BASS_FX_DX8_COMPRESSOR = 4, BASS_FX_BFX_VOLUME = 0x10003, BASS_FX_BFX_PEAKEQ = 0x10004, BASS_FX_BFX_DAMP = 0x10008, BASS_FX_BFX_COMPRESSOR2 = 0x10011, BASS_FX_BFX_BQF = 0x10013 }
-    [Flags] public enum BASSFXChan { BASS_BFX_CHANALL = -1, BASS_BFX_CHANNONE = 0 }
+    public enum BASSFXType { BASS_FX_BFX_PEAKEQ = 0x10004, BASS_FX_BFX_DAMP = 0x10008, BASS_FX_BFX_COMPRESSOR2 = 0x10011, BASS_FX_BFX_BQF = 0x10013 }
+    [Flags] public enum BASSFXChan { BASS_BFX_CHANALL = -1 }
 
     public delegate void SYNCPROC(int handle, int channel, int data, IntPtr user);
     public delegate int STREAMPROC(int handle, IntPtr buffer, int length, IntPtr user);
 
     public sealed class BASS_CHANNELINFO
     {
-        public int freq; public int chans; public BASSFlag flags; public string filename;
+        public int chans;
     }
 
-    public sealed class BASS_DX8_COMPRESSOR
-    {
-        public float fGain; public float fAttack = 10f; public float fRelease = 200f; public float fThreshold = -20f; public float fRatio = 3f; public float fPredelay = 4f;
-    }
+    public sealed class BASS_DX8_COMPRESSOR { }
 
     public static class BassNet
     {
@@ -87,11 +84,7 @@ namespace Un4seen.Bass
         internal static readonly Dictionary<int, Channel> Channels = new Dictionary<int, Channel>();
         static readonly Dictionary<int, int> fxOwner = new Dictionary<int, int>();
         static readonly Dictionary<int, Dictionary<int, object>> peakBands = new Dictionary<int, Dictionary<int, object>>();
-        static readonly Dictionary<int, int> syncOwner = new Dictionary<int, int>();
-        static readonly Dictionary<BASSConfig, object> config = new Dictionary<BASSConfig, object>();
-        static readonly Dictionary<int, string> plugins = new Dictionary<int, string>();
         static int nextHandle = 0x10000;
-        internal static int DefaultFreq = 48000;
         [ThreadStatic] static BASSError lastError;
 
         internal static int NewHandle() { lock (Lock) return ++nextHandle; }
@@ -116,7 +109,6 @@ namespace Un4seen.Bass
             var c = new Channel { Handle = NewHandle(), Freq = freq, Chans = chans, Flags = flags, Length = length, File = file };
             c.Attributes[BASSAttribute.BASS_ATTRIB_VOL] = 1f;
             c.Attributes[BASSAttribute.BASS_ATTRIB_PAN] = 0f;
-            c.Attributes[BASSAttribute.BASS_ATTRIB_FREQ] = freq;
             lock (Lock) Channels[c.Handle] = c;
             Ok();
             return c.Handle;
@@ -126,25 +118,21 @@ namespace Un4seen.Bass
 
         public static bool BASS_Init(int device, int freq, BASSInit flags, IntPtr win)
         {
-            if (freq > 0) DefaultFreq = freq;
             return Ok();
         }
         public static bool BASS_Free() { return Ok(); }
         public static bool BASS_Stop() { return Ok(); }
-        public static bool BASS_SetConfig(BASSConfig option, int newValue) { config[option] = newValue; return Ok(); }
-        public static bool BASS_SetConfig(BASSConfig option, bool newValue) { config[option] = newValue; return Ok(); }
-        public static bool BASS_SetConfigPtr(BASSConfig option, IntPtr newValue) { config[option] = newValue; return Ok(); }
+        public static bool BASS_SetConfig(BASSConfig option, int newValue) { return Ok(); }
+        public static bool BASS_SetConfig(BASSConfig option, bool newValue) { return Ok(); }
+        public static bool BASS_SetConfigPtr(BASSConfig option, IntPtr newValue) { return Ok(); }
 
         /// <summary>Codec plug-ins: a plug-in file that exists beside the program is "loaded".</summary>
         public static int BASS_PluginLoad(string file)
         {
             if (!System.IO.File.Exists(file)) return Fail(BASSError.BASS_ERROR_FILEOPEN);
-            int h = NewHandle();
-            plugins[h] = file;
             Ok();
-            return h;
+            return NewHandle();
         }
-        public static bool BASS_PluginFree(int handle) { return plugins.Remove(handle) ? Ok() : Error(BASSError.BASS_ERROR_HANDLE); }
 
         public static int BASS_StreamCreateFile(string file, long offset, long length, BASSFlag flags)
         {
@@ -170,17 +158,26 @@ namespace Un4seen.Bass
         {
             Uri uri;
             if (!Uri.TryCreate(url, UriKind.Absolute, out uri)) return Fail(BASSError.BASS_ERROR_FILEOPEN);
+            AudioFileInfo info;
             try
             {
-                // Opens the connection to find out whether the station answers; the stream itself
-                // has no end.
+                // Opens the connection and reads the format from the first MP3 frames the station
+                // sends; the stream itself has no end.
                 var req = System.Net.WebRequest.Create(uri);
                 req.Timeout = 5000;
-                using (var resp = req.GetResponse()) { }
+                using (var resp = req.GetResponse())
+                {
+                    var stream = resp.GetResponseStream();
+                    var head = new byte[16384];
+                    int n = 0, r;
+                    while (n < head.Length && (r = stream.Read(head, n, head.Length - n)) > 0) n += r;
+                    info = AudioFileInfo.ReadMp3(new MemoryStream(head, 0, n));
+                }
             }
             catch (System.Net.WebException) { return Fail(BASSError.BASS_ERROR_NONET); }
             catch (Exception) { return Fail(BASSError.BASS_ERROR_FILEOPEN); }
-            return Create(44100, 2, flags, -1, url);
+            if (info == null) return Fail(BASSError.BASS_ERROR_FILEFORM);
+            return Create(info.Freq, info.Chans, flags, -1, url);
         }
 
         public static bool BASS_StreamFree(int handle)
@@ -191,7 +188,6 @@ namespace Un4seen.Bass
                 if (!Channels.TryGetValue(handle, out c)) return Error(BASSError.BASS_ERROR_HANDLE);
                 Channels.Remove(handle);
                 foreach (var fx in c.FX.Keys) fxOwner.Remove(fx);
-                foreach (var s in c.Syncs.Keys) syncOwner.Remove(s);
                 Channel m;
                 if (c.Mixer != 0 && Channels.TryGetValue(c.Mixer, out m)) m.Sources.Remove(handle);
                 foreach (var s in c.Sources) { Channel sc; if (Channels.TryGetValue(s, out sc) && sc.Mixer == handle) sc.Mixer = 0; }
@@ -212,11 +208,10 @@ namespace Un4seen.Bass
             var c = Get(handle);
             if (c == null) return null;
             Ok();
-            return new BASS_CHANNELINFO { freq = c.Freq, chans = c.Chans, flags = c.Flags, filename = c.File };
+            return new BASS_CHANNELINFO { chans = c.Chans };
         }
 
-        public static long BASS_ChannelGetLength(int handle) { return BASS_ChannelGetLength(handle, BASSMode.BASS_POS_BYTE); }
-        public static long BASS_ChannelGetLength(int handle, BASSMode mode)
+        public static long BASS_ChannelGetLength(int handle)
         {
             var c = Get(handle);
             if (c == null) return -1;
@@ -229,8 +224,7 @@ namespace Un4seen.Bass
             return c.Length;
         }
 
-        public static long BASS_ChannelGetPosition(int handle) { return BASS_ChannelGetPosition(handle, BASSMode.BASS_POS_BYTE); }
-        public static long BASS_ChannelGetPosition(int handle, BASSMode mode)
+        public static long BASS_ChannelGetPosition(int handle)
         {
             var c = Get(handle);
             if (c == null) return -1;
@@ -238,8 +232,7 @@ namespace Un4seen.Bass
             return c.Pos;
         }
 
-        public static bool BASS_ChannelSetPosition(int handle, long pos) { return BASS_ChannelSetPosition(handle, pos, BASSMode.BASS_POS_BYTE); }
-        public static bool BASS_ChannelSetPosition(int handle, long pos, BASSMode mode)
+        public static bool BASS_ChannelSetPosition(int handle, long pos)
         {
             var c = Get(handle);
             if (c == null) return false;
@@ -248,6 +241,7 @@ namespace Un4seen.Bass
             foreach (var s in c.Syncs.Values) s.Fired = false;
             return Ok();
         }
+
         public static bool BASS_ChannelSetPosition(int handle, double seconds)
         {
             var c = Get(handle);
@@ -341,7 +335,7 @@ namespace Un4seen.Bass
             var c = Get(handle);
             if (c == null) return 0;
             int h = NewHandle();
-            lock (Lock) { c.Syncs[h] = new Sync { Type = type, Param = param, Proc = proc, User = user }; syncOwner[h] = handle; }
+            lock (Lock) c.Syncs[h] = new Sync { Type = type, Param = param, Proc = proc, User = user };
             Ok();
             return h;
         }
@@ -349,14 +343,13 @@ namespace Un4seen.Bass
         {
             var c = Get(handle);
             if (c == null) return false;
-            lock (Lock) { syncOwner.Remove(sync); return c.Syncs.Remove(sync) ? Ok() : Error(BASSError.BASS_ERROR_HANDLE); }
+            lock (Lock) return c.Syncs.Remove(sync) ? Ok() : Error(BASSError.BASS_ERROR_HANDLE);
         }
 
         public static IntPtr BASS_ChannelGetTags(int handle, BASSTag tags)
         {
-            var c = Get(handle);
-            if (c == null) return IntPtr.Zero;
-            return IntPtr.Zero;
+            Get(handle);
+            return IntPtr.Zero;     // a stream of the stand-in carries no META tags
         }
 
         public static int BASS_ChannelSetFX(int handle, BASSFXType type, int priority)
@@ -370,8 +363,6 @@ namespace Un4seen.Bass
                 case BASSFXType.BASS_FX_BFX_PEAKEQ: par = new Un4seen.Bass.AddOn.Fx.BASS_BFX_PEAKEQ(); break;
                 case BASSFXType.BASS_FX_BFX_DAMP: par = new Un4seen.Bass.AddOn.Fx.BASS_BFX_DAMP(); break;
                 case BASSFXType.BASS_FX_BFX_COMPRESSOR2: par = new Un4seen.Bass.AddOn.Fx.BASS_BFX_COMPRESSOR2(); break;
-                case BASSFXType.BASS_FX_BFX_VOLUME: par = new Un4seen.Bass.AddOn.Fx.BASS_BFX_VOLUME(); break;
-                case BASSFXType.BASS_FX_DX8_COMPRESSOR: par = new BASS_DX8_COMPRESSOR(); break;
                 default: return Fail(BASSError.BASS_ERROR_ILLPARAM);
             }
             int h = NewHandle();
@@ -400,46 +391,31 @@ namespace Un4seen.Bass
         {
             foreach (FieldInfo f in to.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance)) f.SetValue(to, f.GetValue(from));
         }
-        public static bool BASS_FXSetParameters(int handle, object par)
+        public static bool BASS_FXSetParameters(int handle, object par) { return FxParameters(handle, par, true); }
+        public static bool BASS_FXGetParameters(int handle, object par) { return FxParameters(handle, par, false); }
+
+        /// <summary>Copies the parameters into the effect (set) or out of it; a peaking EQ keeps one
+        /// parameter set per band (lBand).</summary>
+        static bool FxParameters(int handle, object par, bool set)
         {
             object stored = FxParams(handle);
             if (stored == null) return Error(BASSError.BASS_ERROR_HANDLE);
             if (par == null || par.GetType() != stored.GetType()) return Error(BASSError.BASS_ERROR_ILLPARAM);
-            var eq = par as Un4seen.Bass.AddOn.Fx.BASS_BFX_PEAKEQ;
-            if (eq != null)
+            lock (Lock)
             {
-                // A peaking EQ keeps one parameter set per band (lBand).
-                lock (Lock)
+                var eq = par as Un4seen.Bass.AddOn.Fx.BASS_BFX_PEAKEQ;
+                if (eq != null)
                 {
                     Dictionary<int, object> bands;
-                    object band;
                     if (!peakBands.TryGetValue(handle, out bands)) peakBands[handle] = bands = new Dictionary<int, object>();
-                    if (!bands.TryGetValue(eq.lBand, out band)) bands[eq.lBand] = band = new Un4seen.Bass.AddOn.Fx.BASS_BFX_PEAKEQ();
-                    CopyFields(par, band);
+                    if (!bands.TryGetValue(eq.lBand, out stored))
+                    {
+                        if (!set) return Error(BASSError.BASS_ERROR_ILLPARAM);
+                        bands[eq.lBand] = stored = new Un4seen.Bass.AddOn.Fx.BASS_BFX_PEAKEQ();
+                    }
                 }
-                return Ok();
+                if (set) CopyFields(par, stored); else CopyFields(stored, par);
             }
-            lock (Lock) CopyFields(par, stored);
-            return Ok();
-        }
-        public static bool BASS_FXGetParameters(int handle, object par)
-        {
-            object stored = FxParams(handle);
-            if (stored == null) return Error(BASSError.BASS_ERROR_HANDLE);
-            if (par == null || par.GetType() != stored.GetType()) return Error(BASSError.BASS_ERROR_ILLPARAM);
-            var eq = par as Un4seen.Bass.AddOn.Fx.BASS_BFX_PEAKEQ;
-            if (eq != null)
-            {
-                lock (Lock)
-                {
-                    Dictionary<int, object> bands;
-                    object band;
-                    if (!peakBands.TryGetValue(handle, out bands) || !bands.TryGetValue(eq.lBand, out band)) return Error(BASSError.BASS_ERROR_ILLPARAM);
-                    CopyFields(band, par);
-                }
-                return Ok();
-            }
-            lock (Lock) CopyFields(stored, par);
             return Ok();
         }
 
@@ -451,13 +427,6 @@ namespace Un4seen.Bass
             var c = Get(handle);
             if (c == null) return -1;
             if (buffer != IntPtr.Zero) System.Runtime.InteropServices.Marshal.Copy(new byte[length], 0, buffer, length);
-            return Pull(c, length, 0);
-        }
-        public static int BASS_ChannelGetData(int handle, float[] buffer, int length)
-        {
-            var c = Get(handle);
-            if (c == null) return -1;
-            Array.Clear(buffer, 0, Math.Min(buffer.Length, length / 4));
             return Pull(c, length, 0);
         }
 
@@ -532,21 +501,25 @@ namespace Un4seen.Bass
                         return new AudioFileInfo { Freq = r.WaveFormat.SampleRate, Chans = r.WaveFormat.Channels, Seconds = r.TotalTime.TotalSeconds };
                 }
                 using (var fs = File.OpenRead(file))
-                {
-                    NAudio.Wave.Id3v2Tag.ReadTag(fs);
-                    AudioFileInfo info = null;
-                    double total = 0;
-                    NAudio.Wave.Mp3Frame frame;
-                    while ((frame = NAudio.Wave.Mp3Frame.LoadFromStream(fs, false)) != null)
-                    {
-                        if (info == null) info = new AudioFileInfo { Freq = frame.SampleRate, Chans = frame.ChannelMode == NAudio.Wave.ChannelMode.Mono ? 1 : 2 };
-                        total += (double)frame.SampleCount / frame.SampleRate;
-                    }
-                    if (info != null) info.Seconds = total;
-                    return info;
-                }
+                    return ReadMp3(fs);
             }
             catch (Exception) { return null; }
+        }
+
+        /// <summary>MP3 data: format of the first frame, duration of all frames; null without a frame.</summary>
+        internal static AudioFileInfo ReadMp3(Stream s)
+        {
+            NAudio.Wave.Id3v2Tag.ReadTag(s);
+            AudioFileInfo info = null;
+            double total = 0;
+            NAudio.Wave.Mp3Frame frame;
+            while ((frame = NAudio.Wave.Mp3Frame.LoadFromStream(s, false)) != null)
+            {
+                if (info == null) info = new AudioFileInfo { Freq = frame.SampleRate, Chans = frame.ChannelMode == NAudio.Wave.ChannelMode.Mono ? 1 : 2 };
+                total += (double)frame.SampleCount / frame.SampleRate;
+            }
+            if (info != null) info.Seconds = total;
+            return info;
         }
     }
 }

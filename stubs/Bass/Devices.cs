@@ -12,14 +12,14 @@ using Un4seen.Bass;
 
 namespace Un4seen.BassAsio
 {
-    [Flags] public enum BASSASIOInit { BASS_ASIO_DEFAULT = 0, BASS_ASIO_THREAD = 1 }
-    public enum BASSASIOFormat { BASS_ASIO_FORMAT_16BIT = 16, BASS_ASIO_FORMAT_24BIT = 17, BASS_ASIO_FORMAT_32BIT = 18, BASS_ASIO_FORMAT_FLOAT = 19 }
-    public enum BASSASIOError { BASS_OK = 0, BASS_ERROR_DRIVER = 3, BASS_ERROR_FORMAT = 6, BASS_ERROR_INIT = 8, BASS_ERROR_START = 9, BASS_ERROR_ALREADY = 14, BASS_ERROR_ILLPARAM = 20, BASS_ERROR_DEVICE = 23 }
+    [Flags] public enum BASSASIOInit { BASS_ASIO_THREAD = 1 }
+    public enum BASSASIOFormat { BASS_ASIO_FORMAT_FLOAT = 19 }
+    public enum BASSASIOError { BASS_OK = 0, BASS_ERROR_FORMAT = 6, BASS_ERROR_INIT = 8, BASS_ERROR_START = 9, BASS_ERROR_ALREADY = 14, BASS_ERROR_ILLPARAM = 20, BASS_ERROR_DEVICE = 23 }
     public delegate int ASIOPROC(bool input, int channel, IntPtr buffer, int length, IntPtr user);
 
     public sealed class BASS_ASIO_INFO
     {
-        public string name; public int version; public int inputs; public int outputs; public int bufmin; public int bufmax; public int bufpref; public int bufgran; public int initflags;
+        public string name; public int version; public int inputs; public int outputs; public int bufmin; public int bufmax; public int bufpref; public int bufgran;
     }
     public sealed class BASS_ASIO_DEVICEINFO
     {
@@ -170,23 +170,18 @@ namespace Un4seen.BassAsio
         public BassAsioHandler() { }
         public BassAsioHandler(bool input, int asioDevice, int asioChannel, int asioNumChans, BASSASIOFormat asioFormat, double samplerate)
         {
-            IsInput = input; Device = asioDevice; Channel = asioChannel; SampleRate = samplerate;
+            IsInput = input;
             if (input) OutputChannel = Un4seen.Bass.Bass.Create((int)samplerate, asioNumChans, BASSFlag.BASS_STREAM_DECODE | BASSFlag.BASS_SAMPLE_FLOAT, -1, null);
         }
-        public bool IsInput { get; private set; }
-        public int Device { get; private set; }
-        public int Channel { get; private set; }
-        public double SampleRate { get; private set; }
+        bool IsInput;
         public int OutputChannel { get; set; }
         public bool UseInput { get; set; }
         public bool BypassFullDuplex { get; set; }
         public float Volume { get; set; } = 1f;
-        public int MirrorChannel { get; private set; }
-        public bool IsFullDuplex { get; private set; }
 
-        public bool SetFullDuplex(int bassDevice, BASSFlag flags, bool buffered) { IsFullDuplex = true; return OutputChannel != 0; }
-        public bool SetMirror(int outputChannel) { MirrorChannel = outputChannel; return outputChannel != 0; }
-        public bool RemoveMirror() { MirrorChannel = 0; return true; }
+        public bool SetFullDuplex(int bassDevice, BASSFlag flags, bool buffered) { return OutputChannel != 0; }
+        public bool SetMirror(int outputChannel) { return outputChannel != 0; }
+        public bool RemoveMirror() { return true; }
 
         /// <summary>Fills the ASIO buffer from OutputChannel.</summary>
         public int AsioOutputCallback(bool input, int channel, IntPtr buffer, int length, IntPtr user)
@@ -205,16 +200,16 @@ namespace Un4seen.BassAsio
 
 namespace Un4seen.BassWasapi
 {
-    [Flags] public enum BASSWASAPIInit { BASS_WASAPI_SHARED = 0, BASS_WASAPI_EXCLUSIVE = 1 }
+    [Flags] public enum BASSWASAPIInit { BASS_WASAPI_SHARED = 0 }
     public delegate int WASAPIPROC(IntPtr buffer, int length, IntPtr user);
 
     public sealed class BASS_WASAPI_DEVICEINFO
     {
-        public string name; public string id; public int mixfreq; public int mixchans; public bool IsEnabled; public bool IsInitialized; public bool IsInput;
+        public string name; public int mixfreq; public int mixchans; public bool IsEnabled; public bool IsInitialized;
     }
     public sealed class BASS_WASAPI_INFO
     {
-        public int freq; public int chans; public int buflen;
+        public int chans;
     }
 
     /// <summary>WASAPI stand-in: this machine offers no WASAPI device.</summary>
@@ -260,13 +255,9 @@ namespace radio42.Multimedia.Midi
     {
         public MidiShortMessage(MIDIStatus status, byte channel, byte data1, byte data2, long timestamp)
         {
-            Status = status; Channel = channel; Data1 = data1; Data2 = data2; Timestamp = timestamp;
+            Data1 = data1;
         }
-        public MIDIStatus Status { get; private set; }
-        public byte Channel { get; private set; }
-        public byte Data1 { get; private set; }
-        public byte Data2 { get; private set; }
-        public long Timestamp { get; private set; }
+        byte Data1;
         /// <summary>Quarter-frame piece: high 3 bits of data1 are the type, low 4 bits the value.</summary>
         public MIDIMTCType TimeCodeType { get { return (MIDIMTCType)((Data1 >> 4) & 7); } }
         public int TimeCodeValue { get { return Data1 & 0x0F; } }
@@ -274,9 +265,7 @@ namespace radio42.Multimedia.Midi
 
     public class MidiSysExMessage
     {
-        public MidiSysExMessage(bool input, IntPtr handle) { IsInput = input; Device = handle; }
-        public bool IsInput { get; private set; }
-        public IntPtr Device { get; private set; }
+        public MidiSysExMessage(bool input, IntPtr handle) { }
         public byte[] Message { get; private set; }
         public bool CreateBuffer(byte[] data) { if (data == null || data.Length == 0) return false; Message = (byte[])data.Clone(); return true; }
     }
@@ -301,7 +290,7 @@ namespace radio42.Multimedia.Midi
     {
         public MidiInputDevice(int deviceID) { DeviceID = deviceID; }
         public int DeviceID { get; private set; }
-        public bool IsOpened { get; private set; }
+        bool IsOpened;
         public bool IsStarted { get; private set; }
         public bool AutoPairController { get; set; }
         public event EventHandler<MidiMessageEventArgs> MessageReceived;
@@ -326,11 +315,10 @@ namespace radio42.Multimedia.Midi
     public class MidiOutputDevice
     {
         public MidiOutputDevice(int deviceID) { DeviceID = deviceID; }
-        public int DeviceID { get; private set; }
+        readonly int DeviceID;
+        bool IsOpened;
         public IntPtr Device { get; private set; }
-        public bool IsOpened { get; private set; }
 
-        public static int GetDeviceCount() { return 1; }
         public static string GetDeviceDescription(int id) { return id == 0 ? Loopback.Name : null; }
         public static string[] GetDeviceDescriptions() { return new[] { Loopback.Name }; }
 

@@ -18,8 +18,7 @@ namespace Bespoke.Common.Osc
 
         public IPEndPoint SourceEndPoint { get; private set; }
         public string Address { get; private set; }
-        public OscClient Client { get; private set; }
-        public abstract bool IsBundle { get; }
+        private readonly OscClient mClient;
 
         protected OscPacket(IPEndPoint sourceEndPoint, string address, OscClient client)
         {
@@ -27,7 +26,7 @@ namespace Bespoke.Common.Osc
                 throw new ArgumentException("Address must start with '/'");
             SourceEndPoint = sourceEndPoint;
             Address = address;
-            Client = client;
+            mClient = client;
         }
 
         public abstract byte[] ToByteArray();
@@ -43,13 +42,7 @@ namespace Bespoke.Common.Osc
         /// <summary>Sends the packet over the connected TCP client given at construction.</summary>
         public void Send()
         {
-            Client.Send(this);
-        }
-
-        public static OscPacket FromByteArray(IPEndPoint sourceEndPoint, byte[] data)
-        {
-            int start = 0;
-            return FromByteArray(sourceEndPoint, data, ref start, data.Length);
+            mClient.Send(this);
         }
 
         internal static OscPacket FromByteArray(IPEndPoint sourceEndPoint, byte[] data, ref int start, int end)
@@ -154,8 +147,6 @@ namespace Bespoke.Common.Osc
         public OscMessage(IPEndPoint sourceEndPoint, string address, OscClient client)
             : base(sourceEndPoint, address, client) { }
 
-        public override bool IsBundle { get { return false; } }
-
         public IList<object> Data { get { return mData.AsReadOnly(); } }
 
         /// <summary>Appends an argument: int, long, float, double, string or byte[].</summary>
@@ -199,8 +190,6 @@ namespace Bespoke.Common.Osc
 
         public OscBundle(IPEndPoint sourceEndPoint, OscClient client)
             : base(sourceEndPoint, BundleAddress, client) { }
-
-        public override bool IsBundle { get { return true; } }
 
         public IList<OscPacket> Data { get { return mPackets.AsReadOnly(); } }
 

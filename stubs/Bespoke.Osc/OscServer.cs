@@ -23,17 +23,9 @@ namespace Bespoke.Common.Osc
     public delegate void OscBundleReceivedHandler(object sender, OscBundleReceivedEventArgs e);
     public delegate void OscMessageReceivedHandler(object sender, OscMessageReceivedEventArgs e);
 
-    public class OscPacketReceivedEventArgs : EventArgs
-    {
-        public OscPacketReceivedEventArgs(OscPacket packet) { Packet = packet; }
-        public OscPacket Packet { get; private set; }
-    }
+    public class OscPacketReceivedEventArgs : EventArgs { }
 
-    public class OscBundleReceivedEventArgs : EventArgs
-    {
-        public OscBundleReceivedEventArgs(OscBundle bundle) { Bundle = bundle; }
-        public OscBundle Bundle { get; private set; }
-    }
+    public class OscBundleReceivedEventArgs : EventArgs { }
 
     public class OscMessageReceivedEventArgs : EventArgs
     {
@@ -132,35 +124,31 @@ namespace Bespoke.Common.Osc
                 OscPacket packet;
                 try
                 {
-                    packet = OscPacket.FromByteArray(source, data);
+                    int start = 0;
+                    packet = OscPacket.FromByteArray(source, data, ref start, data.Length);
                 }
                 catch (Exception)
                 {
                     continue; // not a valid OSC packet
                 }
 
-                PacketReceived?.Invoke(this, new OscPacketReceivedEventArgs(packet));
-                if (packet.IsBundle)
-                    OnBundleReceived((OscBundle)packet);
-                else
-                    OnMessageReceived((OscMessage)packet);
+                PacketReceived?.Invoke(this, new OscPacketReceivedEventArgs());
+                OnPacketReceived(packet);
             }
         }
 
-        private void OnBundleReceived(OscBundle bundle)
+        /// <summary>A bundle raises BundleReceived, then each packet in it is taken in turn.</summary>
+        private void OnPacketReceived(OscPacket packet)
         {
-            BundleReceived?.Invoke(this, new OscBundleReceivedEventArgs(bundle));
-            foreach (OscPacket packet in bundle.Data)
+            OscBundle bundle = packet as OscBundle;
+            if (bundle != null)
             {
-                if (packet.IsBundle)
-                    OnBundleReceived((OscBundle)packet);
-                else
-                    OnMessageReceived((OscMessage)packet);
+                BundleReceived?.Invoke(this, new OscBundleReceivedEventArgs());
+                foreach (OscPacket p in bundle.Data)
+                    OnPacketReceived(p);
+                return;
             }
-        }
-
-        private void OnMessageReceived(OscMessage message)
-        {
+            OscMessage message = (OscMessage)packet;
             if (FilterRegisteredMethods)
                 lock (mRegisteredMethods)
                     if (!mRegisteredMethods.Contains(message.Address))

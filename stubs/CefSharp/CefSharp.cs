@@ -2,21 +2,11 @@
 // No page is fetched or rendered by this assembly; the engine itself is not rebuilt.
 namespace CefSharp
 {
-	public interface IWebBrowser
-	{
-		string Address { get; }
-		IResourceHandlerFactory ResourceHandlerFactory { get; set; }
-		IJsDialogHandler JsDialogHandler { get; set; }
-		ILifeSpanHandler LifeSpanHandler { get; set; }
-		void Load(string url);
-	}
+	public interface IWebBrowser { }
 
 	public interface IBrowser { }
 
-	public interface IFrame
-	{
-		string Url { get; }
-	}
+	public interface IFrame { }
 
 	public interface IRequest
 	{
@@ -36,26 +26,9 @@ namespace CefSharp
 		void Continue(bool success, string userInput = null);
 	}
 
-	public enum CefJsDialogType
-	{
-		Alert = 0,
-		Confirm,
-		Prompt
-	}
+	public enum CefJsDialogType { }
 
-	public enum WindowOpenDisposition
-	{
-		Unknown = 0,
-		CurrentTab,
-		SingletonTab,
-		NewForegroundTab,
-		NewBackgroundTab,
-		NewPopup,
-		NewWindow,
-		SaveToDisk,
-		OffTheRecord,
-		IgnoreAction
-	}
+	public enum WindowOpenDisposition { }
 
 	public interface IResourceHandlerFactory
 	{
@@ -63,20 +36,14 @@ namespace CefSharp
 		IResourceHandler GetResourceHandler(IWebBrowser browserControl, IBrowser browser, IFrame frame, IRequest request);
 	}
 
-	public interface IJsDialogHandler
-	{
-		bool OnJSDialog(IWebBrowser browserControl, IBrowser browser, string originUrl, CefJsDialogType dialogType, string messageText, string defaultPromptText, IJsDialogCallback callback, ref bool suppressMessage);
-		bool OnJSBeforeUnload(IWebBrowser browserControl, IBrowser browser, string message, bool isReload, IJsDialogCallback callback);
-		void OnResetDialogState(IWebBrowser browserControl, IBrowser browser);
-		void OnDialogClosed(IWebBrowser browserControl, IBrowser browser);
-	}
+	// No page runs script or opens a pop-up here, so the engine calls none of the dialog handler's
+	// members and only the life-span handler's creation and closing.
+	public interface IJsDialogHandler { }
 
 	public interface ILifeSpanHandler
 	{
-		bool DoClose(IWebBrowser browserControl, IBrowser browser);
 		void OnAfterCreated(IWebBrowser browserControl, IBrowser browser);
 		void OnBeforeClose(IWebBrowser browserControl, IBrowser browser);
-		bool OnBeforePopup(IWebBrowser browserControl, IBrowser browser, IFrame frame, string targetUrl, string targetFrameName, WindowOpenDisposition targetDisposition, bool userGesture, IPopupFeatures popupFeatures, IWindowInfo windowInfo, IBrowserSettings browserSettings, ref bool noJavascriptAccess, out IWebBrowser newBrowser);
 	}
 
 	/// <summary>Response served in place of the network: the page text a handler answers with.</summary>
@@ -90,29 +57,7 @@ namespace CefSharp
 		}
 	}
 
-	public class ConsoleMessageEventArgs : System.EventArgs
-	{
-		public ConsoleMessageEventArgs(string message, string source, int line)
-		{
-			Message = message;
-			Source = source;
-			Line = line;
-		}
+	public class ConsoleMessageEventArgs : System.EventArgs { }
 
-		public string Message { get; private set; }
-		public string Source { get; private set; }
-		public int Line { get; private set; }
-	}
-
-	public class StatusMessageEventArgs : System.EventArgs
-	{
-		public StatusMessageEventArgs(IWebBrowser browserControl, string value)
-		{
-			Browser = browserControl;
-			Value = value;
-		}
-
-		public IWebBrowser Browser { get; private set; }
-		public string Value { get; private set; }
-	}
+	public class StatusMessageEventArgs : System.EventArgs { }
 }

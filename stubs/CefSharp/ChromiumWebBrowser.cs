@@ -51,13 +51,13 @@ namespace CefSharp.WinForms
 		private void Navigate()
 		{
 			var request = new Request { Url = Address };
-			StatusMessage?.Invoke(this, new StatusMessageEventArgs(this, Address));
+			StatusMessage?.Invoke(this, new StatusMessageEventArgs());
 			IResourceHandler handler = null;
 			if (ResourceHandlerFactory != null && ResourceHandlerFactory.HasHandlers)
 				handler = ResourceHandlerFactory.GetResourceHandler(this, cefBrowser, request, request);
 			var served = handler as ResourceHandler;
 			Text = served != null ? served.Text : Address;
-			ConsoleMessage?.Invoke(this, new ConsoleMessageEventArgs(handler == null ? "Loaded " + Address : "Served by resource handler: " + Address, Address, 0));
+			ConsoleMessage?.Invoke(this, new ConsoleMessageEventArgs());
 			Invalidate();
 		}
 

@@ -52,14 +52,15 @@ namespace MLMaster
                     string line;
                     while ((line = reader.ReadLine()) != null)
                     {
-                        Console.WriteLine(name + ": " + line);
                         string[] f = line.Split('\t');
+                        if (f[0] == "register")
+                        {
+                            name = f[1];
+                            lock (links) links[name] = writer;
+                        }
+                        Console.WriteLine(name + ": " + line);
                         switch (f[0])
                         {
-                            case "register":
-                                name = f[1];
-                                lock (links) links[name] = writer;
-                                break;
                             case "attach":
                                 Write(writer, "registered");
                                 break;

@@ -1,4 +1,4 @@
-// Replacement of iSCommons.Connect (outside library, not in the repository): the data connection
+// Replacement of the outside connection library (not in the repository; namespace as 001 imports it): the data connection
 // contract IiSConnectData, carried here over TCP by iSConnectTCPServer. Each accepted TCP client is
 // one channel; received bytes arrive as DataReceived with the client as ID. Text is UTF-8 by
 // default; with ProtocolDelim ETX the reader cuts frames at ETX (default "\u0003").
@@ -49,9 +49,9 @@ namespace iSCommons.Connect
         }
 
         public event EventHandler<iSConnectDataEventArgs> DataReceived;
-        public Encoding Encoding { get; set; }
-        public iSConnectProtocolDelim ProtocolDelim { get; set; }
-        public string ETX { get; set; }
+        public Encoding Encoding { get; private set; }
+        public iSConnectProtocolDelim ProtocolDelim { get; private set; }
+        public string ETX { get; private set; }
         public int Port { get { return ((IPEndPoint)listener.LocalEndpoint).Port; } }
 
         public void Start()

@@ -12,6 +12,7 @@ using dorvoVel.Core;
 using GUILink.Client;
 using Tests;
 using Xunit;
+using static dorvoVel.Tests.ObteLorFixture;
 
 namespace dorvoVel.Tests
 {
@@ -32,8 +33,17 @@ namespace dorvoVel.Tests
             Environment.SetEnvironmentVariable("ISCONNECT_PORT", "0");
             Environment.SetEnvironmentVariable("GUILINK_FILESERVICE_PORT", "0");
             Environment.SetEnvironmentVariable("GUILINK_FILESERVICE_ROOT", Path.Combine(Profile, "files"));
+            // The recorder's folder, otherwise in the user's profile.
+            dorvoVel.Properties.Settings.Default["AudioRecordingPath"] = Path.Combine(Profile, "rec");
             Master = new FakeMaster();
             Host = ObteLor.Start();
+        }
+
+        internal static bool Run(params string[] command) { return Controller.Instance.Execute(command.ToList()); }
+
+        internal static void Create(string type, string name, string freeParam, int ins, int outs)
+        {
+            Assert.True(Run("Controller", "CreateUnit", type, name, freeParam, "", ins.ToString(), outs.ToString()));
         }
 
         public void Dispose()
@@ -50,8 +60,6 @@ namespace dorvoVel.Tests
         readonly ObteLorFixture fx;
 
         public ObteLorTests(ObteLorFixture fx) { this.fx = fx; }
-
-        static bool Run(params string[] command) { return Controller.Instance.Execute(command.ToList()); }
 
         [Fact]
         public void Start_RegistersTheControlLinkWithTheUnlicensedChannels()
@@ -92,9 +100,9 @@ namespace dorvoVel.Tests
         public void Project_LoadsIntoTheUnitGraphAndSavesBackTheSame()
         {
             Assert.True(Run("Controller", "ProjectNew", "RoundTrip"));
-            Assert.True(Run("Controller", "CreateUnit", "AllPassFilter", "RT_AP", "", "", "1", "1"));
-            Assert.True(Run("Controller", "CreateUnit", "DynPanning2", "RT_DP", "", "", "2", "2"));
-            Assert.True(Run("Controller", "CreateUnit", "Mixer", "RT_MX", "", "", "2", "1"));
+            Create("AllPassFilter", "RT_AP", "", 1, 1);
+            Create("DynPanning2", "RT_DP", "", 2, 2);
+            Create("Mixer", "RT_MX", "", 2, 1);
             Assert.True(Run("Controller", "ConnectPins", "RT_AP.Out1", "RT_MX.In1"));
             Assert.True(Run("RT_AP", "SetCutOff", "321"));
             Assert.True(Run("Controller", "ProjectSave", "RoundTrip"));
@@ -114,7 +122,7 @@ namespace dorvoVel.Tests
         [Fact]
         public void ML_CommandReachesTheUnit_AndAnErrorAnswersNack()
         {
-            Assert.True(Run("Controller", "CreateUnit", "LowPassFilter", "ML_LP", "", "", "1", "1"));
+            Create("LowPassFilter", "ML_LP", "", 1, 1);
             fx.Master.SendCommand("ML_LP", "SetCutOff/500");
             fx.Master.SendCommand("ML_LP", "GetCutOff");
             fx.Master.WaitFor(l => l == "ML_LP: event\tGetCutOff/500.0000");
@@ -125,7 +133,7 @@ namespace dorvoVel.Tests
         [Fact]
         public void ISConnect_BranchMessageReachesItsUnit_AndAnUnknownUnitAnswersNack()
         {
-            Assert.True(Run("Controller", "CreateUnit", "LowPassFilter", "IC_LP", "", "", "1", "1"));
+            Create("LowPassFilter", "IC_LP", "", 1, 1);
             using (var tcp = new TcpClient("127.0.0.1", fx.Host.ISConnect.Port))
             {
                 var stream = tcp.GetStream();

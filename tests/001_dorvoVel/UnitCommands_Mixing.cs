@@ -11,6 +11,7 @@ using radio42.Multimedia.Midi;
 using Un4seen.Bass;
 using Un4seen.Bass.AddOn.Fx;
 using Xunit;
+using static dorvoVel.Tests.ObteLorFixture;
 
 namespace dorvoVel.Tests
 {
@@ -47,11 +48,6 @@ namespace dorvoVel.Tests
         void OnData(object s, DataEventArgs e) { data.Add(string.Join("/", e.RecommitEventParams)); }
 
         static void Run(params string[] command) { Assert.True(Controller.Instance.Execute(command.ToList())); }
-
-        static void Create(string type, string name, string freeParam, int ins, int outs)
-        {
-            Run("Controller", "CreateUnit", type, name, freeParam, "", ins.ToString(), outs.ToString());
-        }
 
         void Send(string pdu)
         {

@@ -11,6 +11,7 @@ using dorvoVel.Core;
 using GUILink.Events;
 using iSObjects.Net;
 using Xunit;
+using static dorvoVel.Tests.ObteLorFixture;
 
 namespace dorvoVel.Tests
 {
@@ -46,13 +47,6 @@ namespace dorvoVel.Tests
                     if (found != null) return found;
                 }
             throw new TimeoutException(unit + "/" + what);
-        }
-
-        static bool Run(params string[] command) { return Controller.Instance.Execute(command.ToList()); }
-
-        static void Create(string type, string name, string freeParam, int ins, int outs)
-        {
-            Assert.True(Run("Controller", "CreateUnit", type, name, freeParam, "", ins.ToString(), outs.ToString()));
         }
 
         void Ml(string unit, string line) { fx.Master.SendCommand(unit, line); }

@@ -10,6 +10,9 @@ namespace Tests.iSChromiumBrowser
 {
 	public class BrowserTests
 	{
+		// The program's NLog.config writes beside the program, here the test output: the tests keep no log.
+		static BrowserTests() { NLog.LogManager.Configuration = new NLog.Config.LoggingConfiguration(); }
+
 		/// <summary>Waits until cond, asked on the UI thread, holds.</summary>
 		private static void PumpUntil(Func<bool> cond)
 		{

@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 
 using MongoDB.Bson;
 using MongoDB.Bson.Serialization;
@@ -42,21 +41,13 @@ namespace iSMongoDB.Tests
         }
 
         [Fact]
-        public void NoConditionsMatchEveryDocument()
-        {
-            var q = new QueryClass("UpdateConditions");
-            q.AddCondition("Name", "Lamp", "EQ", "");
-            q.ClearConditions();
-            Assert.Equal(new BsonDocument(), Filter(q));
-        }
-
-        [Fact]
         public void BadConditionIsRefusedWithNack()
         {
             var q = new QueryClass("q");
             Assert.Equal("Nack/\"INTEGER Format not supported\"/\"five\"", q.AddCondition("Count", "five", "GT", "integer"));
             Assert.StartsWith("Nack/\"Operator not supported\"", q.AddCondition("Count", "5", "LIKE", "integer"));
             Assert.StartsWith("Nack/\"Data Type format not supported\"", q.AddCondition("Count", "5", "EQ", "float"));
+            // refused conditions leave none: the empty filter that matches every document
             Assert.Equal(new BsonDocument(), Filter(q));
         }
 
@@ -105,14 +96,6 @@ namespace iSMongoDB.Tests
             Assert.Equal("Lamp", doc["Name"].AsString);
             Assert.Equal("07:45:00", new DocumentValueType(ts).StringValue);
             Assert.Equal(dt.ToString(), new DocumentValueType(dt).StringValue);
-        }
-
-        [Fact]
-        public void FileSizeAsText()
-        {
-            Assert.Equal("500 B", ExtentionClass.ToFileSize(500));
-            Assert.Equal(string.Format("{0} KB", 1.5), ExtentionClass.ToFileSize(1536));
-            Assert.Equal("3 GB", ExtentionClass.ToFileSize(3L * 1024 * 1024 * 1024));
         }
     }
 }

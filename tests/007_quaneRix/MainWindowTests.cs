@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -11,47 +10,42 @@ using Xunit;
 
 namespace quaneRix.Tests
 {
-    /// <summary>Starts MainWindow on its own UI thread, linked to a fake master on 127.0.0.1 that speaks
-    /// the line protocol of the ML_Connection.Net replacement.</summary>
+    /// <summary>Starts MainWindow on the UI thread, linked to the shared fake master on 127.0.0.1.</summary>
     public sealed class QuaneRixFixture : IDisposable
     {
-        private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-        private TcpClient link;
-        private StreamReader reader;
-        private StreamWriter writer;
+        private readonly global::Tests.FakeMaster master = new global::Tests.FakeMaster();
+        private readonly string link;
+        private int read;
         public MainWindow Form;
 
         public QuaneRixFixture()
         {
-            listener.Start();
-            Environment.SetEnvironmentVariable("ML_MASTER", "127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port);
             Form = global::Tests.UiThread.Invoke(() => { MainWindow w = new MainWindow(); w.Show(); return w; });
-            // Other links may meet this master too; the one that registers as quaneRix is ours.
-            while (link == null)
-            {
-                TcpClient c = listener.AcceptTcpClient();
-                c.ReceiveTimeout = 10000;
-                StreamReader r = new StreamReader(c.GetStream(), Encoding.UTF8);
-                if (r.ReadLine().Contains("\tquaneRix v1.0\t"))
-                {
-                    link = c;
-                    reader = r;
-                    writer = new StreamWriter(c.GetStream(), new UTF8Encoding(false)) { AutoFlush = true, NewLine = "\n" };
-                }
-            }
-            while (reader.ReadLine() != "attach") { }
+            string register = master.WaitFor(l => l.Contains(": register\t") && l.Contains("\tquaneRix v1.0\t"));
+            link = register.Substring(0, register.IndexOf(": "));
+            Next("connect");
+            // The tests start from local mode, where the name can be changed.
+            Sync();
+            Ui(() => Control<RadioButton>("rbLocal").PerformClick());
+            Next("disconnect");
+            Sync();
         }
 
-        public void Send(string line) { writer.WriteLine(line); }
-
-        public void Command(string command) { Send("cmd\t" + command); }
+        public void Command(string command) { master.SendCommand(link, command); }
 
         /// <summary>Next line from the link that starts with prefix; others are skipped.</summary>
         public string Next(string prefix)
         {
-            string line;
-            while (!(line = reader.ReadLine()).StartsWith(prefix)) { }
-            return line;
+            DateTime end = DateTime.Now.AddSeconds(10);
+            while (true)
+            {
+                string[] lines = master.Lines;
+                for (; read < lines.Length; read++)
+                    if (lines[read].StartsWith(link + ": " + prefix))
+                        return lines[read++].Substring(link.Length + 2);
+                Assert.True(DateTime.Now < end, "no line " + prefix + " from " + link);
+                Thread.Sleep(20);
+            }
         }
 
         /// <summary>Waits until all commands sent before have run (a failing command answers with Nack).</summary>
@@ -66,13 +60,12 @@ namespace quaneRix.Tests
             return (T)Form.Controls.Find(name, true).Single();
         }
 
-        public void Ui(Action action) { Form.Invoke(action); }
+        public void Ui(Action action) { global::Tests.UiThread.Invoke(action); }
 
         public void Dispose()
         {
             Ui(Form.Close);
-            link.Close();
-            listener.Stop();
+            master.Dispose();
         }
     }
 
@@ -225,8 +218,7 @@ namespace quaneRix.Tests
         public void NameChangeGoesToMaster()
         {
             f.Ui(() => f.Control<Button>("BChangeName").PerformClick());
-            // The name is saved in the settings, so each run picks a new one.
-            string name = "quaneRix_" + Environment.TickCount;
+            string name = "quaneRix_renamed";
             f.Ui(() => { f.Control<TextBox>("EMLName").Text = name; f.Control<Button>("BChangeName").PerformClick(); });
             Assert.Equal("name\t" + name, f.Next("name"));
             f.Ui(() => Assert.Equal(name, f.Control<Label>("LMLName").Text));
@@ -237,12 +229,10 @@ namespace quaneRix.Tests
         {
             f.Ui(() => f.Control<RadioButton>("rbMaster").PerformClick());
             Assert.Equal("connect", f.Next("connect"));
-            f.Send("connected\tFakeMaster");
             f.Sync();
             f.Ui(() => Assert.Equal("FakeMaster", f.Control<Label>("LMasterIP").Text));
             f.Ui(() => f.Control<RadioButton>("rbLocal").PerformClick());
             Assert.Equal("disconnect", f.Next("disconnect"));
-            f.Send("disconnected\tbye");
             f.Sync();
             f.Ui(() => Assert.True(f.Control<Button>("BChangeName").Enabled));
         }

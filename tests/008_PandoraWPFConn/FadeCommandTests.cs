@@ -73,14 +73,9 @@ namespace Tests.PandoraWPFConn
         }
 
         [Fact]
-        public void ZeroDurationIsRejected()
+        public void ZeroDurationOrEqualStartAndTargetIsRejected()
         {
             Assert.Throws<ArgumentNullException>(() => new FadeCommand(f => true, 0.0, 1.0, 0));
-        }
-
-        [Fact]
-        public void EqualStartAndTargetIsRejected()
-        {
             Assert.Throws<ArgumentException>(() => new FadeCommand(f => true, 0.5, 0.5, 1000));
         }
     }

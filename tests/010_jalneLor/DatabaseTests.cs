@@ -26,6 +26,7 @@ namespace jalneLor.Tests
         public void Dispose()
         {
             AppDomain.CurrentDomain.SetData("DataDirectory", null);
+            try { Directory.Delete(dir, true); } catch (IOException) { }
         }
 
         private static int Execute(string sql, params object[] nameValue)

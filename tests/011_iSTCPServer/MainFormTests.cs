@@ -14,7 +14,7 @@ namespace Tests.iSTCPServer
         {
             using (FakeMaster master = new FakeMaster())
             {
-                int port = FreePort();
+                int port = FakeMaster.FreePort();
                 Type settingsType = typeof(global::iSTCPServer.MainForm).Assembly.GetType("iSTCPServer.Properties.Settings");
                 object settings = settingsType.GetProperty("Default").GetValue(null);
                 settingsType.GetProperty("TCPServerPort").SetValue(settings, port);
@@ -50,15 +50,6 @@ namespace Tests.iSTCPServer
                     UiThread.Invoke(form.Close);
                 }
             }
-        }
-
-        private static int FreePort()
-        {
-            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
         }
     }
 }

@@ -1,9 +1,8 @@
 using System;
 using System.Collections.Concurrent;
-using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Text;
 using System.Threading;
 using iSws2ml;
 using Newtonsoft.Json.Linq;
@@ -14,8 +13,7 @@ using Xunit;
 namespace Tests.iSws2ml
 {
     /// <summary>
-    /// WsMlSvcHandler between a real WebSocket endpoint on 127.0.0.1 and a fake master speaking the
-    /// line protocol of the ML_Connection replacement, joined as MainWindow joins it.
+    /// WsMlSvcHandler between a real WebSocket endpoint on 127.0.0.1 and the shared fake master, joined as MainWindow joins it.
     /// </summary>
     public class WsMlSvcHandlerTests : IDisposable
     {
@@ -32,8 +30,7 @@ namespace Tests.iSws2ml
 
         public WsMlSvcHandlerTests()
         {
-            Environment.SetEnvironmentVariable("ML_MASTER", "127.0.0.1:" + master.Port);
-            int port = FreePort();
+            int port = FakeMaster.FreePort();
             server = new WebSocketServer(IPAddress.Loopback, port);
             server.AddWebSocketService<WsMlSvcHandler>("/ml", h =>
             {
@@ -58,19 +55,16 @@ namespace Tests.iSws2ml
         private void Configure()
         {
             endpoint.Send(Config);
-            master.Expect("connect");
+            master.WaitFor(l => l == "lights_1: connect");
         }
 
         [Fact]
         public void ConfigIndicationRegistersNamedLinkWithItsDefinitions()
         {
-            endpoint.Send(Config);
+            Configure();
 
-            Assert.Equal("register\tlights_1\tiSws2ml 1.0.0.0\t52", master.Next());
-            Assert.Equal("command\tb\tPlay\t[STRING]/[INTEGER]/[TIMECODE]\tplays", master.Next());
-            Assert.Equal("event\tb\tDone\t[BOOL]/[FLOAT]/[STRING]\tdone", master.Next());
-            Assert.Equal("attach", master.Next());
-            Assert.Equal("connect", master.Next());
+            Assert.Equal(new[] { "lights_1: register\tlights_1\tiSws2ml 1.0.0.0\t52", "lights_1: command\tb\tPlay\t[STRING]/[INTEGER]/[TIMECODE]\tplays",
+                "lights_1: event\tb\tDone\t[BOOL]/[FLOAT]/[STRING]\tdone", "lights_1: attach", "lights_1: connect" }, master.Lines.Take(5));
             Assert.True(connectedTo.TryTake(out string m, 5000));
             Assert.Equal("FakeMaster", m);
         }
@@ -81,7 +75,7 @@ namespace Tests.iSws2ml
             Configure();
             endpoint.Send(@"{""type"":""de.lordarix.is-master.protocol.send-event"",""event"":{""name"":""Done"",""values"":{""text"":""a/b"",""ok"":true,""level"":0.5}}}");
 
-            Assert.Equal("event\tDone/TRUE/0.5/\"a/b\"", master.Expect("event\t"));
+            master.WaitFor(l => l == "lights_1: event\tDone/TRUE/0.5/\"a/b\"");
         }
 
         [Fact]
@@ -90,14 +84,14 @@ namespace Tests.iSws2ml
             Configure();
             endpoint.Send(@"{""type"":""de.lordarix.is-master.protocol.send-event"",""event"":{""name"":""Done"",""values"":{""ok"":false,""level"":1}}}");
 
-            Assert.Equal("event\tDone/FALSE/1/\"Invalid data from endpoint\"", master.Expect("event\t"));
+            master.WaitFor(l => l == "lights_1: event\tDone/FALSE/1/\"Invalid data from endpoint\"");
         }
 
         [Fact]
         public void MLCommandReachesSocketAsReceiveCommand()
         {
             Configure();
-            master.Send("cmd\tPlay/\"intro\"/3/'00:00:02:10'");
+            master.SendCommand("lights_1", "Play/\"intro\"/3/'00:00:02:10'");
 
             Assert.True(toEndpoint.TryTake(out string json, 5000));
             JObject msg = JObject.Parse(json);
@@ -112,9 +106,9 @@ namespace Tests.iSws2ml
         public void MLCommandWithWrongArgumentCountIsNacked()
         {
             Configure();
-            master.Send("cmd\tPlay/\"intro\"");
+            master.SendCommand("lights_1", "Play/\"intro\"");
 
-            Assert.Equal("event\tNack/\"Invalid number of arguments\"", master.Expect("event\t"));
+            master.WaitFor(l => l == "lights_1: event\tNack/\"Invalid number of arguments\"");
             Assert.False(toEndpoint.TryTake(out _, 300));
         }
 
@@ -125,77 +119,7 @@ namespace Tests.iSws2ml
             endpoint.Close();
 
             Assert.True(closed.Wait(5000));
-            Assert.Equal("bye", master.Expect("bye"));
-        }
-
-        private static int FreePort()
-        {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
-        }
-
-        /// <summary>Fake master: one link; confirms registration and connect, records every line.</summary>
-        private sealed class FakeMaster : IDisposable
-        {
-            private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            private readonly BlockingCollection<string> lines = new BlockingCollection<string>();
-            private StreamWriter writer;
-
-            public FakeMaster()
-            {
-                listener.Start();
-                new Thread(Serve) { IsBackground = true }.Start();
-            }
-
-            public int Port => ((IPEndPoint)listener.LocalEndpoint).Port;
-
-            private void Serve()
-            {
-                try
-                {
-                    TcpClient c = listener.AcceptTcpClient();
-                    var reader = new StreamReader(c.GetStream(), Encoding.UTF8);
-                    writer = new StreamWriter(c.GetStream(), new UTF8Encoding(false)) { AutoFlush = true, NewLine = "\n" };
-                    string line;
-                    while ((line = reader.ReadLine()) != null)
-                    {
-                        lines.Add(line);
-                        if (line == "attach")
-                            Send("registered");
-                        else if (line == "connect")
-                            Send("connected\tFakeMaster");
-                    }
-                }
-                catch (Exception) { }
-            }
-
-            public void Send(string line)
-            {
-                lock (this)
-                    writer.WriteLine(line);
-            }
-
-            public string Next()
-            {
-                Assert.True(lines.TryTake(out string line, 5000), "master received nothing");
-                return line;
-            }
-
-            /// <summary>Skips lines up to the first one starting with prefix.</summary>
-            public string Expect(string prefix)
-            {
-                string line;
-                while (!(line = Next()).StartsWith(prefix, StringComparison.Ordinal)) { }
-                return line;
-            }
-
-            public void Dispose()
-            {
-                listener.Stop();
-            }
+            master.WaitFor(l => l == "lights_1: bye");
         }
     }
 }

@@ -22,15 +22,6 @@ namespace Tests.SLPlayer
 			Assert.True(cond());
 		}
 
-		private static int FreePort()
-		{
-			var l = new TcpListener(IPAddress.Loopback, 0);
-			l.Start();
-			int port = ((IPEndPoint)l.LocalEndpoint).Port;
-			l.Stop();
-			return port;
-		}
-
 		/// <summary>Service end at /control: keeps what is posted, answers polls with nothing.</summary>
 		private static HttpListener Service(int port, ConcurrentQueue<string> posted)
 		{
@@ -62,7 +53,7 @@ namespace Tests.SLPlayer
 		[Fact]
 		public void PlayPauseStopReachTheServiceAtControl()
 		{
-			int port = FreePort();
+			int port = FakeMaster.FreePort();
 			var posted = new ConcurrentQueue<string>();
 			var listener = Service(port, posted);
 			try

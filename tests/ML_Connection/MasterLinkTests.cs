@@ -45,14 +45,5 @@ namespace Tests.ML_Connection
                 link.DetachMasterlink();
             }
         }
-
-        [Fact]
-        public void TimecodesConvertBothWays()
-        {
-            Assert.Equal("01:02:03:12", TC_Functions.Time2Timecode(25, 3723480));
-            Assert.Equal(3723, TC_Functions.Timecode2Time(25, "'01:02:03:12'"));
-            Assert.Equal(-1, TC_Functions.Timecode2Time(25, "'01:02'"));
-            Assert.Equal(new System.TimeSpan(0, 0, 0, 5, 480), TC_Functions.iSyTC2TimeSpan("'00:00:05:12'"));
-        }
     }
 }

@@ -95,8 +95,7 @@ namespace dorvoVel.Core
 
 			#region Commands
 			Commands.Add(new ASCommand(null, "Destroy", "", "Zerstört den Filter", false, this.BandPassFilter_Destroy));
-            // Takes three values, center, gain and bandwidth, as param[2..4], although the syntax
-            // string lists only two.
+            // Takes three values, center, gain and bandwidth, as param[2..4].
             Commands.Add(new ASCommand(null, "SetBandpass", "/[FLOAT]/[FLOAT]/[FLOAT]", "Setzt einen Bandpass /Center/Gain/Quality", true, SetFilter));
 			Commands.Add(new ASCommand(null, "SetCenter", "/[FLOAT]", "Setzt Bandpass Center, Frequenz-Wert von 1Hz bis 20000Hz", true, this.SetCutOff));
             Commands.Add(new ASCommand(null, "SetBandwith", "/[FLOAT]", "Setzt Bandpass Güte, Güte von 0.1 bis n", true, this.SetBandwith));

@@ -62,7 +62,6 @@ namespace dorvoVel.Core
             Commands.Add(new ASCommand(null, "Destroy", "", "Zerstört die Frequenzweiche", false, Crossover_Destroy));
             Commands.Add(new ASCommand(null, "SetFrequency", "/[FLOAT]", "Setzt die Trennfrequenz, 1Hz bis 20000Hz", true, SetFrequency));
             Commands.Add(new ASCommand(null, "GetFrequency", "", "Abfrage der Trennfrequenz", true, GetFrequency));
-            Commands.Add(new ASCommand(null, "GetConfig", "", "Kommando für die Gui", false, GetConfig));
 
             Events.Add(new ASEvent(null, "GetFrequency", "/[FLOAT]", "/Frequency"));
             Events.Add(new ASEvent(null, "Nack", "/[STRING]", "/Error"));
@@ -148,12 +147,6 @@ namespace dorvoVel.Core
         bool GetFrequency(List<String> param, bool bFromMaster)
         {
             OnEvent("GetFrequency/" + _frequency.ToString("0.0000", CultureInfo.InvariantCulture));
-            return true;
-        }
-
-        bool GetConfig(List<String> param, bool bFromMaster)
-        {
-            OnGUIEvent(new List<string>() { Name, "RespSetFrequency", XmlConvert.ToString(_frequency) });
             return true;
         }
     }

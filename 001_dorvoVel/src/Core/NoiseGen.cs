@@ -39,7 +39,6 @@ namespace dorvoVel.Core
             Commands.Add(new ASCommand(null, "Destroy", "", "Zerstört den Rauschgenerator", false, NoiseGen_Destroy));
             Commands.Add(new ASCommand(null, "SetLevel", "/[FLOAT]", "Setzt den Pegel, 0.0 bis 1.0", true, SetLevel));
             Commands.Add(new ASCommand(null, "GetLevel", "", "Abfrage des Pegels", true, GetLevel));
-            Commands.Add(new ASCommand(null, "GetConfig", "", "Kommando für die Gui", false, GetConfig));
 
             Events.Add(new ASEvent(null, "GetLevel", "/[FLOAT]", "/Level"));
             Events.Add(new ASEvent(null, "Nack", "/[STRING]", "/Error"));
@@ -129,12 +128,6 @@ namespace dorvoVel.Core
         bool GetLevel(List<String> param, bool bFromMaster)
         {
             OnEvent("GetLevel/" + _level.ToString("0.0000", CultureInfo.InvariantCulture));
-            return true;
-        }
-
-        bool GetConfig(List<String> param, bool bFromMaster)
-        {
-            OnGUIEvent(new List<string>() { Name, "RespSetLevel", XmlConvert.ToString(_level) });
             return true;
         }
     }

@@ -91,7 +91,7 @@ namespace iSContentControl.UserControls
 			if (newIndex < 0)
 				newIndex = oldIndex > -1 ? itemsSource.Count - 1 : itemsSource.Count;
 
-			var args = new ProcessDropEventArgs<T>(itemsSource, items, oldIndex, newIndex, e.AllowedEffects);
+			var args = new ProcessDropEventArgs<T>(itemsSource, items, oldIndex, newIndex);
 			var handler = this.ProcessDrop;
 			if (handler != null)
 				handler(this, args);

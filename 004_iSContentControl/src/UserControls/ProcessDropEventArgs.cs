@@ -10,13 +10,12 @@ namespace iSContentControl.UserControls
 	/// </summary>
 	public class ProcessDropEventArgs<T> : EventArgs where T : class
 	{
-		public ProcessDropEventArgs(ObservableCollection<T> itemsSource, List<T> dataItems, int oldIndex, int newIndex, DragDropEffects allowedEffects)
+		public ProcessDropEventArgs(ObservableCollection<T> itemsSource, List<T> dataItems, int oldIndex, int newIndex)
 		{
 			this.ItemsSource = itemsSource;
 			this.DataItems = dataItems;
 			this.OldIndex = oldIndex;
 			this.NewIndex = newIndex;
-			this.AllowedEffects = allowedEffects;
 			this.Effects = DragDropEffects.None;
 		}
 
@@ -28,7 +27,6 @@ namespace iSContentControl.UserControls
 		public int OldIndex { get; private set; }
 		/// <summary>Index the items are dropped at.</summary>
 		public int NewIndex { get; private set; }
-		public DragDropEffects AllowedEffects { get; private set; }
 		/// <summary>Set by the handler to tell the drag source what was done.</summary>
 		public DragDropEffects Effects { get; set; }
 	}

@@ -10,14 +10,7 @@ namespace obtaTra.Dialogs.DynamicPanningUI
     /// </summary>
     public class MaskedTextBox : TextBox
     {
-        public static readonly DependencyProperty MaskProperty =
-            DependencyProperty.Register("Mask", typeof(string), typeof(MaskedTextBox), new PropertyMetadata("00:00:00:00"));
-
-        public string Mask
-        {
-            get { return (string)GetValue(MaskProperty); }
-            set { SetValue(MaskProperty, value); }
-        }
+        const string Mask = "00:00:00:00";
 
         public MaskedTextBox()
         {

@@ -70,7 +70,7 @@ namespace obtaTra.Dialogs.MixerUI
         {
             bool b = false;
             // Commands[1] selects the handler, and unknown commands return false.
-            // "ResSetOutputVolume" is handled by ResSetOutputVolumedB.
+            // "ResSetOutputVolume" and "ResSetVolumeOutputMixer" are handled by ResSetOutputVolumedB.
             switch ( Commands[ 1 ] )
             {
                 case "ResSetMuteAllCrosspoint":
