@@ -99,7 +99,7 @@ namespace iSChromiumBrowser
 		private void iSBrowserMain_Load(object sender, EventArgs e)
 		{
 			string sIP = MasterLink.LocalIP;
-
+			LoadSettings();
 
 			if (string.IsNullOrEmpty(Settings.Default.MLName))
 				NameChanged("iSBrowser" + sIP.Substring(sIP.LastIndexOf('.') + 1));
@@ -118,10 +118,6 @@ namespace iSChromiumBrowser
 			// Commands and events are registered before attaching, so the syntax is complete when
 			// the link goes live.
 			masterLink.AttachMasterlink();
-
-		
-
-			LoadSettings();
 		}
 
 

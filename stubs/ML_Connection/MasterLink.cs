@@ -154,7 +154,7 @@ namespace ML_Connection.Net
 
         public void SendEvent(string eventLine)
         {
-            Send("event\t" + eventLine);
+            Send("event\t" + Flat(eventLine));
         }
 
         /// <summary>Runs a command line locally; errors go to onError instead of the master.</summary>

@@ -32,7 +32,7 @@ namespace Tests.iSChromiumBrowser
 		{
 			using (var master = new FakeMaster())
 			{
-				global::iSChromiumBrowser.Properties.Settings.Default.HomeURL = "127.0.0.1/home";
+				global::iSChromiumBrowser.Properties.Settings.Default["HomeURL"] = "127.0.0.1/home";
 				var main = UiThread.Invoke(() => { var m = new iSBrowserMain(); m.Show(); return m; });
 				try
 				{

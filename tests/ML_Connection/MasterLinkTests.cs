@@ -21,7 +21,7 @@ namespace Tests.ML_Connection
         }
 
         [Fact]
-        public void CommandsGoToTheHandlerOfTheirNameAndCountAndErrorsBecomeNack()
+        public void CommandsGoToTheHandlerOfTheirNameAndCountAndErrorsBecomeOneNackLine()
         {
             using (FakeMaster master = new FakeMaster())
             {
@@ -29,7 +29,7 @@ namespace Tests.ML_Connection
                 MasterLink link = new MasterLink("dev", "Test v1.0", 1, false);
                 link.AddCommand(new MLCommand(null, "Add", "/[STRING]", "", (s, a) => { calls.Add("one " + a[1]); return 0; }));
                 link.AddCommand(new MLCommand(null, "Add", "[STRING]/[INTEGER]", "", (s, a) => { calls.Add("two " + a[2]); return 0; }));
-                link.AddCommand(new MLCommand(null, "Fail", null, "", (s, a) => { a.Error = "no/way"; return -1; }));
+                link.AddCommand(new MLCommand(null, "Fail", null, "", (s, a) => { a.Error = "no/way\nat x"; return -1; }));
                 link.Registered += (s, e) => link.Connect();
                 link.AttachMasterlink();
 
@@ -38,7 +38,7 @@ namespace Tests.ML_Connection
                 master.SendCommand("dev", "Fail");
                 master.SendCommand("dev", "Nope/1");
                 master.WaitFor(l => l == "dev: event\tNack/\"Unknown command Nope\"");
-                master.WaitFor(l => l == "dev: event\tNack/\"no/way\"");
+                master.WaitFor(l => l == "dev: event\tNack/\"no/way at x\"");
                 Assert.Equal(new[] { "two 5", "one \"y\"" }, calls);
                 Assert.True(link.IsConnected);
                 Assert.Equal("FakeMaster", link.Master);

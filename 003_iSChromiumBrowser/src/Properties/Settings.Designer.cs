@@ -20,31 +20,28 @@ namespace iSChromiumBrowser.Properties
 			set { this["MLName"] = value; }
 		}
 
-		[global::System.Configuration.UserScopedSettingAttribute()]
+		[global::System.Configuration.ApplicationScopedSettingAttribute()]
 		[global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
 		[global::System.Configuration.DefaultSettingValueAttribute("http://localhost/")]
 		public string HomeURL
 		{
 			get { return ((string)(this["HomeURL"])); }
-			set { this["HomeURL"] = value; }
 		}
 
-		[global::System.Configuration.UserScopedSettingAttribute()]
+		[global::System.Configuration.ApplicationScopedSettingAttribute()]
 		[global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
 		[global::System.Configuration.DefaultSettingValueAttribute("True")]
 		public bool Blacklist_Activ
 		{
 			get { return ((bool)(this["Blacklist_Activ"])); }
-			set { this["Blacklist_Activ"] = value; }
 		}
 
-		[global::System.Configuration.UserScopedSettingAttribute()]
+		[global::System.Configuration.ApplicationScopedSettingAttribute()]
 		[global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
 		[global::System.Configuration.DefaultSettingValueAttribute("True")]
 		public bool Whitelist_Activ
 		{
 			get { return ((bool)(this["Whitelist_Activ"])); }
-			set { this["Whitelist_Activ"] = value; }
 		}
 	}
 }
