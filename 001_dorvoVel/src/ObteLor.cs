@@ -38,7 +38,7 @@ namespace dorvoVel
 
             host.GUILinkServer = new GUILinkServer(Controller.Instance, Controller.Instance, Controller.Instance);
             host.GUILinkServer.Start();
-            host.FileService = FileService.StartFromSettings();
+            host.FileService = FileService.StartFromSettings(Controller.Instance.ProjectFilesPath);
 
             host.ISConnect = new iSConnectTCPServer(IPAddress.Any, ISConnectPort, iSConnectProtocolDelim.ETX);
             host.ISConnect.Start();

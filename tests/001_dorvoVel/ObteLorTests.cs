@@ -147,5 +147,28 @@ namespace dorvoVel.Tests
                 Assert.Equal("IC_LP=GetCutOff/777.0000\u0003Nack/\"Unknown unit\"\u0003", got.ToString());
             }
         }
+
+        [Fact]
+        public void FileService_ProjectsAreTheServersProjects_AndAnUploadedOneLoads()
+        {
+            Assert.True(Run("Controller", "ProjectNew", "FS_Saved"));
+            Create("LowPassFilter", "FS_LP", "", 1, 1);
+            Assert.True(Run("Controller", "ProjectSave", "FS_Saved"));
+            string local = Path.Combine(fx.Profile, "FS_Uploaded.asz");
+            File.Copy(Path.Combine(fx.Profile, "obraFen", "obteLor", "FS_Saved.asz"), local);
+            Environment.SetEnvironmentVariable("GUILINK_FILESERVICE_PORT", fx.Host.FileService.Port.ToString());
+            var uploaded = new BlockingCollection<string>();
+            // As 004's "Project Files" filter sets it.
+            using (var fm = new iSContentControl.FileManager("127.0.0.1") { SupportedFiles = "*.asz", DirectoryID = FileServiceDirectoryID.Projects })
+            {
+                Assert.Contains("FS_Saved.asz", fm.GetRemoteData("*").Select(f => f.Name));
+                fm.ContentManagementClient.UploadCompleted += (s, e) => uploaded.Add(e.FileNames[0]);
+                fm.ContentManagementClient.Upload(local, null);
+                Assert.True(uploaded.TryTake(out _, 10000), "no upload");
+            }
+            Assert.True(Run("Controller", "ProjectNew", "FS_Empty"));
+            Assert.True(Run("Controller", "ProjectLoad", "FS_Uploaded"));
+            Assert.True(Run("FS_LP", "SetCutOff", "400"));
+        }
     }
 }

@@ -23,7 +23,7 @@ namespace iSContentControl.Tests
         public FileManagerTests()
         {
             Directory.CreateDirectory(local);
-            service = new FileService(root, 0);
+            service = new FileService(root, 0, Path.Combine(root, "Projects"));
             service.Start();
             Environment.SetEnvironmentVariable("GUILINK_FILESERVICE_PORT", service.Port.ToString());
             fm = new FileManager("127.0.0.1");

@@ -168,7 +168,7 @@ internal sealed class Controller : IDisposable, GUILink.Interfaces.ICmdEvt, GUIL
   /// <summary>
   /// Path to project files
   /// </summary>
-  string ProjectFilesPath;
+  internal string ProjectFilesPath;
   /// <summary>
   /// Current protocol
   /// </summary>

@@ -1,8 +1,9 @@
 // GUILink replacement (small working replacement of the host's file service, not in the repository):
 // serves the FileServiceDirectoryID directories to ContentManagementClient. Wire format: see the header
 // of ../Client/ContentManagementClient.cs. Each directory is the folder <root>\<ID> (Content, Fonts, Data,
-// User, Projects, VST); root comes from the setting GUILINK_FILESERVICE_ROOT (environment, default
-// obteLor\FileService in the user's profile), the port from GUILINK_FILESERVICE_PORT (default 4713).
+// User, VST), Projects the folder the host hands over (the server's project folder); root comes from the
+// setting GUILINK_FILESERVICE_ROOT (environment, default obteLor\FileService in the user's profile), the
+// port from GUILINK_FILESERVICE_PORT (default 4713).
 using System;
 using System.IO;
 using System.Linq;
@@ -16,22 +17,23 @@ namespace GUILink.Server
 {
     public sealed class FileService : IDisposable
     {
-        readonly string root;
+        readonly string root, projects;
         readonly TcpListener listener;
 
-        public FileService(string root, int port)
+        public FileService(string root, int port, string projects)
         {
             this.root = root;
+            this.projects = projects;
             listener = new TcpListener(IPAddress.Any, port);
         }
 
-        /// <summary>Starts the file service with root and port from the settings.</summary>
-        public static FileService StartFromSettings()
+        /// <summary>Starts the file service with root and port from the settings and projects as Projects.</summary>
+        public static FileService StartFromSettings(string projects)
         {
             string root = Environment.GetEnvironmentVariable("GUILINK_FILESERVICE_ROOT");
             if (string.IsNullOrEmpty(root))
                 root = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "obteLor", "FileService");
-            var fs = new FileService(root, CoreScanPDUFactory.Port);
+            var fs = new FileService(root, CoreScanPDUFactory.Port, projects);
             fs.Start();
             return fs;
         }
@@ -42,7 +44,7 @@ namespace GUILink.Server
         public void Start()
         {
             foreach (FileServiceDirectoryID id in Enum.GetValues(typeof(FileServiceDirectoryID)))
-                Directory.CreateDirectory(Path.Combine(root, id.ToString()));
+                Directory.CreateDirectory(Folder(id));
             listener.Start();
             listener.BeginAcceptTcpClient(OnAccept, null);
         }
@@ -72,7 +74,7 @@ namespace GUILink.Server
                     string module = r.ReadString();
                     string op = r.ReadString();
                     var dirID = (FileServiceDirectoryID)r.ReadInt32();
-                    string folder = Path.Combine(root, dirID.ToString(), Local(r.ReadString()));
+                    string folder = Path.Combine(Folder(dirID), Local(r.ReadString()));
                     if (module != CoreScanPDUFactory.CoreModuleType.FileServiceModule.ToString())
                         throw new NotSupportedException("Unknown module " + module);
                     switch (op)
@@ -161,6 +163,11 @@ namespace GUILink.Server
             {
                 w.Write(f.Name); w.Write(f.FullName); w.Write(false); w.Write(f.Length); w.Write(f.LastWriteTime.Ticks);
             }
+        }
+
+        string Folder(FileServiceDirectoryID id)
+        {
+            return id == FileServiceDirectoryID.Projects ? projects : Path.Combine(root, id.ToString());
         }
 
         /// <summary>Client paths use either separator; they are taken in this machine's form.</summary>

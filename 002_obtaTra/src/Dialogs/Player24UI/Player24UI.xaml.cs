@@ -109,6 +109,7 @@ namespace obtaTra.Dialogs.Player24UI
 			UnitName = Name;
 			FM = new FileManager(HostInfo.Instance.Name);
 			FM.SupportedFiles = allowedExtension;
+			FM.DirectoryID = FileServiceDirectoryID.User;
 			RemoteData.DataContext = FM.GetRemoteData(SelectedRemotePath);
 
 			// Registered with handledEventsToo, because the slider's thumb marks mouse button

@@ -33,9 +33,9 @@ namespace obtaTra.Dialogs.PlayerUI
                     LstAudioFiles.Clear();
                     break;
                 case "ResAddToPlaylist":
-                    // [3] path, [4] file name, [5] length in seconds, [6..11] tags, [12] exists.
+                    // [3] path, [4] file name, [5] length in ms, [6..11] tags, [12] exists.
                     LstAudioFiles.AddFile(new AudioFile(Commands[4], Commands[6] != "" ? Commands[6] : Commands[4], Commands[7],
-                        TC_Functions.Time2Timecode(25, XmlConvert.ToDouble(Commands[5]) * 1000), Commands[8], Commands[3],
+                        TC_Functions.Time2Timecode(25, XmlConvert.ToDouble(Commands[5])), Commands[8], Commands[3],
                         Commands[10], Commands[11], Commands.Count < 13 || XmlConvert.ToBoolean(Commands[12])));
                     break;
                 case "ResTrack":

@@ -165,7 +165,7 @@ namespace obtaTra.Dialogs.Settings
         private void Btn_OK_Click(object sender, RoutedEventArgs e)
         {
             // Field order has to match what SetAudioProperties reads and the server takes: sample
-            // rate, buffer size, fps, connection design, bitrate.
+            // rate, bitrate, fps, connection design, buffer size.
             List<string> Core = new List<string>() { "Controller", "SetAudioProperty" };
 
             // The value is the suffix of the button name, so "RBtn_Sampler_48000" sends "48000".
@@ -180,7 +180,14 @@ namespace obtaTra.Dialogs.Settings
                     break;
                 }
 
-            Core.Add(Buffersize.ToString());
+            foreach (RadioButton item in StP_Bitrate.Children)
+                if (item.IsChecked == true)
+                {
+                    string Text = item.Name.ToString();
+                    Text = Text.Replace("RBtn_Bitr_", "");
+                    Core.Add(Text);
+                    break;
+                }
 
             if (RBtn_fps_pal.IsChecked == true)
                 Core.Add("25");
@@ -200,14 +207,7 @@ namespace obtaTra.Dialogs.Settings
                 Core.Add("false");
             }
 
-            foreach (RadioButton item in StP_Bitrate.Children)
-                if (item.IsChecked == true)
-                {
-                    string Text = item.Name.ToString();
-                    Text = Text.Replace("RBtn_Bitr_", "");
-                    Core.Add(Text);
-                    break;
-                }
+            Core.Add(Buffersize.ToString());
             OnCoreEvent(Core);
 
             List<string> MidiConnect = new List<string>();
@@ -302,10 +302,10 @@ namespace obtaTra.Dialogs.Settings
             // Fixed positions 2 to 6. XmlConvert parses in invariant form and throws on text that
             // is not a number or boolean.
             int samplerate = XmlConvert.ToInt32(commands[2]);
-            Buffersize = XmlConvert.ToInt32(commands[3]);
+            int bitrate = XmlConvert.ToInt32(commands[3]);
             int fps = XmlConvert.ToInt32(commands[4]);
             bool connectionDesign = XmlConvert.ToBoolean(commands[5]);
-            int bitrate = XmlConvert.ToInt32(commands[6]);
+            Buffersize = XmlConvert.ToInt32(commands[6]);
 
             // A value not listed here leaves the buttons as they are.
             switch (samplerate)
