@@ -66,6 +66,8 @@ namespace Un4seen.Bass
         internal STREAMPROC Proc;       // user stream: the callback writes the data
         internal IntPtr User;
         internal readonly List<int> Sources = new List<int>();
+        internal double Read;           // seconds read so far, shared by all consumers
+        internal readonly Dictionary<int, double> Served = new Dictionary<int, double>();   // seconds each consumer took
         internal readonly Dictionary<BASSAttribute, float> Attributes = new Dictionary<BASSAttribute, float>();
         internal readonly Dictionary<BASSAttribute, DateTime> SlideEnd = new Dictionary<BASSAttribute, DateTime>();
         internal readonly Dictionary<int, object> FX = new Dictionary<int, object>();
@@ -420,8 +422,9 @@ namespace Un4seen.Bass
         }
 
         /// <summary>Pulls decoded data (silence) from a stream. Mixers pull the same time span from
-        /// their sources, split streams from their source; the position moves on and END syncs fire
-        /// at the end.</summary>
+        /// their sources, split streams from their source; a source is read once for a span of
+        /// time and shared by all its consumers. The position moves on and END syncs fire at the
+        /// end.</summary>
         public static int BASS_ChannelGetData(int handle, IntPtr buffer, int length)
         {
             var c = Get(handle);
@@ -458,7 +461,22 @@ namespace Un4seen.Bass
                 finally { System.Runtime.InteropServices.Marshal.FreeHGlobal(buffer); }
             }
             double seconds = (double)length / c.BytesPerSecond;
-            foreach (var s in sources) Pull(s, (int)(seconds * s.BytesPerSecond), depth + 1);
+            foreach (var s in sources)
+            {
+                // The consumer takes its span; the source reads on only as far as the consumer
+                // furthest ahead. A consumer lags at most one span, so a new one starts where the source is.
+                long bytes;
+                lock (Lock)
+                {
+                    double served;
+                    s.Served.TryGetValue(c.Handle, out served);
+                    served = Math.Max(served, s.Read - seconds) + seconds;
+                    s.Served[c.Handle] = served;
+                    bytes = (long)(served * s.BytesPerSecond) - (long)(s.Read * s.BytesPerSecond);
+                    s.Read = Math.Max(s.Read, served);
+                }
+                if (bytes > 0) Pull(s, (int)bytes, depth + 1);
+            }
             foreach (var s in fire) s.Proc?.Invoke(0, c.Handle, 0, s.User);
             return got;
         }

@@ -258,5 +258,20 @@ namespace dorvoVel.Tests
             Ml("IN", "GetMute/1");
             Expect("IN", "Mute/1/TRUE");
         }
+
+        [Fact]
+        public void Player_ThroughARecorder_EndsItsTrackAfterItsLengthOnTheWallClock()
+        {
+            // The stereo player's two split outputs feed the recorder, whose two split outputs are
+            // pulled by the server's clock: the file is still read once per span of time.
+            Create("Player", "CLK", "", 0, 2);
+            Create("MultiChRecorder", "CLKREC", "", 2, 0);
+            Assert.True(Run("Controller", "ConnectPins", "CLK.Out1", "CLKREC.In1"));
+            Assert.True(Run("Controller", "ConnectPins", "CLK.Out2", "CLKREC.In2"));
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            Ml("CLK", "PlayFile/" + Wav("clock.wav", 1.5).QSlash());
+            Expect("CLK", "TrackEnd");
+            Assert.InRange(clock.Elapsed.TotalSeconds, 1.4, 4);
+        }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Diagnostics;
+using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Threading;
 
@@ -30,7 +31,7 @@ namespace dorvoVel.MMTimer
         private TimerMode mode;
         private int timerID;
         private TimeProc timeProc;
-        private Thread thread;
+        private volatile Thread thread;
         private volatile bool running;
         private bool disposed;
 
@@ -94,6 +95,7 @@ namespace dorvoVel.MMTimer
 
         internal bool IsRunning { get { return running; } }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         internal void Start()
         {
             if (disposed) throw new ObjectDisposedException("Timer");
@@ -113,6 +115,11 @@ namespace dorvoVel.MMTimer
             thread.Start();
         }
 
+        /// <summary>
+        /// Returns at once, as the multimedia timer does: a tick in progress is not waited for,
+        /// its thread ends after it as it is no longer the timer's thread.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         internal void Stop()
         {
             if (!running) return;
@@ -121,10 +128,6 @@ namespace dorvoVel.MMTimer
             {
                 timeKillEvent(timerID);
                 timerID = 0;
-            }
-            else if (thread != null && thread != Thread.CurrentThread)
-            {
-                thread.Join();
             }
             thread = null;
         }
@@ -143,7 +146,7 @@ namespace dorvoVel.MMTimer
         {
             var clock = Stopwatch.StartNew();
             long next = period;
-            while (running)
+            while (running && thread == Thread.CurrentThread)
             {
                 long wait = next - clock.ElapsedMilliseconds;
                 if (wait > 1) Thread.Sleep((int)wait - 1);
