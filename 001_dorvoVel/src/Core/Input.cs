@@ -211,26 +211,15 @@ namespace dorvoVel.Core
             if (chan < 0 || chan >= CountOfOutputs)
                 return false;
 
-            float volume = 1;
             double dVolume = XmlConvert.ToDouble(param[3]);
-            // The dB value is turned into a linear level here: below -60 dB gives 0 (silence), and
-            // above 4 the level is pinned to 4 without conversion. Between those it converts
-            // relative to 1.0, e.g. 0 dB gives 1.0 and about +6 dB gives roughly 2.0.
-            if (dVolume < -60)
-                volume = 0;
-            else if (dVolume > 4)
-                volume = 4;
-            else
-                volume = (float)Utils.DBToLevel(dVolume, 1.0);
 
             ResVolumedB = new List<string>();
             ResVolumedB.Add(Name);
             ResVolumedB.Add("ResVolumedB");
             ResVolumedB.Add(param[2]);
 
-            // The linear level computed above, not the dB number, is what the device call
-            // receives.
-            if (Controller.Instance.AllSounddevices[_soundcard].SetInputVolumedB(chan, volume) == false)
+            // The dB number goes to the device, which turns it into a linear level.
+            if (Controller.Instance.AllSounddevices[_soundcard].SetInputVolumedB(chan, (float)dVolume) == false)
             {
                 string str = "ungültiger Lautstärkewert, Wertebereich 0.0 - 4.0";
                 str = iSObjects.Net.Slash.QSlash(str);

@@ -210,7 +210,7 @@ namespace dorvoVel.Core
     private bool GetLength(List<string> param, bool bFromMaster)
     {
       int stream = Bass.BASS_StreamCreateFile(this.Track, 0L, 0L, BASSFlag.BASS_SAMPLE_FLOAT | BASSFlag.BASS_STREAM_DECODE | BASSFlag.BASS_STREAM_PRESCAN);
-      this.prefilel = Bass.BASS_ChannelBytes2Seconds(stream, Bass.BASS_ChannelGetLength(stream));
+      this.prefilel = Bass.BASS_ChannelBytes2Seconds(stream, Bass.BASS_ChannelGetLength(stream) * 1000L);
       Bass.BASS_StreamFree(stream);
       // An invalid or unreadable file makes BASS return -1 seconds, which is reported as a zero
       // timecode.
@@ -220,7 +220,7 @@ namespace dorvoVel.Core
         return true;
       }
       char[] chArray = new char[1]{ '.' };
-      string[] strArray = Utils.FixTimespan(this.prefilel, "HHMMSSFFF").Split(chArray);
+      string[] strArray = Utils.FixTimespan(this.prefilel / 1000.0, "HHMMSSFFF").Split(chArray);
       string str = strArray[0];
       int num1 = XmlConvert.ToInt32(strArray[1]);
       int num2 = num1 / (1000 / (int) this.fps);
@@ -587,8 +587,7 @@ namespace dorvoVel.Core
             this.Stop();
           int stream = Bass.BASS_StreamCreateFile(info, 0L, 0L, BASSFlag.BASS_SAMPLE_FLOAT | BASSFlag.BASS_STREAM_DECODE | BASSFlag.BASS_STREAM_PRESCAN);
           // This multiplies the byte length by 1000 before converting, so the duration is stored
-          // in milliseconds. GetLength stores prefilel in seconds instead, so the unit of prefilel
-          // depends on which method wrote it last.
+          // in milliseconds, as GetLength stores it too.
           this.prefilel = Bass.BASS_ChannelBytes2Seconds(stream, Bass.BASS_ChannelGetLength(stream) * 1000L);
           this.GDUTrack = new List<string>() { this.Name, "ResAddToPlaylist" };
           this.GDUTrack.Add(fileInfo.FullName);

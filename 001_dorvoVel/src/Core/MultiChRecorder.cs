@@ -288,11 +288,7 @@ namespace dorvoVel.Core
             if (param.Count <= 1) return false;
             try
             {
-                string[] tmpTime = param[2].Split(':');
-                float frame = XmlConvert.ToInt32(tmpTime[3]);
-                frame = (frame * 1000) / _fps;
-                time = new TimeSpan(0, XmlConvert.ToInt32(tmpTime[0]), XmlConvert.ToInt32(tmpTime[1]),
-                    XmlConvert.ToInt32(tmpTime[2]), (int)frame);
+                time = TC_Functions.iSyTC2TimeSpan(param[2]);
                 BeginTime = time;
                 return true;
             }
@@ -317,9 +313,7 @@ namespace dorvoVel.Core
             if (param.Count <= 1) return false;
             try
             {
-                string[] tmpTime = param[2].Split(':');
-                time = new TimeSpan(0, XmlConvert.ToInt32(tmpTime[0]), XmlConvert.ToInt32(tmpTime[1]),
-                    XmlConvert.ToInt32(tmpTime[2]), XmlConvert.ToInt32(tmpTime[3]));
+                time = TC_Functions.iSyTC2TimeSpan(param[2]);
                 EndTime = time;
                 return true;
             }

@@ -1749,8 +1749,6 @@ namespace dorvoVel.Core
 					newPos = newPos - (totallength * (int)(newPos / totallength));
 				}
 
-				long len;
-				len = Bass.BASS_ChannelGetLength(_sourceStream);
 				if (bFromMaster)
 				{
 					double templength = 0;
@@ -1766,6 +1764,8 @@ namespace dorvoVel.Core
 						}
 					}
 				}
+				long len;
+				len = Bass.BASS_ChannelGetLength(_sourceStream);
 				long newBytePos = Bass.BASS_ChannelSeconds2Bytes(_sourceStream, newPos);
 				if (newBytePos < 0 || newBytePos >= len)
 				{
@@ -2160,15 +2160,15 @@ namespace dorvoVel.Core
 			}
 
 			string freeParam = string.Empty;
-			if (param.Count == 3)
+			if (param.Count == 4)
 			{
 				try
 				{
-					freeParam = Slash.QDeSlash(param[2]);
+					freeParam = Slash.QDeSlash(param[3]);
 				}
 				catch
 				{
-					freeParam = param[2];
+					freeParam = param[3];
 				}
 			}
 

@@ -356,7 +356,7 @@ namespace dorvoVel.Core
             }
             // Only one argument after the command word means toggle; param[3] is read only when it
             // is there.
-            if (param.Count <= 2)
+            if (param.Count <= 3)
             {
                 // Muting sets the stream volume to 0 but keeps _volumePuffer, which the unmute
                 // branch restores.
