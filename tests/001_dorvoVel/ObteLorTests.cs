@@ -147,5 +147,13 @@ namespace dorvoVel.Tests
                 Assert.Equal("IC_LP=GetCutOff/777.0000\u0003Nack/\"Unknown unit\"\u0003", got.ToString());
             }
         }
+
+        [Fact]
+        public void UnitRegistersItsCommandsAndEventsWithTheHelpTextsOfTheTables()
+        {
+            Create("Splitter", "HELP_SP", "", 1, 2);
+            fx.Master.WaitFor(l => l == "HELP_SP: command\t\tSetMute\t[INTEGER]\tmutet den Ausgang, toggelt parameterlos");
+            fx.Master.WaitFor(l => l == "HELP_SP: event\t\tNack\t[STRING]\tsignalisiert einen Fehler");
+        }
     }
 }

@@ -258,5 +258,54 @@ namespace dorvoVel.Tests
             Ml("IN", "GetMute/1");
             Expect("IN", "Mute/1/TRUE");
         }
+
+        [Fact]
+        public void Player_FastEntryKeepsItsAlias_AndPlaylistPositionLandsInsideTheNextTrack()
+        {
+            Create("Player", "PLX", "", 0, 2);
+            Ml("PLX", "AddToPlaylist/" + Wav("x1.wav", 2).QSlash());
+            Ml("PLX", "AddToPlaylist/" + Wav("x2.wav", 4).QSlash());
+            Ml("PLX", "AddToPlaylistFast/" + Wav("x3.wav", 1).QSlash() + "/\"AlphaFast\"");
+            Ml("PLX", "GetIDAllTracks");
+            Expect("PLX", "IDTrack/\"AlphaFast\"/\"x3.wav\"");
+
+            Ml("PLX", "Play/1");
+            Ml("PLX", "SetPlaylistPosition/'00:00:04:12'");
+            Ml("PLX", "GetCurrentListIndex");
+            Expect("PLX", "CurrentListIndex/2");
+            Ml("PLX", "GetCurrentTrackPosition");
+            string pos = fx.Master.WaitFor(l => l.StartsWith("PLX: event\tPos/"));
+            Assert.InRange(TimeSpan.Parse(pos.Substring(pos.IndexOf('\'') + 1, 8)).TotalSeconds, 2, 3);
+            Ml("PLX", "Stop");
+        }
+
+        [Fact]
+        public void RecorderTimesInputdBSplitterToggleAndMultiChPlayerLength_GiveTheRightValues()
+        {
+            Create("MultiChRecorder", "RECX", "", 2, 0);
+            Ml("RECX", "SetStartTime/'00:00:10:12'");
+            Ml("RECX", "SetEndTime/'00:00:20:12'");
+            Ml("RECX", "GetStartTime");
+            Expect("RECX", "StartTime/'00:00:10:480'");
+            Ml("RECX", "GetEndTime");
+            Expect("RECX", "EndTime/'00:00:20:480'");
+
+            Create("Input", "INX", "0", 0, 2);
+            Ml("INX", "SetVolumedB/2/-6");
+            Ml("INX", "GetVolume/2");
+            Expect("INX", "Volume/2/0.5012");
+
+            Create("Splitter", "SPX", "", 1, 2);
+            Ml("SPX", "SetMute/1");
+            Ml("SPX", "GetMute/1");
+            Expect("SPX", "Mute/1/TRUE");
+
+            Create("MultiChPlayer", "MCPX", "", 0, 2);
+            Ml("MCPX", "LoadFile/" + Wav("mx.wav", 4).QSlash());
+            Ml("MCPX", "GetLength");
+            Expect("MCPX", "Length/'00:00:04:00'");
+            Assert.True(Run("MCPX", "GetConfig"));
+            Assert.Equal("4000", WaitGui("MCPX", "ResAddToPlaylist", 4)[3]);
+        }
     }
 }
