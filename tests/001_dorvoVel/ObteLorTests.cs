@@ -170,5 +170,13 @@ namespace dorvoVel.Tests
             Assert.True(Run("Controller", "ProjectLoad", "FS_Uploaded"));
             Assert.True(Run("FS_LP", "SetCutOff", "400"));
         }
+
+        [Fact]
+        public void UnitRegistersItsCommandsAndEventsWithTheHelpTextsOfTheTables()
+        {
+            Create("Splitter", "HELP_SP", "", 1, 2);
+            fx.Master.WaitFor(l => l == "HELP_SP: command\t\tSetMute\t[INTEGER]\tmutet den Ausgang, toggelt parameterlos");
+            fx.Master.WaitFor(l => l == "HELP_SP: event\t\tNack\t[STRING]\tsignalisiert einen Fehler");
+        }
     }
 }
