@@ -1,5 +1,6 @@
 // Replacement of the outside connection library (not in the repository; namespace as 001 imports it): the data connection
-// contract IiSConnectData, carried here over TCP by iSConnectTCPServer. Each accepted TCP client is
+// contract IiSConnectData, carried here over TCP by iSConnectTCPServer (and over polling duplex HTTP by
+// iSConnectPollingDuplexServer, PollingDuplex.cs). Each accepted TCP client is
 // one channel; received bytes arrive as DataReceived with the client as ID. Text is UTF-8 by
 // default; with ProtocolDelim ETX the reader cuts frames at ETX (default "\u0003").
 using System;

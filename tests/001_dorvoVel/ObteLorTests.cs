@@ -20,7 +20,7 @@ namespace dorvoVel.Tests
     /// config folder in a temporary profile, ports chosen free and the master on 127.0.0.1.</summary>
     public sealed class ObteLorFixture : IDisposable
     {
-        static readonly string[] Settings = { "XDG_CONFIG_HOME", "GUILINK_PORT", "ISCONNECT_PORT", "GUILINK_FILESERVICE_PORT", "GUILINK_FILESERVICE_ROOT" };
+        static readonly string[] Settings = { "XDG_CONFIG_HOME", "GUILINK_PORT", "ISCONNECT_PORT", "ISCONNECT_HTTP_PORT", "GUILINK_FILESERVICE_PORT", "GUILINK_FILESERVICE_ROOT" };
         readonly Dictionary<string, string> saved = Settings.ToDictionary(s => s, Environment.GetEnvironmentVariable);
         public readonly string Profile = Path.Combine(Path.GetTempPath(), "obteLor-test-" + Guid.NewGuid().ToString("N"));
         public readonly FakeMaster Master;
@@ -31,6 +31,7 @@ namespace dorvoVel.Tests
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Profile);
             Environment.SetEnvironmentVariable("GUILINK_PORT", "0");
             Environment.SetEnvironmentVariable("ISCONNECT_PORT", "0");
+            Environment.SetEnvironmentVariable("ISCONNECT_HTTP_PORT", FakeMaster.FreePort().ToString());
             Environment.SetEnvironmentVariable("GUILINK_FILESERVICE_PORT", "0");
             Environment.SetEnvironmentVariable("GUILINK_FILESERVICE_ROOT", Path.Combine(Profile, "files"));
             // The recorder's folder, otherwise in the user's profile.

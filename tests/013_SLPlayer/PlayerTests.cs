@@ -1,18 +1,23 @@
 using System;
-using System.Collections.Concurrent;
+using System.Linq;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using dorvoVel.Tests;
+using iSObjects.Net;
 using SLPlayer;
 using SLPlayer.ViewModel;
 using Xunit;
 
 namespace Tests.SLPlayer
 {
-	public class PlayerTests
+	public class PlayerTests : IClassFixture<ObteLorFixture>
 	{
+		readonly ObteLorFixture fx;
+
+		public PlayerTests(ObteLorFixture fx) { this.fx = fx; }
+
 		/// <summary>Waits while the page's thread (the UI thread) runs the proxy's calls.</summary>
 		private static void WaitUntil(Func<bool> cond)
 		{
@@ -22,63 +27,47 @@ namespace Tests.SLPlayer
 			Assert.True(cond());
 		}
 
-		/// <summary>Service end at /control: keeps what is posted, answers polls with nothing.</summary>
-		private static HttpListener Service(int port, ConcurrentQueue<string> posted)
+		/// <summary>One poll of the service at /control for the session, as the player's binding polls.</summary>
+		private static string Poll(int port, string session)
 		{
-			var listener = new HttpListener();
-			listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
-			listener.Start();
-			new Thread(() =>
-			{
-				while (listener.IsListening)
-				{
-					HttpListenerContext ctx;
-					try { ctx = listener.GetContext(); } catch (Exception) { return; }
-					string body = new StreamReader(ctx.Request.InputStream).ReadToEnd();
-					byte[] answer = new byte[0];
-					if (ctx.Request.Url.AbsolutePath != "/control")
-						ctx.Response.StatusCode = 404;
-					else if (ctx.Request.Headers["X-Polling-Duplex"] == null)
-						posted.Enqueue(body);
-					else
-						Thread.Sleep(200);
-					ctx.Response.ContentLength64 = answer.Length;
-					ctx.Response.OutputStream.Write(answer, 0, answer.Length);
-					ctx.Response.Close();
-				}
-			}) { IsBackground = true }.Start();
-			return listener;
+			var request = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:" + port + "/control");
+			request.Method = "POST";
+			request.ContentLength = 0;
+			request.Headers["X-Polling-Duplex"] = "poll";
+			request.Headers["X-Polling-Duplex-Session"] = session;
+			using (var response = request.GetResponse())
+				return new StreamReader(response.GetResponseStream()).ReadToEnd();
 		}
 
 		[Fact]
-		public void PlayPauseStopReachTheServiceAtControl()
+		public void PlayPauseStopReachTheServersPlayer_AndItsRepliesComeBackOnThePoll()
 		{
-			int port = FakeMaster.FreePort();
-			var posted = new ConcurrentQueue<string>();
-			var listener = Service(port, posted);
-			try
+			string wav = Path.Combine(fx.Profile, "p.wav");
+			using (var w = new BinaryWriter(File.Create(wav)))
 			{
-				UiThread.Invoke(() => System.Windows.Application.Start(new App(), "http://127.0.0.1/SLPlayer.html?ServicePort=" + port + "&UnitName=Lobby"));
-				MainViewModel main = ViewModelLocator.MainStatic;
-				string all = "";
-				Func<string, bool> arrived = text =>
-				{
-					string b;
-					while (posted.TryDequeue(out b))
-						all += b;
-					return all.Contains(Convert.ToBase64String(Encoding.UTF8.GetBytes(text)));
-				};
-				// The proxy is built on a pool thread after Connect; a command before that fails.
-				WaitUntil(() => { try { UiThread.Invoke(() => main.PlayCommand.Execute(null)); return true; } catch (Exception) { return false; } });
-				WaitUntil(() => arrived("Lobby=Play"));
-				UiThread.Invoke(() => { main.PauseCommand.Execute(null); main.StopCommand.Execute(null); });
-				WaitUntil(() => arrived("Lobby=Pause") && arrived("Lobby=Stop"));
-				Assert.Contains("IiSConnectDataServiceContract/Send2Service", all);
+				w.Write(Encoding.ASCII.GetBytes("RIFF")); w.Write(36 + 48000); w.Write(Encoding.ASCII.GetBytes("WAVEfmt "));
+				w.Write(16); w.Write((short)1); w.Write((short)1); w.Write(24000); w.Write(48000); w.Write((short)2); w.Write((short)16);
+				w.Write(Encoding.ASCII.GetBytes("data")); w.Write(48000); w.Write(new byte[48000]);
 			}
-			finally
-			{
-				listener.Stop();
-			}
+			ObteLorFixture.Create("Player", "Player1", "", 0, 2);
+			fx.Master.SendCommand("Player1", "AddToPlaylist/" + wav.QSlash());
+			fx.Master.SendCommand("Player1", "SetTrackUpdate/TRUE");
+			int port = fx.Host.ISConnectHttp.Port;
+			// Replies go to every session of the service: a second one, known from its first poll.
+			Assert.Equal("", Poll(port, "watcher"));
+			UiThread.Invoke(() => System.Windows.Application.Start(new App(), "http://127.0.0.1/SLPlayer.html?ServicePort=" + port + "&UnitName=Player1"));
+			MainViewModel main = ViewModelLocator.MainStatic;
+			// The proxy is built on a pool thread after Connect; a command before that fails.
+			WaitUntil(() => { try { UiThread.Invoke(() => main.PlayCommand.Execute(null)); return true; } catch (Exception) { return false; } });
+			fx.Master.WaitFor(l => l == "Player1: event\tNewTrack/1/\"p.wav\"");
+			string reply = Poll(port, "watcher");
+			Assert.Contains("http://tempuri.org/IiSConnectDataServiceContract/Send2Client", reply);
+			Assert.Contains("<Data>" + Convert.ToBase64String(Encoding.UTF8.GetBytes("Player1=NewTrack/1/\"p.wav\"")) + "</Data>", reply);
+			Action<string> state = st => WaitUntil(() => { fx.Master.SendCommand("Player1", "GetState"); Thread.Sleep(100); return fx.Master.Lines.Contains("Player1: event\tState/\"" + st + "\""); });
+			UiThread.Invoke(() => main.PauseCommand.Execute(null));
+			state("Pause");
+			UiThread.Invoke(() => main.StopCommand.Execute(null));
+			state("Stop");
 		}
 
 		[Fact]
