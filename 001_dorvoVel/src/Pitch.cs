@@ -168,10 +168,9 @@ namespace dorvoVel
           OnEvent("Nack/" + Error);
           return false;
         }
-        Bass.BASS_ChannelSetAttribute(_outputFX, BASSAttribute.BASS_ATTRIB_TEMPO_PITCH, result);
-        // The pitch is applied to the stream before being stored, even while bypassed, so a
-        // SetPitch during bypass is audible immediately; SetBypass then restores _pitch when
-        // re-enabled.
+        // While bypassed the pitch is only stored; SetBypass applies _pitch when re-enabled.
+        if (_IsActive)
+          Bass.BASS_ChannelSetAttribute(_outputFX, BASSAttribute.BASS_ATTRIB_TEMPO_PITCH, result);
         _pitch = result;
         RespSetFilter = new List<string>() { Name, "RespSetPitch"};
         RespSetFilter.Add(XmlConvert.ToString(result));

@@ -355,10 +355,10 @@ namespace Un4seen.Bass.AddOn.Vst
     }
 
     /// <summary>VST host stand-in: a plug-in file that exists gets a handle, a stereo in/out
-    /// effect without editor or parameters; no plug-in code is loaded.</summary>
+    /// effect without editor, with three parameters at 0.5; no plug-in code is loaded.</summary>
     public static class BassVst
     {
-        sealed class Plugin { internal int Channel; internal string File; internal int Scope; internal readonly Dictionary<int, float> Params = new Dictionary<int, float>(); }
+        sealed class Plugin { internal int Channel; internal string File; internal int Scope; internal readonly Dictionary<int, float> Params = new Dictionary<int, float> { { 0, 0.5f }, { 1, 0.5f }, { 2, 0.5f } }; }
         static readonly Dictionary<int, Plugin> plugins = new Dictionary<int, Plugin>();
 
         static Plugin Find(int h) { Plugin p; lock (plugins) plugins.TryGetValue(h, out p); if (p == null) Bass.Fail(BASSError.BASS_ERROR_HANDLE); return p; }

@@ -169,7 +169,7 @@ namespace dorvoVel.Tests
 
             Create("BandPassFilter", "BP", "", 1, 1);
             Send("BP=SetBandpass/1000/3/0.5");
-            Assert.Equal("BP=GetBandPass/1000.0000/3.0000/1.0000", Ask("BP=GetBandPass", "BP=GetBandPass/"));
+            Assert.Equal("BP=GetBandPass/1000.0000/3.0000/0.5000", Ask("BP=GetBandPass", "BP=GetBandPass/"));
             Assert.Equal("BP=GetBandwith/0.5000", Ask("BP=GetBandwith", "BP=GetBandwith/"));
 
             Create("NotchFilter", "NF", "", 1, 1);
@@ -330,6 +330,145 @@ namespace dorvoVel.Tests
             Send("NG=SetLevel/0.5");
             Assert.Equal("NG=GetLevel/0.5000", Ask("NG=GetLevel", "NG=GetLevel/"));
             Assert.StartsWith("NG=Nack/", Ask("NG=SetLevel/2", "NG=Nack/"));
+        }
+
+        /// <summary>Saves the current project, empties the graph and loads the project back.</summary>
+        static void SaveAndReload(string project)
+        {
+            Run("Controller", "ProjectSave", project);
+            Run("Controller", "ProjectNew", "Empty");
+            // Loading drops the open timecode devices from its map without closing them; closed
+            // here, so later timecode meets no device the map has lost.
+            var isas = (UnitManager)typeof(Controller).GetProperty("isas", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Controller.Instance);
+            isas.StopAndCloseAllMidiDevices(null);
+            Run("Controller", "ProjectLoad", project);
+        }
+
+        /// <summary>Bypass on, GetConfig (which reads the removed effect), bypass off.</summary>
+        void BypassRoundTrip(string unit)
+        {
+            Send(unit + "=SetBypass/TRUE");
+            Assert.Equal(unit + "=GetBypass/TRUE", Ask(unit + "=GetBypass", unit + "=GetBypass/"));
+            ObteLorFixture.Run(unit, "GetConfig");               // answers false: only updates the GUI
+            Send(unit + "=SetBypass/FALSE");
+        }
+
+        [Fact]
+        public void Filters_KeepTheirSettingsThroughBypassAndGetConfig()
+        {
+            Create("LowPassFilter", "KL", "", 1, 1);
+            Send("KL=SetCutOff/4321");
+            BypassRoundTrip("KL");
+            Assert.Equal("KL=GetCutOff/4321.0000", Ask("KL=GetCutOff", "KL=GetCutOff/"));
+
+            Create("NotchFilter", "KN", "", 1, 1);
+            Send("KN=SetCutOff/3000");
+            Send("KN=SetQuality/0.7");
+            BypassRoundTrip("KN");
+            Assert.Equal("KN=GetCutOff/3000.0000", Ask("KN=GetCutOff", "KN=GetCutOff/"));
+            Assert.Equal("KN=GetQuality/0.7000", Ask("KN=GetQuality", "KN=GetQuality/"));
+
+            Create("BandPassFilter", "KB", "", 1, 1);
+            Send("KB=SetCenter/1500");
+            Send("KB=SetBandwith/0.7");                          // the third value is the bandwidth
+            BypassRoundTrip("KB");
+            Assert.Equal("KB=GetBandPass/1500.0000/0.0000/0.7000", Ask("KB=GetBandPass", "KB=GetBandPass/"));
+
+            Create("AllPassFilter", "KA", "", 1, 1);
+            Send("KA=SetAllpass/1200/0.4");
+            BypassRoundTrip("KA");
+            Assert.Equal("KA=GetBandPass/1200.0000/0.0000/0.4000", Ask("KA=GetBandPass", "KA=GetBandPass/"));
+
+            Create("Compressor", "KC", "", 1, 1);
+            int effect = Field<int>("KC", "_fx");
+            Send("KC=SetBypass/FALSE");                          // already active: keeps its one effect
+            Assert.Equal("KC=GetBypass/FALSE", Ask("KC=GetBypass", "KC=GetBypass/"));
+            Assert.Equal(effect, Field<int>("KC", "_fx"));
+
+            Create("Pitch", "KI", "", 1, 1);
+            Send("KI=SetBypass/TRUE");
+            Send("KI=SetPitch/5");                               // stored only while bypassed
+            Assert.Equal("KI=GetPitch/5.0000", Ask("KI=GetPitch", "KI=GetPitch/"));
+            Assert.Equal(0f, Attr(Pin("KI", "Out1"), BASSAttribute.BASS_ATTRIB_TEMPO_PITCH));
+            Send("KI=SetBypass/FALSE");
+            Assert.Equal("KI=GetBypass/FALSE", Ask("KI=GetBypass", "KI=GetBypass/"));
+            Assert.Equal(5f, Attr(Pin("KI", "Out1"), BASSAttribute.BASS_ATTRIB_TEMPO_PITCH));
+        }
+
+        [Fact]
+        public void ParametricEqAndLowShelf_KeepBandsAndGainThroughBypassAndProject()
+        {
+            Run("Controller", "ProjectNew", "Eq");
+            Create("ParameticEQ", "KE", "5", 1, 1);
+            Create("LowShelfFilter", "KS", "", 1, 1);
+            Send("KE=SetEQBand/2/500/-3/0.5");
+            Send("KE=SetEQBand/4/2000/6/0.3");
+            Send("KE=SetBypass");
+            Send("KE=SetBypass");                                // toggled back on: every band returns
+            Assert.Equal("KE=GetEQBand/4/2000.0000/6.0000/0.3000", Ask("KE=GetEQBand/4", "KE=GetEQBand/"));
+            Send("KS=SetGain/6");
+            Send("KS=SetCutOff/300");
+            Ask("KS=GetGain", "KS=GetGain/");                    // the commands above have run
+
+            SaveAndReload("Eq");
+            Assert.Equal("KE=GetEQBand/2/500.0000/-3.0000/0.5000", Ask("KE=GetEQBand/2", "KE=GetEQBand/"));
+            Assert.Equal("KE=GetEQBand/4/2000.0000/6.0000/0.3000", Ask("KE=GetEQBand/4", "KE=GetEQBand/"));
+            Assert.Equal("KS=GetGain/6.0000", Ask("KS=GetGain", "KS=GetGain/"));
+            Assert.Equal("KS=GetCutOff/300.0000", Ask("KS=GetCutOff", "KS=GetCutOff/"));
+        }
+
+        [Fact]
+        public void Panning_EditsTakeEffectAndComeBackFromTheProject()
+        {
+            Run("Controller", "ProjectNew", "Pan");
+            Create("DynPanning", "KP", "", 1, 2);
+            Run("KP", "SetConfig", PanningConfig);
+            Run("Controller", "SetMidiDevtoUnit", "0", MidiInputDevice.GetDeviceDescription(0), "KP");
+            int[,] splits = Field<int[,]>("KP", "_tempStreams");
+            Run("KP", "InsertKeyFrame", "S1", "'00:00:00:00'", "0.25", "0", "0.5");
+            Send("KP=SetStartTime/'00:00:00:12'");               // a timecode as the master sends it
+            Assert.Equal("KP=RespStartTime/'00:00:00:480'", Ask("KP=GetStartTime", "KP=RespStartTime/"));
+            SendFullFrame(0, 0, 0, 12);
+            Assert.Equal(0.5f, Vol(splits[0, 0]));               // the new keyframe, at the new start
+            Assert.Equal(1f, Vol(splits[0, 1]));
+            Run("KP", "DeleteKeyFrame", "S1", "'00:00:02:00'");
+            Run("KP", "GetConfig");
+            string config = Wait(gui, "KP/GetConfigResp/");
+            Assert.Contains("Time=\"PT0.48S\"", config);
+            Assert.Contains("x=\"0.25\"", config);
+            Assert.DoesNotContain("PT2S", config);
+
+            Create("DynPanning2", "K2", "", 1, 2);
+            Send("K2=SetStartTime/'00:00:10:12'");
+            Send("K2=SetEndTime/'00:00:20:00'");
+            Send("K2=SetSpeakerPosition/1/0.25/0");
+            Ask("K2=GetStartTime", "K2=RespStartTime/");
+            SaveAndReload("Pan");
+            Assert.Equal("K2=RespStartTime/'00:00:10:480'", Ask("K2=GetStartTime", "K2=RespStartTime/"));
+            Assert.Equal("K2=RespEndTime/'00:00:20:00'", Ask("K2=GetEndTime", "K2=RespEndTime/"));
+            Send("K2=CalcVolume/'00:00:11:00'/0.25/0");
+            Ask("K2=GetStartTime", "K2=RespStartTime/");
+            Assert.Equal(1f, Vol(Field<int[,]>("K2", "_tempStreams")[0, 1]));
+            Assert.Contains("PT0.48S", Field<string>("KP", "DPCCurrentString"));
+        }
+
+        [Fact]
+        public void VstPlugIn_ParameterSetIsReadBackAndKeptInTheProject()
+        {
+            string dir = System.IO.Path.Combine(fx.Profile, "vst");
+            System.IO.Directory.CreateDirectory(dir);
+            System.IO.File.WriteAllBytes(System.IO.Path.Combine(dir, "Echo.dll"), new byte[0]);
+            typeof(Controller).GetMethod("RenameVSTPluginPath", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Controller.Instance, new object[] { dir });
+            Run("Controller", "ProjectNew", "Vst");
+            Create("VSTPlugIn", "KV", "Echo", 2, 2);
+            Assert.Equal("KV=GetAllParams/0: Param0| 1: Param1| 2: Param2| ", Ask("KV=GetAllParams", "KV=GetAllParams/"));
+            Send("KV=SetParameter/1/0.25");
+            Assert.Equal("KV=GetParameter/Param1/0.2500", Ask("KV=GetParameter/1", "KV=GetParameter/"));
+            ObteLorFixture.Run("KV", "GetConfig");
+            Assert.StartsWith("KV/RespGetConfig/0/Param0/", Wait(gui, "KV/RespGetConfig/"));
+
+            SaveAndReload("Vst");
+            Assert.Equal("KV=GetParameter/Param1/0.2500", Ask("KV=GetParameter/1", "KV=GetParameter/"));
         }
     }
 }

@@ -387,10 +387,10 @@ namespace dorvoVel.Core
         [MethodImpl(MethodImplOptions.NoInlining)]
         private bool GetFilter(List<string> param, bool bFromMaster)
         {
-            // The reply lists centre, gain and Q, each formatted with four decimals in invariant
-            // culture, for example "GetBandPass/2000.0000/0.0000/1.0000".
+            // The reply lists centre, gain and bandwidth, each formatted with four decimals in
+            // invariant culture, for example "GetBandPass/2000.0000/0.0000/1.0000".
             Bass.BASS_FXGetParameters(_fxEQ, bp);
-            OnEvent("GetBandPass/" + bp.fCenter.ToString("0.0000", CultureInfo.InvariantCulture) + "/" + bp.fGain.ToString("0.0000", CultureInfo.InvariantCulture) + "/" + bp.fQ.ToString("0.0000", CultureInfo.InvariantCulture));
+            OnEvent("GetBandPass/" + bp.fCenter.ToString("0.0000", CultureInfo.InvariantCulture) + "/" + bp.fGain.ToString("0.0000", CultureInfo.InvariantCulture) + "/" + bp.fBandwidth.ToString("0.0000", CultureInfo.InvariantCulture));
             return true;
         }
 
@@ -443,9 +443,8 @@ namespace dorvoVel.Core
             RespBypassFilter.Add(XmlConvert.ToString(_IsActive));
             OnGUIEvent(RespBypassFilter);
 
-            // bp is replaced with a fresh structure and then filled from the FX, so the cached
-            // settings now follow whatever the FX returns.
-            bp = new BASS_BFX_BQF();
+            // bp is filled from the FX; while bypassed the read fails and bp keeps the cached
+            // settings.
             Bass.BASS_FXGetParameters(_fxEQ, bp);
             RespSetFilter = new List<string>() { Name};
             RespSetFilter.Add("RespSetFilter");            

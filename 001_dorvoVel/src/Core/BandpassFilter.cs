@@ -448,7 +448,7 @@ namespace dorvoVel.Core
 			Bass.BASS_FXGetParameters(_fxEQ, bp);
 			OnEvent("GetBandPass/" + bp.fCenter.ToString("0.0000", CultureInfo.InvariantCulture)
 				+ "/" + bp.fGain.ToString("0.0000", CultureInfo.InvariantCulture)
-				+ "/" + bp.fQ.ToString("0.0000", CultureInfo.InvariantCulture));
+				+ "/" + bp.fBandwidth.ToString("0.0000", CultureInfo.InvariantCulture));
 			return true;
 		}
 
@@ -489,9 +489,7 @@ namespace dorvoVel.Core
             OnGUIEvent(RespBypassFilter);
 
 
-            // bp is replaced with a fresh struct before reading, so while bypassed (_fxEQ = 0) the
-            // GUI receives default values instead of the stored ones.
-            bp = new BASS_BFX_BQF();
+            // While bypassed (_fxEQ = 0) the read fails and bp keeps the stored values.
             Bass.BASS_FXGetParameters(_fxEQ, bp);
             RespSetFilter = new List<string> { this.Name, "RespSetFilter" };
             RespSetFilter.Add(XmlConvert.ToString(bp.fCenter));

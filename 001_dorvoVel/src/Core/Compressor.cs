@@ -576,8 +576,6 @@ namespace dorvoVel.Core
                 {
                     // With no value given the command toggles: when the effect is off it is
                     // attached to _input with the cached CPR settings, otherwise it is removed.
-                    // Calling the explicit form twice with the same value attaches or removes
-                    // twice, since the current state is not checked there.
                     if (isActive == false)
                     {
                         _fx = Bass.BASS_ChannelSetFX(_input, BASSFXType.BASS_FX_BFX_COMPRESSOR2, 1);
@@ -621,9 +619,13 @@ namespace dorvoVel.Core
                 else // param[2] == false
                 {
                     // A fresh effect handle starts with library defaults, so the cached CPR values
-                    // are pushed right after creation to keep earlier settings.
-                    _fx = Bass.BASS_ChannelSetFX(_input, BASSFXType.BASS_FX_BFX_COMPRESSOR2, 1);
-                    Bass.BASS_FXSetParameters(_fx, CPR);
+                    // are pushed right after creation to keep earlier settings; an active unit
+                    // keeps the effect it has.
+                    if (isActive == false)
+                    {
+                        _fx = Bass.BASS_ChannelSetFX(_input, BASSFXType.BASS_FX_BFX_COMPRESSOR2, 1);
+                        Bass.BASS_FXSetParameters(_fx, CPR);
+                    }
                     isActive = true;
                     if (bFromMaster == true)
                     {

@@ -336,15 +336,12 @@ namespace dorvoVel.Core
             // StartTime
             try
             {
-                TimeSpan ts;
-                string[] vs = param[2].Split(':');
-                ts = new TimeSpan(0,
-                                  Convert.ToInt32(vs[0]),
-                                  Convert.ToInt32(vs[1]),
-                                  Convert.ToInt32(vs[2]),
-                                  Convert.ToInt32(vs[3]));
+                TimeSpan ts = TC_Functions.iSyTC2TimeSpan(param[2]);
 
                 this.DPC.StartTime = ts;
+                // The timecode follows BeginTime; GetConfig and Save follow DPCCurrentString.
+                this.BeginTime = ts;
+                this.DPCCurrentString = this.DPC.Save();
                 return true;
             }
             catch
@@ -431,6 +428,7 @@ namespace dorvoVel.Core
                     // That exception ends up in the catch and is answered with a Nack.
                     this.DPC.Sources[SourceName].KeyFrames.Add(skf.t, skf);
                     this.PreCalculation(SourceName);
+                    this.DPCCurrentString = this.DPC.Save();
                 }
                 else
                 {
@@ -476,6 +474,7 @@ namespace dorvoVel.Core
                         // Deleting a keyframe does not rebuild _volumes. The old values stay in
                         // effect until the next precalculation.
                         this.DPC.Sources[SourceName].KeyFrames.Remove(t);
+                        this.DPCCurrentString = this.DPC.Save();
                         return true;
                     }
 
@@ -667,8 +666,8 @@ namespace dorvoVel.Core
 
         private void PreCalculation(string source)
         {
-
-
+            // The volumes of every source are rebuilt, since the new keyframe can move EndTime.
+            this.PreCalculation();
         }
 
         private int CalcTicks(TimeSpan starttime, TimeSpan endtime)

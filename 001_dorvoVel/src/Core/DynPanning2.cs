@@ -194,12 +194,32 @@ namespace dorvoVel.Core
         internal override void Save(XmlElement Config)
         {
             base.Save(Config);
+            Config.SetAttribute("StartTime", XmlConvert.ToString(BeginTime));
+            Config.SetAttribute("EndTime", XmlConvert.ToString(EndTime));
+            // One Speaker element per output, in output order; Load replays them through
+            // SetSpeakerPosition.
+            for (int i = 0; i < SpeakerPositions.Length; i++)
+            {
+                XmlElement speaker = Config.OwnerDocument.CreateElement("Speaker");
+                speaker.SetAttribute("Id", XmlConvert.ToString(i));
+                speaker.SetAttribute("x", XmlConvert.ToString(SpeakerPositions[i].x));
+                speaker.SetAttribute("y", XmlConvert.ToString(SpeakerPositions[i].y));
+                Config.AppendChild(speaker);
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal override bool Load(XmlElement Config, List<string> LoadProtocol)
         {
             base.Load(Config, LoadProtocol);
+            // Projects saved without times keep the defaults.
+            if (Config.Attributes["StartTime"] != null)
+            {
+                BeginTime = XmlConvert.ToTimeSpan(Config.GetAttribute("StartTime"));
+                EndTime = XmlConvert.ToTimeSpan(Config.GetAttribute("EndTime"));
+            }
+            foreach (XmlElement speaker in Config.SelectNodes("Speaker"))
+                SetSpeakerPosition(new List<string> { Name, "SetSpeakerPosition", speaker.GetAttribute("Id"), speaker.GetAttribute("x"), speaker.GetAttribute("y") }, false);
             return true;
         }
 
@@ -247,12 +267,9 @@ namespace dorvoVel.Core
 
             try
             {
-                // Expects H:M:S:ms in param[2]. "00:01:05:250" gives 1 min 5.25 s. Missing fields
-                // or non-numeric text end up in the catch and send a Nack.
-                string[] Zeit = param[2].Split(':');
-                // The day part is always 0, and Convert.ToInt32 accepts negative parts without
-                // complaint.
-                BeginTime = new TimeSpan(0, Convert.ToInt32(Zeit[0]), Convert.ToInt32(Zeit[1]), Convert.ToInt32(Zeit[2]), Convert.ToInt32(Zeit[3]));
+                // Expects a timecode 'HH:MM:SS:FF' in param[2]. "'00:01:05:10'" gives 1 min 5.4 s.
+                // Missing fields or non-numeric text end up in the catch and send a Nack.
+                BeginTime = TC_Functions.iSyTC2TimeSpan(param[2]);
                 return true;
             }
             catch
@@ -272,8 +289,7 @@ namespace dorvoVel.Core
 
            try
            {
-                string[] Zeit = param[2].Split(':');
-                EndTime = new TimeSpan(0, Convert.ToInt32(Zeit[0]), Convert.ToInt32(Zeit[1]), Convert.ToInt32(Zeit[2]), Convert.ToInt32(Zeit[3]));
+                EndTime = TC_Functions.iSyTC2TimeSpan(param[2]);
                 return true;
             }
             catch

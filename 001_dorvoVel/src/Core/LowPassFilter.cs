@@ -371,9 +371,7 @@ namespace dorvoVel.Core
             RespBypassFilter.Add(XmlConvert.ToString(_IsActive));
             OnGUIEvent(RespBypassFilter);
 
-            // bp is replaced before reading; while bypassed, _fxEQ is 0 and this fresh struct may
-            // hold defaults rather than the last settings, and it is kept for later commands.
-            bp = new BASS_BFX_BQF();
+            // While bypassed, _fxEQ is 0 and bp keeps the last settings.
             Bass.BASS_FXGetParameters(_fxEQ, bp);
             RespSetFilter = new List<string>();
             RespSetFilter.Add(Name);

@@ -128,8 +128,10 @@ namespace dorvoVel.Core
             attr.Value = XmlConvert.ToString(!_IsActive);
 
             Config.Attributes.Append(attr = Config.OwnerDocument.CreateAttribute("CutOff"));
-            // Gain is not saved, so a reload restores the default gain.
             attr.Value = XmlConvert.ToString(bp.fCenter);
+
+            Config.Attributes.Append(attr = Config.OwnerDocument.CreateAttribute("Gain"));
+            attr.Value = XmlConvert.ToString(bp.fGain);
 
             Config.Attributes.Append(attr = Config.OwnerDocument.CreateAttribute("Quality"));
             attr.Value = XmlConvert.ToString(bp.fQ);
@@ -154,6 +156,10 @@ namespace dorvoVel.Core
             cutOff.Add(Config.Attributes["CutOff"].Value);
             // The list mirrors a command: name, command, value at index 2.
             SetCutOff(cutOff, false);
+
+            // Gain setzen; projects saved without it keep the default gain.
+            if (Config.Attributes["Gain"] != null)
+                SetGain(new List<string> { Name, "SetGain", Config.Attributes["Gain"].Value }, false);
 
             //Quality setzen
             List<String> quality = new List<string>();
@@ -290,12 +296,11 @@ namespace dorvoVel.Core
             }
 
             // aktuelle Einstellungen holen
-            BASS_BFX_BQF abpe = new BASS_BFX_BQF();
-            Bass.BASS_FXGetParameters(_fxEQ, abpe);
+            Bass.BASS_FXGetParameters(_fxEQ, bp);
 
             // und gewünschte Einstellung übernehmen
-            abpe.fGain = Gain;
-            Bass.BASS_FXSetParameters(_fxEQ, abpe);
+            bp.fGain = Gain;
+            Bass.BASS_FXSetParameters(_fxEQ, bp);
 
             RespSetFilter = new List<string>();
             RespSetFilter.Add(Name);
@@ -447,9 +452,7 @@ namespace dorvoVel.Core
             RespBypassFilter.Add(XmlConvert.ToString(_IsActive));
             OnGUIEvent(RespBypassFilter);
 
-            // bp is replaced before reading; while bypassed this fresh struct may replace the
-            // stored settings.
-            bp = new BASS_BFX_BQF();
+            // While bypassed, _fxEQ is 0 and bp keeps the stored settings.
             Bass.BASS_FXGetParameters(_fxEQ, bp);
             RespSetFilter = new List<string>();
             RespSetFilter.Add(Name);

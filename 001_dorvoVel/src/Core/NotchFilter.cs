@@ -368,7 +368,6 @@ namespace dorvoVel.Core
             RespBypassFilter.Add(XmlConvert.ToString(_IsActive));
             this.OnGUIEvent(this.RespBypassFilter); // gibt ans client, Respekt von setBypass *.Event
 
-            bp = new BASS_BFX_BQF();
             Bass.BASS_FXGetParameters(_fxEQ, bp);
 
             this.RespSetFilter = new List<string> { Name, "RespSetFilter" };

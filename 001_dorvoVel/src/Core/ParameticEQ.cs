@@ -20,7 +20,7 @@ namespace dorvoVel.Core
         private int _input;
         private int _output;
         private int countOfBaender;
-        private BASS_BFX_PEAKEQ _eqPuffer;
+        private Dictionary<int, BASS_BFX_PEAKEQ> _eqPuffer; // last settings of each band, by band index
         private int _samplerate=48000;
         private int _fxEQ;
         private BASS_BFX_PEAKEQ eq;
@@ -43,7 +43,7 @@ namespace dorvoVel.Core
             this.CountOfOutputs = 1;
             this.Type = "ParameticEQ";
 
-            _eqPuffer = new BASS_BFX_PEAKEQ();
+            _eqPuffer = new Dictionary<int, BASS_BFX_PEAKEQ>();
 
             // Both mixers are mono decode streams at the unit's sample rate; BASS_MIXER_RESUME
             // lets the output carry on when the input mixer runs dry and then gets new data again.
@@ -86,14 +86,25 @@ namespace dorvoVel.Core
         internal override void Save(XmlElement Config)
 	    {
 		    base.Save(Config); 
-            
+            // One EQBand element per band with its zero-based index; Load replays them through
+            // SetEQBand.
+            foreach (BASS_BFX_PEAKEQ band in _eqPuffer.Values)
+            {
+                XmlElement BandElement = Config.OwnerDocument.CreateElement("EQBand");
+                BandElement.SetAttribute("Band", XmlConvert.ToString(band.lBand));
+                BandElement.SetAttribute("Center", XmlConvert.ToString(band.fCenter));
+                BandElement.SetAttribute("Gain", XmlConvert.ToString(band.fGain));
+                BandElement.SetAttribute("Q", XmlConvert.ToString(band.fQ));
+                Config.AppendChild(BandElement);
+            }
 	    }
 
 	
 	    internal override bool Load(XmlElement Config, List<string> LoadProtocol)
 	    {
 		    base.Load(Config, LoadProtocol);
-            
+            foreach (XmlElement BandNode in Config.SelectNodes("EQBand"))
+                SetEQBand(new List<string> { Name, "SetEQBand", BandNode.GetAttribute("Band"), BandNode.GetAttribute("Center"), BandNode.GetAttribute("Gain"), BandNode.GetAttribute("Q") }, false);
 	     	return true;
 	    }
 
@@ -191,7 +202,7 @@ namespace dorvoVel.Core
              eq1.fQ = Q;
 
              Bass.BASS_FXSetParameters(_fxEQ, eq1);
-
+             _eqPuffer[band] = eq1;
 
              // The GUI response carries only band and gain, not center or Q.
              RespEQSet = new List<string> { this.Name, "RespEQSet" };
@@ -227,9 +238,9 @@ namespace dorvoVel.Core
                 if (_IsActive == false) // An
                 {
                     // Switching on creates a new effect handle on the output stream and restores
-                    // the band settings saved when it was last switched off.
+                    // the settings kept for every band.
                     _fxEQ = Bass.BASS_ChannelSetFX(_output, BASSFXType.BASS_FX_BFX_PEAKEQ, 0);
-		            Bass.BASS_FXSetParameters(_fxEQ, _eqPuffer);
+                    foreach (BASS_BFX_PEAKEQ b in _eqPuffer.Values) Bass.BASS_FXSetParameters(_fxEQ, b);
                     _IsActive = true;
 
                     RespEQBypass.Add(XmlConvert.ToString(_IsActive));
@@ -239,9 +250,7 @@ namespace dorvoVel.Core
 
                 else // Aus
                 {
-                    // The settings are copied into _eqPuffer before the effect is removed, because
-                    // removing it drops its parameters.
-                    Bass.BASS_FXGetParameters(_fxEQ, _eqPuffer);
+                    // Removing the effect drops its parameters; _eqPuffer keeps every band.
                     Bass.BASS_ChannelRemoveFX(_output, _fxEQ);
                     _IsActive = false;
 
@@ -257,9 +266,7 @@ namespace dorvoVel.Core
             
             if (XmlConvert.ToBoolean(param[2]) == true) // Aus
                 {
-                    // Switching off follows the same rule as in the toggle branch: save the
-                    // settings first, then remove the effect.
-                    Bass.BASS_FXGetParameters(_fxEQ, _eqPuffer);
+                    // Switching off follows the same rule as in the toggle branch.
                     Bass.BASS_ChannelRemoveFX(_output, _fxEQ);
                     _IsActive = false;
 
@@ -271,7 +278,7 @@ namespace dorvoVel.Core
                 else  // An
                 {
                     _fxEQ = Bass.BASS_ChannelSetFX(_output, BASSFXType.BASS_FX_BFX_PEAKEQ, 0);
-		            Bass.BASS_FXSetParameters(_fxEQ, _eqPuffer);
+                    foreach (BASS_BFX_PEAKEQ b in _eqPuffer.Values) Bass.BASS_FXSetParameters(_fxEQ, b);
                     _IsActive = true;
 
                     RespEQBypass.Add(XmlConvert.ToString(_IsActive));

@@ -294,9 +294,9 @@ namespace dorvoVel.Core
         /// <returns></returns>
 		private bool GetConfig(List<string> param, bool bFromMaster)
         {
-            // An empty parameter list is taken as a plug-in that failed to load; FreeParam is
-            // echoed so the GUI can identify it.
-            if (_vstParams.Count() == 0)
+            // A handle of 0 is a plug-in that failed to load; FreeParam is echoed so the GUI can
+            // identify it.
+            if (_vstHandle == 0)
             {
                 RespGetConfig = new List<string>() { Name, "RespPluginNotFound" };
                 RespGetConfig.Add(FreeParam);
