@@ -246,7 +246,7 @@ namespace dorvoVel.Tests
         }
 
         [Fact]
-        public void Input_SetsAndReportsChannelVolume_AndRefusesOutOfRange()
+        public void Input_SetsAndReportsChannelVolumeAnddB_AndRefusesOutOfRange()
         {
             Create("Input", "IN", "0", 0, 2);
             Ml("IN", "SetVolume/2/2.5");
@@ -257,6 +257,9 @@ namespace dorvoVel.Tests
             Ml("IN", "SetMute/1/TRUE");
             Ml("IN", "GetMute/1");
             Expect("IN", "Mute/1/TRUE");
+            Ml("IN", "SetVolumedB/2/-6");
+            Ml("IN", "GetVolume/2");
+            Expect("IN", "Volume/2/0.5012");
         }
 
         [Fact]
@@ -295,7 +298,7 @@ namespace dorvoVel.Tests
         }
 
         [Fact]
-        public void RecorderTimesInputdBSplitterToggleAndMultiChPlayerLength_GiveTheRightValues()
+        public void RecorderTimesSplitterToggleAndMultiChPlayerLength_GiveTheRightValues()
         {
             Create("MultiChRecorder", "RECX", "", 2, 0);
             Ml("RECX", "SetStartTime/'00:00:10:12'");
@@ -304,11 +307,6 @@ namespace dorvoVel.Tests
             Expect("RECX", "StartTime/'00:00:10:480'");
             Ml("RECX", "GetEndTime");
             Expect("RECX", "EndTime/'00:00:20:480'");
-
-            Create("Input", "INX", "0", 0, 2);
-            Ml("INX", "SetVolumedB/2/-6");
-            Ml("INX", "GetVolume/2");
-            Expect("INX", "Volume/2/0.5012");
 
             Create("Splitter", "SPX", "", 1, 2);
             Ml("SPX", "SetMute/1");
