@@ -474,6 +474,7 @@ internal sealed class Controller : IDisposable, GUILink.Interfaces.ICmdEvt, GUIL
   /// <param name="e">Event arguments</param>
   private void Listener_DataReceived(object sender, iSConnectDataEventArgs e) {
     IiSConnectData Listener = sender as IiSConnectData;
+    List<string> PDUs = new List<string>();
     lock (externalListeners) {
       // Data that arrives after the listener was removed is dropped.
       if (!externalListeners.ContainsKey(Listener)) return;
@@ -481,7 +482,7 @@ internal sealed class Controller : IDisposable, GUILink.Interfaces.ICmdEvt, GUIL
       externalListeners[Listener].Append(s);
       switch (Listener.ProtocolDelim) {
         case iSConnectProtocolDelim.RAW:
-          HandleListenerPDU(Listener, e.ID, s);
+          PDUs.Add(s);
           break;
         case iSConnectProtocolDelim.ETX:
           while (true) {
@@ -495,7 +496,7 @@ internal sealed class Controller : IDisposable, GUILink.Interfaces.ICmdEvt, GUIL
             // Removes the frame and its terminator from the buffer, so a terminator longer than
             // one character is skipped as a whole.
             externalListeners[Listener].Remove(0, ETXpos + Listener.ETX.Length);
-            HandleListenerPDU(Listener, e.ID, PDU);
+            PDUs.Add(PDU);
           }
           break;
         default:
@@ -504,6 +505,9 @@ internal sealed class Controller : IDisposable, GUILink.Interfaces.ICmdEvt, GUIL
           throw new NotImplementedException("Listener_DataReceived - " + Listener.ProtocolDelim.ToString());
       }
     }
+    // Handled outside the lock: a unit command takes the unit list's lock, under which the units'
+    // events take this one.
+    foreach (string PDU in PDUs) HandleListenerPDU(Listener, e.ID, PDU);
   }
 
   /// <summary>
