@@ -1,4 +1,4 @@
-// IiSConnectData carried over the plug-in's polling duplex HTTP wire (the player's service at /control):
+// Part of the replacement of the outside connection library (see Connect.cs): IiSConnectData carried over the plug-in's polling duplex HTTP wire (the player's service at /control):
 // every request is a POST carrying the session id in "X-Polling-Duplex-Session". A POST with a SOAP
 // 1.2 Send2Service message (Data base64, DataSize) arrives as DataReceived with the session id as ID;
 // a POST with "X-Polling-Duplex: poll" is answered with the session's next queued Send2Client message,

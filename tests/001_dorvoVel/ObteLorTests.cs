@@ -180,4 +180,35 @@ namespace dorvoVel.Tests
             fx.Master.WaitFor(l => l == "HELP_SP: event\t\tNack\t[STRING]\tsignalisiert einen Fehler");
         }
     }
+
+    /// <summary>A server of its own, as fresh as a new install: the Settings dialog's change.</summary>
+    public class SettingsTests : IClassFixture<ObteLorFixture>
+    {
+        public SettingsTests(ObteLorFixture fx) { }
+
+        static string[] AudioProperty(BlockingCollection<string> events)
+        {
+            Run("Controller", "GetAudioProperty");
+            string e;
+            while (events.TryTake(out e, 10000)) if (e.StartsWith("GUI|GetAudioPropertyResp|")) return e.Split('|');
+            throw new TimeoutException("no GetAudioPropertyResp");
+        }
+
+        [Fact]
+        public void SettingsDialog_OnAFreshServer_ChangesTheSampleRate()
+        {
+            var events = new BlockingCollection<string>();
+            EventHandler<GUILink.Events.GUIEventArgs> onGui = (s, e) => events.Add(string.Join("|", e.RecommitEventParams));
+            Controller.Instance.CoreEvent += onGui;
+            try
+            {
+                string[] p = AudioProperty(events);
+                // The dialog checks the bitrate radio named after field 3; with none checked it sends 6 fields.
+                Assert.Contains(p[3], new[] { "64", "128", "256", "512", "1024", "2048" });
+                Run("Controller", "SetAudioProperty", "44100", p[3], p[4], p[5], p[6]);
+                Assert.Equal("44100", AudioProperty(events)[2]);
+            }
+            finally { Controller.Instance.CoreEvent -= onGui; }
+        }
+    }
 }

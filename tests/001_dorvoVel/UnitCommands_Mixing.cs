@@ -406,6 +406,11 @@ namespace dorvoVel.Tests
             Send("KE=SetBypass");
             Send("KE=SetBypass");                                // toggled back on: every band returns
             Assert.Equal("KE=GetEQBand/4/2000.0000/6.0000/0.3000", Ask("KE=GetEQBand/4", "KE=GetEQBand/"));
+            int effect = Field<int>("KE", "_fxEQ");
+            Send("KE=SetBypass/FALSE");                          // already active: keeps its one effect
+            Send("KE=SetBypass/TRUE");                           // bypassed: bands read from what is kept
+            Assert.Equal("KE=GetEQBand/2/500.0000/-3.0000/0.5000", Ask("KE=GetEQBand/2", "KE=GetEQBand/"));
+            Assert.Equal(effect, Field<int>("KE", "_fxEQ"));
             Send("KS=SetGain/6");
             Send("KS=SetCutOff/300");
             Ask("KS=GetGain", "KS=GetGain/");                    // the commands above have run
@@ -415,6 +420,7 @@ namespace dorvoVel.Tests
             Assert.Equal("KE=GetEQBand/4/2000.0000/6.0000/0.3000", Ask("KE=GetEQBand/4", "KE=GetEQBand/"));
             Assert.Equal("KS=GetGain/6.0000", Ask("KS=GetGain", "KS=GetGain/"));
             Assert.Equal("KS=GetCutOff/300.0000", Ask("KS=GetCutOff", "KS=GetCutOff/"));
+            Assert.False(Field<bool>("KE", "_isActive"));
         }
 
         [Fact]
@@ -432,6 +438,8 @@ namespace dorvoVel.Tests
             Assert.Equal(0.5f, Vol(splits[0, 0]));               // the new keyframe, at the new start
             Assert.Equal(1f, Vol(splits[0, 1]));
             Run("KP", "DeleteKeyFrame", "S1", "'00:00:02:00'");
+            SendFullFrame(0, 0, 2, 0);
+            Assert.NotEqual(1f, Vol(splits[0, 0]));              // between the remaining keyframes, not at x 0
             Run("KP", "GetConfig");
             string config = Wait(gui, "KP/GetConfigResp/");
             Assert.Contains("Time=\"PT0.48S\"", config);

@@ -471,9 +471,9 @@ namespace dorvoVel.Core
                 {
                     if (DPC.Sources[SourceName].KeyFrames.ContainsKey(t))
                     {
-                        // Deleting a keyframe does not rebuild _volumes. The old values stay in
-                        // effect until the next precalculation.
+                        // The volumes are rebuilt at once, as InsertKeyFrame does.
                         this.DPC.Sources[SourceName].KeyFrames.Remove(t);
+                        this.PreCalculation(SourceName);
                         this.DPCCurrentString = this.DPC.Save();
                         return true;
                     }

@@ -86,6 +86,9 @@ namespace dorvoVel.Core
         internal override void Save(XmlElement Config)
 	    {
 		    base.Save(Config); 
+            // Stored as Bypass, the inverse of the active flag, as OctaveEQ does; Load replays it
+            // through SetBypass.
+            Config.SetAttribute("Bypass", XmlConvert.ToString(!_IsActive));
             // One EQBand element per band with its zero-based index; Load replays them through
             // SetEQBand.
             foreach (BASS_BFX_PEAKEQ band in _eqPuffer.Values)
@@ -105,6 +108,8 @@ namespace dorvoVel.Core
 		    base.Load(Config, LoadProtocol);
             foreach (XmlElement BandNode in Config.SelectNodes("EQBand"))
                 SetEQBand(new List<string> { Name, "SetEQBand", BandNode.GetAttribute("Band"), BandNode.GetAttribute("Center"), BandNode.GetAttribute("Gain"), BandNode.GetAttribute("Q") }, false);
+            if (Config.HasAttribute("Bypass"))
+                SetBypass(new List<string> { Name, "SetBypass", Config.GetAttribute("Bypass") }, false);
 	     	return true;
 	    }
 
@@ -266,8 +271,9 @@ namespace dorvoVel.Core
             
             if (XmlConvert.ToBoolean(param[2]) == true) // Aus
                 {
-                    // Switching off follows the same rule as in the toggle branch.
-                    Bass.BASS_ChannelRemoveFX(_output, _fxEQ);
+                    // Switching off follows the same rule as in the toggle branch; an EQ that is
+                    // already off has no effect to remove.
+                    if (_IsActive) Bass.BASS_ChannelRemoveFX(_output, _fxEQ);
                     _IsActive = false;
 
                     RespEQBypass.Add(XmlConvert.ToString(_IsActive));
@@ -277,8 +283,12 @@ namespace dorvoVel.Core
 
                 else  // An
                 {
-                    _fxEQ = Bass.BASS_ChannelSetFX(_output, BASSFXType.BASS_FX_BFX_PEAKEQ, 0);
-                    foreach (BASS_BFX_PEAKEQ b in _eqPuffer.Values) Bass.BASS_FXSetParameters(_fxEQ, b);
+                    // An active EQ keeps the effect it has.
+                    if (!_IsActive)
+                    {
+                        _fxEQ = Bass.BASS_ChannelSetFX(_output, BASSFXType.BASS_FX_BFX_PEAKEQ, 0);
+                        foreach (BASS_BFX_PEAKEQ b in _eqPuffer.Values) Bass.BASS_FXSetParameters(_fxEQ, b);
+                    }
                     _IsActive = true;
 
                     RespEQBypass.Add(XmlConvert.ToString(_IsActive));
@@ -298,12 +308,14 @@ namespace dorvoVel.Core
             int band = XmlConvert.ToInt32(param[2]);
             if (bFromMaster) band -= 1;
             
-            BASS_BFX_PEAKEQ eq1 = new BASS_BFX_PEAKEQ();
-             eq1.lBand = band;
-             Bass.BASS_FXGetParameters(_fxEQ, eq1);
-
-             
-             
+            // While bypassed the effect is off the stream, so the kept band settings are read.
+            BASS_BFX_PEAKEQ eq1;
+            if (_IsActive || !_eqPuffer.TryGetValue(band, out eq1))
+            {
+                eq1 = new BASS_BFX_PEAKEQ();
+                eq1.lBand = band;
+                Bass.BASS_FXGetParameters(_fxEQ, eq1);
+            }
 
             // Invariant culture and four decimals keep the decimal point a '.' whatever the server
             // locale, so the slash-separated event stays parseable.
@@ -329,14 +341,16 @@ namespace dorvoVel.Core
 
         
                 // Every band is read back from the live effect; while the EQ is bypassed the
-                // effect handle is no longer on the output stream, so these reads do not give the
-                // saved settings.
+                // effect handle is no longer on the output stream, so the kept settings are read.
                 for (int i = 0; i < countOfBaender; i++)
                 {
-                    eq = new BASS_BFX_PEAKEQ();
-                    eq.lBand = i;
+                    if (_IsActive || !_eqPuffer.TryGetValue(i, out eq))
+                    {
+                        eq = new BASS_BFX_PEAKEQ();
+                        eq.lBand = i;
 
-                    Bass.BASS_FXGetParameters(_fxEQ, eq);
+                        Bass.BASS_FXGetParameters(_fxEQ, eq);
+                    }
 
                     RespEQSet = new List<string> { this.Name, "RespEQSet" };
                     RespEQSet.Add(XmlConvert.ToString(eq.lBand));

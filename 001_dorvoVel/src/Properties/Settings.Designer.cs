@@ -23,7 +23,7 @@ namespace dorvoVel.Properties {
 
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("2")]
+        [global::System.Configuration.DefaultSettingValueAttribute("512")]
         public int SampleBufferCount {
             get {
                 return ((int)(this["SampleBufferCount"]));
