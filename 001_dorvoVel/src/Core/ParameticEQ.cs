@@ -308,20 +308,28 @@ namespace dorvoVel.Core
             int band = XmlConvert.ToInt32(param[2]);
             if (bFromMaster) band -= 1;
             
-            // While bypassed the effect is off the stream, so the kept band settings are read.
-            BASS_BFX_PEAKEQ eq1;
-            if (_IsActive || !_eqPuffer.TryGetValue(band, out eq1))
-            {
-                eq1 = new BASS_BFX_PEAKEQ();
-                eq1.lBand = band;
-                Bass.BASS_FXGetParameters(_fxEQ, eq1);
-            }
+            BASS_BFX_PEAKEQ eq1 = ReadBand(band);
 
             // Invariant culture and four decimals keep the decimal point a '.' whatever the server
             // locale, so the slash-separated event stays parseable.
             OnEvent("GetEQBand/" + param[2] + "/" + eq1.fCenter.ToString("0.0000", CultureInfo.InvariantCulture) + "/" + eq1.fGain.ToString("0.0000", CultureInfo.InvariantCulture) + "/" + eq1.fQ.ToString("0.0000", CultureInfo.InvariantCulture));
 
             return true;
+        }
+
+        /// <summary>
+        /// The band as the live effect has it; while the EQ is bypassed the effect is off the
+        /// stream, so the kept settings of a set band are read.
+        /// </summary>
+        private BASS_BFX_PEAKEQ ReadBand(int band)
+        {
+            BASS_BFX_PEAKEQ kept;
+            if (!_IsActive && _eqPuffer.TryGetValue(band, out kept))
+                return kept;
+            BASS_BFX_PEAKEQ live = new BASS_BFX_PEAKEQ();
+            live.lBand = band;
+            Bass.BASS_FXGetParameters(_fxEQ, live);
+            return live;
         }
 
         private bool GetConfig(List<string> param, bool bFromMaster)
@@ -340,17 +348,10 @@ namespace dorvoVel.Core
             OnGUIEvent(RespEQBypass);
 
         
-                // Every band is read back from the live effect; while the EQ is bypassed the
-                // effect handle is no longer on the output stream, so the kept settings are read.
+                // Every band is read back as ReadBand gives it.
                 for (int i = 0; i < countOfBaender; i++)
                 {
-                    if (_IsActive || !_eqPuffer.TryGetValue(i, out eq))
-                    {
-                        eq = new BASS_BFX_PEAKEQ();
-                        eq.lBand = i;
-
-                        Bass.BASS_FXGetParameters(_fxEQ, eq);
-                    }
+                    eq = ReadBand(i);
 
                     RespEQSet = new List<string> { this.Name, "RespEQSet" };
                     RespEQSet.Add(XmlConvert.ToString(eq.lBand));
