@@ -461,6 +461,38 @@ namespace dorvoVel.Tests
         }
 
         [Fact]
+        public void InputDialog_RepliesPerChannel_GainOnThePin_ConfigKeptInTheProject_AndMeters()
+        {
+            Create("Input", "INP", "0", 0, 2);
+            Run("INP", "SetVolume", "1", "0.5");
+            Assert.Equal("INP/ResSetOutputVolume/2/0.5", Wait(gui, "INP/ResSetOutput"));
+            Run("INP", "SetMute", "0", "true");
+            Assert.Equal("INP/ResSetOutputMute/1", Wait(gui, "INP/ResSetOutput"));
+            fx.Master.SendCommand("INP", "SetVolume/2/0.25");
+            Assert.Equal("INP/ResSetOutputVolume/2/0.25", Wait(gui, "INP/ResSetOutput"));
+            Run("INP", "SetInputGaindB", "Out2", "6");
+            Assert.Equal("INP/ResSetInputGaindB/2/6", Wait(gui, "INP/ResSetInputGaindB/"));
+            Run("INP", "SetInputGaindB", "Out9", "6");
+            Assert.Equal(1.995f, Vol(Pin("INP", "Out2")), 3);
+            Assert.Equal("INP=Volume/2/0.2500", Ask("INP=GetVolume/2", "INP=Volume/"));
+
+            SaveAndReload("Input");
+            string e;
+            while (gui.TryTake(out e)) { }
+            Run("INP", "GetConfig");
+            Assert.Equal(new[] { "INP/ResSetOutputVolume/1/1", "INP/ResSetOutputMute/1", "INP/ResSetInputGaindB/1/0",
+                "INP/ResSetOutputVolume/2/0.25", "INP/ResSetOutputUnMute/2", "INP/ResSetInputGaindB/2/6" }, gui.GetConsumingEnumerable().Take(6).ToArray());
+
+            Run("INP", "StartUpdate");
+            Assert.Equal("INP/ResSetOutputPeak/1/0", Wait(data, "INP/ResSetOutputPeak/1/"));
+            Assert.Equal("INP/ResSetOutputPeak/2/0", Wait(data, "INP/ResSetOutputPeak/2/"));
+            Run("INP", "StopUpdate");
+            System.Threading.Thread.Sleep(100);
+            while (data.TryTake(out e)) { }
+            Assert.False(data.TryTake(out e, 300));
+        }
+
+        [Fact]
         public void VstPlugIn_ParameterSetIsReadBackAndKeptInTheProject()
         {
             string dir = System.IO.Path.Combine(fx.Profile, "vst");

@@ -1,4 +1,5 @@
 using Un4seen.Bass;
+using Un4seen.Bass.Misc;
 using System;
 using System.Collections.Generic;
 using System.Xml;
@@ -17,9 +18,8 @@ namespace dorvoVel.Core
         private Int32 _samplerate;
         private Int32 _samplebuffer;
 
-        List<string> ResVolume;
-        List<string> ResMute;
-        List<string> ResVolumedB;
+        // One meter per capture channel, started and stopped with the GUI's updates.
+        DSP_PeakLevelMeter[] _plm;
 
         //Konstruktor
         internal Input(string name, int soundcard, int samplerate, int numChans, string device, int samplebuffer)
@@ -42,6 +42,15 @@ namespace dorvoVel.Core
             // The device's input streams are added to the unit's stream list so they are disposed
             // together in DestroyUnit.
             base.Streams.AddRange(Controller.Instance.AllSounddevices[soundcard].StartInput(name));
+            _plm = new DSP_PeakLevelMeter[Streams.Count];
+            for (int i = 0; i < Streams.Count; i++)
+            {
+                _plm[i] = new DSP_PeakLevelMeter(Streams[i].StreamID, 1);
+                _plm[i].Notification += this.UpdatePeakMeter;
+                _plm[i].CalcRMS = true;
+                _plm[i].UpdateTime = 0.03f;
+                _plm[i].Stop();
+            }
             AddCommands();
             AddEvents();
         }
@@ -59,6 +68,8 @@ namespace dorvoVel.Core
             Commands.Add(new ASCommand(null, "GetVolumedB", "/[INTEGER]", "Abfrage der Lautstärke eines Eingangs, Wertebereich von 0.0 dB bis 12.0dB", true, new MLCommandHandler(GetVolumedB)));
             Commands.Add(new ASCommand(null, "GetVolumedB", "/[INTEGER]/[STRING]", "Abfrage der Lautstärke eines Eingangs, Wertebereich von 0.0 dB bis 12.0dB, letzter String ist freier Parameter", true, new MLCommandHandler(GetVolumedB)));
             Commands.Add(new ASCommand(null, "GetMute", "/[INTEGER]", "mutet den jeweiligen Ausgang", true, new MLCommandHandler(GetMute)));
+            Commands.Add(new ASCommand(null, "SetInputGaindB", "/[STRING]/[FLOAT]", "Setzt die Verstärkung eines Eingangs (Pin OutN) in dB, zusätzlich zur Lautstärke", false, new MLCommandHandler(SetInputGaindB)));
+            Commands.Add(new ASCommand(null, "GetConfig", "", "Kommando für die Gui", false, new MLCommandHandler(GetConfig)));
         }
 
         private void AddEvents()
@@ -89,6 +100,9 @@ namespace dorvoVel.Core
                 config.Attributes.Append(attr = Config.OwnerDocument.CreateAttribute("Mute"));
                 attr.Value = XmlConvert.ToString(Controller.Instance.AllSounddevices[_soundcard].GetInputMute(i));
 
+                config.Attributes.Append(attr = Config.OwnerDocument.CreateAttribute("Gain"));
+                attr.Value = XmlConvert.ToString(GetGaindB(i));
+
                 Config.AppendChild(config);
             }
             // Channel elements are appended before the base data.
@@ -98,7 +112,7 @@ namespace dorvoVel.Core
         internal override bool Load(XmlElement Config, List<string> LoadProtocol)
         {
             // Base settings are restored first; the per-channel loop then stops at the first
-            // channel whose volume or mute cannot be applied, leaving later channels unchanged.
+            // channel whose volume, mute or gain cannot be applied, leaving later channels unchanged.
             base.Load(Config, LoadProtocol);
             foreach (XmlNode node in Config.SelectNodes("Output"))
             {
@@ -116,6 +130,10 @@ namespace dorvoVel.Core
                 // rejects upper-case forms.
                 cmd2.Add(node.Attributes["Mute"].Value.ToLower());
                 if (SetMute(cmd2, false) == false)
+                    return false;
+
+                // The gain names the channel by its pin, which counts from 1.
+                if (node.Attributes["Gain"] != null && SetInputGaindB(new List<string> { Name, "SetInputGaindB", "Out" + XmlConvert.ToString(XmlConvert.ToInt32(node.Attributes["Out"].Value) + 1), node.Attributes["Gain"].Value }, false) == false)
                     return false;
             }
             return true;
@@ -139,6 +157,8 @@ namespace dorvoVel.Core
                 if (Streams[i]!= null)
                     Streams[i].Dispose();
             }
+            for (int i = 0; i < _plm.Length; i++)
+                _plm[i].Notification -= this.UpdatePeakMeter;
             Controller.Instance.AllSounddevices[_soundcard].DestroyInput();
             Streams.Clear();
 
@@ -157,12 +177,73 @@ namespace dorvoVel.Core
 
         protected override void StartUpdate()
         {
-            return;
+            for (int i = 0; i < _plm.Length; i++) _plm[i].Start();
         }
 
         protected override void StopUpdate()
         {
-            return;
+            for (int i = 0; i < _plm.Length; i++) _plm[i].Stop();
+        }
+
+        /// <summary>
+        /// Sends the meter's level as data for its channel, counted from 1 as the dialog's buttons
+        /// count it, on the dialog's scale of 0 to 100.
+        /// </summary>
+        private void UpdatePeakMeter(object sender, EventArgs e)
+        {
+            DSP_PeakLevelMeter plm = sender as DSP_PeakLevelMeter;
+            int chan = Array.IndexOf(_plm, plm);
+            OnGUIDataEvent(new List<string> { Name, "ResSetOutputPeak", XmlConvert.ToString(chan + 1), XmlConvert.ToString(plm.LevelL * 100 / 32768) });
+        }
+
+        /// <summary>
+        /// The GUI's replies name the channel from 1 and carry what the sound card holds.
+        /// </summary>
+        private void SendVolume(int chan)
+        {
+            OnGUIEvent(new List<string> { Name, "ResSetOutputVolume", XmlConvert.ToString(chan + 1), XmlConvert.ToString(Controller.Instance.AllSounddevices[_soundcard].GetInputVolume(chan)) });
+        }
+
+        private void SendMute(int chan)
+        {
+            OnGUIEvent(new List<string> { Name, Controller.Instance.AllSounddevices[_soundcard].GetInputMute(chan) ? "ResSetOutputMute" : "ResSetOutputUnMute", XmlConvert.ToString(chan + 1) });
+        }
+
+        /// <summary>
+        /// The gain is the volume of the channel's pin, on top of the channel's volume on the card.
+        /// </summary>
+        private float GetGaindB(int chan)
+        {
+            float gain = 1;
+            GetVolume("Out" + XmlConvert.ToString(chan + 1), ref gain);
+            return (float)Utils.LevelToDB(gain, 1);
+        }
+
+        private bool GetConfig(List<string> param, bool bFromMaster)
+        {
+            for (int chan = 0; chan < CountOfOutputs; chan++)
+            {
+                SendVolume(chan);
+                SendMute(chan);
+                OnGUIEvent(new List<string> { Name, "ResSetInputGaindB", XmlConvert.ToString(chan + 1), XmlConvert.ToString(GetGaindB(chan)) });
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// The channel is named by its pin, "Out1" for the first; a pin the unit doesn't have is
+        /// refused.
+        /// </summary>
+        private bool SetInputGaindB(List<string> param, bool bFromMaster)
+        {
+            if (param.Count <= 3)
+                return false;
+
+            if (SetVolume(param[2], (float)Utils.DBToLevel(XmlConvert.ToDouble(param[3]), 1)) == false)
+                return false;
+
+            OnGUIEvent(new List<string> { Name, "ResSetInputGaindB", param[2].Substring(param[2].LastIndexOf("Out") + 3), param[3] });
+            return true;
         }
 
         private bool SetVolume(List<string> param, bool bFromMaster)
@@ -183,11 +264,6 @@ namespace dorvoVel.Core
 
             float volume = XmlConvert.ToSingle(param[3]);
 
-            ResVolume = new List<string>();
-            ResVolume.Add(Name);
-            ResVolume.Add("ResVolume");
-            ResVolume.Add(param[3]);
-
             if (Controller.Instance.AllSounddevices[_soundcard].SetInputVolume(chan, volume) == false)
             {
                 string str = "ungültiger Lautstärkewert, Wertebereich 0.0 - 4.0";
@@ -196,7 +272,7 @@ namespace dorvoVel.Core
                 return false;
             }
 
-            OnGUIEvent(ResVolume);
+            SendVolume(chan);
             return true;
         }
 
@@ -213,11 +289,6 @@ namespace dorvoVel.Core
 
             double dVolume = XmlConvert.ToDouble(param[3]);
 
-            ResVolumedB = new List<string>();
-            ResVolumedB.Add(Name);
-            ResVolumedB.Add("ResVolumedB");
-            ResVolumedB.Add(param[2]);
-
             // The dB number goes to the device, which turns it into a linear level.
             if (Controller.Instance.AllSounddevices[_soundcard].SetInputVolumedB(chan, (float)dVolume) == false)
             {
@@ -227,7 +298,7 @@ namespace dorvoVel.Core
                 return false;
             }
 
-            OnGUIEvent(ResVolumedB);
+            SendVolume(chan);
             return true;
         }
 
@@ -235,10 +306,6 @@ namespace dorvoVel.Core
         {
             if (param.Count <= 2)
                 return false;
-
-            ResMute = new List<string>();                        
-            ResMute.Add(Name);
-            ResMute.Add("ResMute");
 
             int chan = XmlConvert.ToInt32(Convert.ToString(param[2]));
             if (bFromMaster)
@@ -260,8 +327,7 @@ namespace dorvoVel.Core
 
                 // The reported state is read back from the device after setting it, so the event
                 // reflects what the device holds rather than the requested value.
-                ResMute.Add(XmlConvert.ToString(Controller.Instance.AllSounddevices[_soundcard].GetInputMute(chan)));
-                OnGUIEvent(ResMute);
+                SendMute(chan);
                 return true;
             }
             if (param.Count == 4)
@@ -277,8 +343,7 @@ namespace dorvoVel.Core
                     return false;
                 }
 
-                ResMute.Add(XmlConvert.ToString(Controller.Instance.AllSounddevices[_soundcard].GetInputMute(chan)));
-                OnGUIEvent(ResMute);
+                SendMute(chan);
                 return true;
             }
             return false;
