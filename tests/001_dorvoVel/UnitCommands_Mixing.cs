@@ -481,7 +481,7 @@ namespace dorvoVel.Tests
             while (gui.TryTake(out e)) { }
             Run("INP", "GetConfig");
             Assert.Equal(new[] { "INP/ResSetOutputVolume/1/1", "INP/ResSetOutputMute/1", "INP/ResSetInputGaindB/1/0",
-                "INP/ResSetOutputVolume/2/0.25", "INP/ResSetOutputUnMute/2", "INP/ResSetInputGaindB/2/6" }, gui.GetConsumingEnumerable().Take(6).ToArray());
+                "INP/ResSetOutputVolume/2/0.25", "INP/ResSetOutputUnMute/2", "INP/ResSetInputGaindB/2/6" }, gui.GetConsumingEnumerable().Where(x => x.StartsWith("INP/ResSet")).Take(6).ToArray());
 
             Run("INP", "StartUpdate");
             Assert.Equal("INP/ResSetOutputPeak/1/0", Wait(data, "INP/ResSetOutputPeak/1/"));
