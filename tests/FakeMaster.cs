@@ -114,14 +114,16 @@ namespace Tests
             listener.Stop();
         }
 
-        /// <summary>A port on 127.0.0.1 that is free now, for servers that need one given.</summary>
+        /// <summary>A port that is free now, for servers that need one given. It lies below the
+        /// range the system hands to sockets on port 0, so none of those takes it before the server.</summary>
         public static int FreePort()
         {
-            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
+            for (int port = new Random().Next(20000, 32000); ; port++)
+            {
+                TcpListener l = new TcpListener(IPAddress.Any, port);
+                try { l.Start(); l.Stop(); return port; }
+                catch (SocketException) { }
+            }
         }
     }
 }

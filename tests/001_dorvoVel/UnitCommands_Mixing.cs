@@ -342,6 +342,10 @@ namespace dorvoVel.Tests
             var isas = (UnitManager)typeof(Controller).GetProperty("isas", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Controller.Instance);
             isas.StopAndCloseAllMidiDevices(null);
             Run("Controller", "ProjectLoad", project);
+            // Load joins the units' events, which carry the replies, on a background task.
+            var unitEvent = typeof(AudioUnitBase).GetField("Event", BindingFlags.NonPublic | BindingFlags.Instance);
+            foreach (AudioUnitBase unit in isas.Units)
+                while (unitEvent.GetValue(unit) == null) System.Threading.Thread.Sleep(10);
         }
 
         /// <summary>Bypass on, GetConfig (which reads the removed effect), bypass off.</summary>
