@@ -185,6 +185,7 @@ namespace dorvoVel.Core
             // Closes the MIDI output and disposes the MTC timer on teardown; the parameter list
             // only mimics a command call, since the handler ignores its arguments.
             StopAndCloseMIDIDevice(new List<string> { Name, "StopAndCloseMidiDevice" }, false);
+            DisableNetTCSender();
             return true;
         }
 
@@ -614,12 +615,6 @@ namespace dorvoVel.Core
             }
             int DeviceNo = XmlConvert.ToInt32(param[2]);
 
-            // neu öffnen
-            if (midiOut != null)
-            {
-                midiOut.Close();
-                midiOut = null;
-            }
             if (MTCTimer == null)
             {
                 MTCTimer = new Timer();
@@ -631,6 +626,13 @@ namespace dorvoVel.Core
             else // timer nur mal vorsichtshalber stoppen
                 MTCTimer.Stop(); // neu start...
 
+            // neu öffnen
+            if (midiOut != null)
+            {
+                midiOut.Close();
+                midiOut = null;
+            }
+
             // das wird irgendwie durcheinander gebracht, der Netzwerktimer im PlayerUnit und der MTC - Timer
             // Midi tcs Timer hält an, sobald ein neues midiDevice geöffnet wird, deshalb erst verwenden!
             midiOut = new radio42.Multimedia.Midi.MidiOutputDevice((int)DeviceNo);
@@ -641,13 +643,18 @@ namespace dorvoVel.Core
                 return false;
             }
 
-            // When Open fails, no event is sent but the method still returns true, and midiOut
-            // keeps the unopened device.
+            // When Open fails, a Nack is sent, midiOut is cleared and the method returns false.
             if (midiOut.Open())
             {
                 string videxoname = radio42.Multimedia.Midi.MidiOutputDevice.GetDeviceDescription((int)DeviceNo);
                 videxoname = Slash.QSlash(videxoname);
                 OnEvent("OpenMidiInterface/" + videxoname);
+            }
+            else
+            {
+                midiOut = null;
+                OnEvent("Nack/" + Slash.QSlash("midi device could not be opened"));
+                return false;
             }
             return true;
         }
