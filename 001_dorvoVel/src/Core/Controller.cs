@@ -664,7 +664,7 @@ internal sealed class Controller : IDisposable, GUILink.Interfaces.ICmdEvt, GUIL
       Task.Factory.StartNew(() => {
 	        Trace.WriteLine("creating ml");
 
-        foreach (AudioUnitBase Unit in this.isas.Units) {
+        lock (this.isasUnitListLock) foreach (AudioUnitBase Unit in this.isas.Units) {
           Trace.Write("ml 4 " + Unit.Name);
 
           iAmHappy = this.CreateML(Unit);
