@@ -502,6 +502,7 @@ namespace dorvoVel.Core
             if (!_iSRecording && frames >= BeginTimeFrames && frames < EndTimeFrames)
             {
                 //Starte Aufnahme
+                _iSRecording = true;
                 OnGUIEvent(new List<string>() { Name, "RecordingStarted" });
             }
 
@@ -509,6 +510,7 @@ namespace dorvoVel.Core
             if (frames >= EndTimeFrames)
             {
                 //Beende Aufnahme
+                _iSRecording = false;
                 OnGUIEvent(new List<string>() { Name, "RecordingEnded" });
             }
 
