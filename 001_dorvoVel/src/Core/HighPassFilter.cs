@@ -135,10 +135,9 @@ namespace dorvoVel.Core
         /// </summary>
         protected override bool DestroyUnit()
         {
-            // Only the first CountOfInputs entries are freed here, and with a count of 1 that is
-            // Streams[0]. The stream at that index is _output, because the output pin was added
-            // first. _output is freed again after the loop.
-            for (int i = 0; i < CountOfInputs; i++)
+            // The input pins follow the output pin in Streams, because the output pin was added
+            // first. _output is freed after the loop.
+            for (int i = CountOfOutputs; i < CountOfOutputs + CountOfInputs; i++)
             {
                 if (Streams[i] != null)
                 {
