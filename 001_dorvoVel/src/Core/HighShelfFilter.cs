@@ -125,10 +125,9 @@ namespace dorvoVel.Core
         /// </summary>
         protected override bool DestroyUnit()
         {
-            // With CountOfInputs at 1 this frees Streams[0], which is the output pin, since the
-            // output was added before the input. _output is then freed once more after the list is
-            // cleared.
-            for (int i = 0; i < CountOfInputs; i++)
+            // The input pins follow the output pins in Streams, since the output was added before
+            // the input. _output is freed after the list is cleared.
+            for (int i = CountOfOutputs; i < CountOfOutputs + CountOfInputs; i++)
             {
                 if (Streams[i] != null)
                 {
