@@ -544,7 +544,7 @@ namespace dorvoVel.Core
             // in msec
             iTimeMs *= 1000;
             // Here the integer percent becomes a gain, so 50 gives 0.5. There is no range check,
-            // and the fade runs even while muted. The Timecode2Time result is multiplied by 1000
+            // and while muted only the level is stored. The Timecode2Time result is multiplied by 1000
             // before it is used as the slide time, so a result of 2 becomes 2000.
             this._masterVolume = fValue;
 
@@ -552,7 +552,7 @@ namespace dorvoVel.Core
             OnGUIEvent( new List<string> { this.Name, "RespVolumeSet", XmlConvert.ToString( fValue ) });
 
             // BASS slides each output from its current level to the target over iTimeMs.
-            for (int o = 0; o < this.CountOfOutputs; o++)
+            for (int o = 0; !this._masterMute && o < this.CountOfOutputs; o++)
             {
                 // set fading
                 Bass.BASS_ChannelSlideAttribute(_output[o], BASSAttribute.BASS_ATTRIB_VOL, fValue, iTimeMs);
@@ -576,15 +576,15 @@ namespace dorvoVel.Core
             float fValue = XmlConvert.ToSingle(param[3]);
             // in msec
             iTimeMs *= 1000;
-            // The value is used as a gain directly, with no range check, and the fade runs even
-            // while muted.
+            // The value is used as a gain directly, with no range check, and while muted only the
+            // level is stored.
             this._masterVolume = fValue;
 
             // Respond Volume
             OnGUIEvent(new List<string> { this.Name, "RespVolumeSet", XmlConvert.ToString(fValue) });
 
             // BASS slides each output from its current level to the target over iTimeMs.
-            for (int o = 0; o < this.CountOfOutputs; o++)
+            for (int o = 0; !this._masterMute && o < this.CountOfOutputs; o++)
             {
                 // set fading
                 Bass.BASS_ChannelSlideAttribute(_output[o], BASSAttribute.BASS_ATTRIB_VOL, fValue, iTimeMs);
