@@ -149,15 +149,13 @@ namespace dorvoVel.Core
             for (int i = 0; i < countOfBaender; i++)
             {
                 XmlElement BandElement = Config.OwnerDocument.CreateElement("EQBand");
-                // Gains are read back from the effect rather than from gainPuffer, so while
-                // bypassed every band saves as 0.
-                eq.lBand = i;
-                Bass.BASS_FXGetParameters(fxEQ, eq);
+                // Gains are written from gainPuffer rather than from the effect, so the stored
+                // curve is kept while bypassed.
 
                 BandElement.Attributes.Append(abfrage = Config.OwnerDocument.CreateAttribute("Band"));
                 abfrage.Value = System.Xml.XmlConvert.ToString(i);
                 BandElement.Attributes.Append(abfrage = Config.OwnerDocument.CreateAttribute("Gain"));
-                abfrage.Value = System.Xml.XmlConvert.ToString(eq.fGain);
+                abfrage.Value = System.Xml.XmlConvert.ToString(gainPuffer[i]);
 
                 Config.AppendChild(BandElement);
             }
@@ -176,8 +174,8 @@ namespace dorvoVel.Core
             if (SetBypass(lstTemp, false) == false)
                 return false; // Loadprozess abbrechen!
 
-            // Bands load after bypass. While bypassed, each SetEQBand still pushes its gain into
-            // the effect.
+            // Bands load after bypass. While bypassed, each SetEQBand only stores its gain in the
+            // buffer.
             foreach (XmlNode BandNode in Config.SelectNodes("EQBand"))
             {
                 List<string> lstTempBand = new List<string> { Name, "SetEQ" };
@@ -313,9 +311,9 @@ namespace dorvoVel.Core
             }
 
             gainPuffer[index] = gain;
-            // Applied even while bypassed, so the band is heard at once. The buffer keeps it for
-            // the next recall.
-            UpdateFX(index, gain);
+            // Applied only while active. The buffer keeps it for the next recall.
+            if (_IsActive)
+                UpdateFX(index, gain);
 
             UpdateGUI(index, gain);
             return true;
