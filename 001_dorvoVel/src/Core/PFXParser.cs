@@ -167,6 +167,7 @@ namespace dorvoVel.Core
                     SpeakerKeyFrame.t = (TimeSpan)SpeakerKeyFrameItem.Attribute("Time");
                     SpeakerKeyFrame.x = (double)(double)SpeakerKeyFrameItem.Attribute("x");
                     SpeakerKeyFrame.y = (double)(double)SpeakerKeyFrameItem.Attribute("y");
+                    SpeakerKeyFrame.Volume = (double)(double)SpeakerKeyFrameItem.Attribute("v");
                     // KeyFrames is keyed by time. A second keyframe with the same Time makes Add
                     // throw ArgumentException, and the list keeps keyframes in ascending time
                     // order whatever their order in the file.
@@ -247,7 +248,7 @@ namespace dorvoVel.Core
         internal double Volume
         {
             get;
-            private set;
+            set;
         }
     }
 
