@@ -87,10 +87,10 @@ namespace dorvoVel.Core
         protected override bool DestroyUnit()
         {
             // Begin of method body.
-            for (int i = 0; i < CountOfInputs; i++)
+            for (int i = CountOfOutputs; i < CountOfOutputs + CountOfInputs; i++)
             {
-                // With CountOfInputs at 1 only Streams[0], the output pin, is freed here; the
-                // input pin at Streams[1] is only dropped from the list by Clear.
+                // The input pin follows the output pin in Streams; _output is freed after the
+                // loop.
                 if (Streams[i] != null)
                 {
                     Un4seen.Bass.AddOn.Mix.BassMix.BASS_Mixer_ChannelRemove(Streams[i].StreamID);
@@ -99,7 +99,6 @@ namespace dorvoVel.Core
                 }
             }
             Streams.Clear();
-            // _output is the same handle as Streams[0], so it gets freed a second time here.
             Un4seen.Bass.Bass.BASS_StreamFree(_output);
             _output = 0;
             return true;
