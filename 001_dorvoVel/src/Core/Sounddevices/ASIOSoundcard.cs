@@ -80,7 +80,7 @@ namespace dorvoVel.Core.Sounddevices
                 info = BassAsio.BASS_ASIO_GetInfo();
                 // If the driver reports a different name or channel count than configured, the
                 // configured values win and the card is marked as not in a valid state.
-                if (info == null || info.name != this.CardName || info.inputs != this.InputCount)
+                if (info == null || info.name != this.CardName || (this.InputCount > 0 && info.inputs != this.InputCount))
                 {
                     inputstate = false;
                     info = new BASS_ASIO_INFO();
@@ -179,7 +179,7 @@ namespace dorvoVel.Core.Sounddevices
             {
                 vol = 0.0f;
             }
-            else if (volume > 4.0f)
+            else if (Utils.DBToLevel(volume, 1.0) > 4.0)
             {
                 vol = 4.0f;
             }
@@ -293,7 +293,7 @@ namespace dorvoVel.Core.Sounddevices
             else
             {
                 info = BassAsio.BASS_ASIO_GetInfo();
-                if (info == null || info.name != this.CardName || info.outputs != this.OutputCount)
+                if (info == null || info.name != this.CardName || (this.OutputCount > 0 && info.outputs != this.OutputCount))
                 {
                     outputstate = false;
                     info = new BASS_ASIO_INFO();
@@ -310,6 +310,8 @@ namespace dorvoVel.Core.Sounddevices
             outputMuteState = new bool[outputs];
             outputStreams = new List<PinHandle>();
 
+            // Channels can only be enabled on a stopped device; Start below runs it again.
+            BassAsio.BASS_ASIO_Stop();
             BassAsio.BASS_ASIO_SetRate(Samplerate);
 
             // The delegate is kept in a field so the garbage collector cannot collect it while the
@@ -363,22 +365,29 @@ namespace dorvoVel.Core.Sounddevices
             {
                 Controller.Instance.PerformPassivePinDataPull(length);
             }
-            // Channel maps directly to the handler index, so every enabled ASIO output channel
-            // must have a handler in asioOutputHandlers.
-            return asioOutputHandlers[channel].AsioOutputCallback(input, channel, buffer, length, user);
+            // Channel maps directly to the handler index. DestroyOutput may clear the array on
+            // another thread, so it is read once here, and a channel without a handler gives no data.
+            var handlers = asioOutputHandlers;
+            if (handlers == null || handlers[channel] == null)
+            {
+                return 0;
+            }
+            return handlers[channel].AsioOutputCallback(input, channel, buffer, length, user);
         }
 
         internal override bool DestroyOutput()
         {
-            for (int i = 0; i < asioOutputHandlers.Length; i++)
+            // Cleared before the handlers are disposed, so the driver callback stops using them.
+            var handlers = asioOutputHandlers;
+            asioOutputHandlers = null;
+            for (int i = 0; i < handlers.Length; i++)
             {
-                if (asioOutputHandlers[i] != null)
+                if (handlers[i] != null)
                 {
-                    asioOutputHandlers[i].Dispose();
-                    asioOutputHandlers[i] = null;
+                    handlers[i].Dispose();
+                    handlers[i] = null;
                 }
             }
-            asioOutputHandlers = null;
             return true;
         }
 
@@ -403,7 +412,7 @@ namespace dorvoVel.Core.Sounddevices
             {
                 vol = 0.0f;
             }
-            else if (volume > 4.0f)
+            else if (Utils.DBToLevel(volume, 1.0) > 4.0)
             {
                 vol = 4.0f;
             }
@@ -518,8 +527,14 @@ namespace dorvoVel.Core.Sounddevices
 
         public void Dispose()
         {
-            DestroyInput();
-            DestroyOutput();
+            if (asioInputHandlers != null)
+            {
+                DestroyInput();
+            }
+            if (asioOutputHandlers != null)
+            {
+                DestroyOutput();
+            }
             // Stops and frees every ASIO device in the process, not just this card.
             int cards = BassAsio.BASS_ASIO_GetDeviceCount();
             for (int cc = 0; cc < cards; cc++)
