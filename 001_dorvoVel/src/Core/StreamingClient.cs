@@ -101,6 +101,9 @@ namespace dorvoVel.Core
         /// Trackindex to the same value.
         /// </summary>
         int Trk;
+        object _streamLock = new object();
+        int _streamRequest;
+        List<string> _startPos;
 
         List<string> gdEventInfo;
 
@@ -372,8 +375,11 @@ namespace dorvoVel.Core
                 {
                     List<string> AddParams = new List<string>();
                     AddParams.Add(Name);
+                    AddParams.Add("AddToPlaylist");
                     AddParams.Add(node.Attributes["Address"].Value);
-                    AddParams.Add(node.Attributes["Alias"].Value);
+                    if (node.Attributes["Alias"].Value.Length > 0)
+                        AddParams.Add(node.Attributes["Alias"].Value);
+                    bRet = AddFile(AddParams, false);
                     if (!bRet) return false;
                 }
             }
@@ -587,7 +593,7 @@ namespace dorvoVel.Core
 
         bool GetCurrentURL(List<string> param, bool bFromMaster)
         {
-            if (Trklist.Count >= 1)
+            if (Trklist.Count >= 1 && Trackindex < Trklist.Count)
             {
                 string qAddr = iSObjects.Net.Slash.QSlash(Trklist[Trackindex].Address);
                 string qAlias = iSObjects.Net.Slash.QSlash(Trklist[Trackindex].Alias);
@@ -713,11 +719,18 @@ namespace dorvoVel.Core
         /// </summary>
         void streamIt(int i)
         {
-            if (playing)
+            int request;
+            lock (_streamLock)
             {
-                Stop();
-                playing = false;
+                if (playing)
+                {
+                    Stop();
+                    playing = false;
+                }
+                request = ++_streamRequest;
             }
+            List<string> startPos = _startPos;
+            _startPos = null;
 
             Trackindex = i;
 
@@ -730,7 +743,16 @@ namespace dorvoVel.Core
             // change which address is opened.
             new Thread(delegate()
             {
-                _sourceStream = Bass.BASS_StreamCreateURL(url, 0, BASSFlag.BASS_STREAM_STATUS | BASSFlag.BASS_STREAM_DECODE | BASSFlag.BASS_STREAM_PRESCAN | BASSFlag.BASS_SAMPLE_FLOAT, null, IntPtr.Zero);
+                int stream = Bass.BASS_StreamCreateURL(url, 0, BASSFlag.BASS_STREAM_STATUS | BASSFlag.BASS_STREAM_DECODE | BASSFlag.BASS_STREAM_PRESCAN | BASSFlag.BASS_SAMPLE_FLOAT, null, IntPtr.Zero);
+
+                lock (_streamLock)
+                {
+                if (request != _streamRequest || Trackindex >= Trklist.Count)
+                {
+                    Bass.BASS_StreamFree(stream);
+                    return;
+                }
+                _sourceStream = stream;
 
                 if (_sourceStream == 0)
                 {
@@ -806,6 +828,8 @@ namespace dorvoVel.Core
 
                 OnGUIEvent(gdEventInfo);
 
+                if (startPos != null) SetPos(startPos, false);
+
                 State = "Play";
                 // DOWNMIX lets the mixer fold the source into its own 1 or 2 channels, whatever
                 // the stream's channel count.
@@ -819,6 +843,7 @@ namespace dorvoVel.Core
                 OnGUIEvent(gdEventInfo);
 
                 playing = true;
+                }
 
             }).Start();
         }
@@ -927,7 +952,7 @@ namespace dorvoVel.Core
             // Pause aufheben
             Pauseflag = false;
             //Player leeren
-            Trklist.Clear();
+            lock (_streamLock) Trklist.Clear();
 
             // Datei an Playlist hängen
             AddFile(param, false);
@@ -1032,12 +1057,12 @@ namespace dorvoVel.Core
                     Trk = trno;
                     break;
             }
+            // The start position is handed to streamIt, which applies it through SetPos with
+            // bFromMaster false once the new stream has opened.
+            if (param.Count == 4) _startPos = paramC;
+
             // ein streaming nach process schicken
             streamIt(Trk);
-
-            // SetPos runs right after streamIt has started the asynchronous open, with bFromMaster
-            // false, so it works on whatever _sourceStream holds at that moment.
-            if (param.Count == 4) SetPos(paramC, false);
 
 
             gdEventInfo = new List<string> { Name, "ResState" };
@@ -1415,7 +1440,8 @@ namespace dorvoVel.Core
             int tc;
             if (bFromMaster)
             {
-                tc = TC_Functions.Timecode2Time((int)fps, param[2]) * 1000;
+                tc = TC_Functions.Timecode2Time((int)fps, param[2]);
+                if (tc != -1) tc *= 1000;
             }
             else
             {
@@ -1774,7 +1800,7 @@ namespace dorvoVel.Core
         bool ClearPlaylist(List<string> param, bool bFromMaster)
         {
             Stop();
-            Trklist.Clear();
+            lock (_streamLock) Trklist.Clear();
 
             gdEventInfo = new List<string>() { Name, "ResClearPlaylist" };
             OnGUIEvent(gdEventInfo);
@@ -1809,7 +1835,7 @@ namespace dorvoVel.Core
             // so it may point to a different entry afterwards.
             if (index == Trk) Stop();
 
-            Trklist.RemoveAt(index);
+            lock (_streamLock) Trklist.RemoveAt(index);
 
             gdEventInfo = new List<string>() { Name, "ResRemoveFromPlaylist" };
             gdEventInfo.Add(XmlConvert.ToString(index));
