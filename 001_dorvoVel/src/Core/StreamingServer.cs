@@ -341,7 +341,7 @@ namespace dorvoVel.Core
             {
                 port = !string.IsNullOrEmpty(param[2]) ? XmlConvert.ToInt32(param[2]) : 8008;
                 Bitrate = !string.IsNullOrEmpty(param[3]) ? XmlConvert.ToInt32(param[3]) : 128;
-                fullLamePath = LamePath + " --quiet --flush -r  -s 44100 -b " + Bitrate + " -";
+                fullLamePath = "\"" + LamePath + "\" --quiet --flush -r  -s " + samplerate + " -b " + Bitrate + " -";
             }
             else
             {
@@ -395,6 +395,11 @@ namespace dorvoVel.Core
         private BASSError StartEncoding(string path, int port)
         {
             encoderClientProc = EncoderClientProc;
+            if (encHandle != 0)
+            {
+                BassEnc.BASS_Encode_SetNotify(encHandle, null, System.IntPtr.Zero);
+                BassEnc.BASS_Encode_Stop(encHandle);
+            }
             encHandle = BassEnc.BASS_Encode_Start(encoder, path, BASSEncode.BASS_ENCODE_NOHEAD | BASSEncode.BASS_ENCODE_FP_16BIT, null, System.IntPtr.Zero);
 
             int srvResult = BassEnc.BASS_Encode_ServerInit(encHandle, port.ToString(), ServerBuffer, ServerBuffer, 0, null, System.IntPtr.Zero);
