@@ -59,8 +59,8 @@ namespace dorvoVel.Core
 		internal int Fps
 		{
 			get { return fps; }
-			// Values below 25 are raised to 25, so the frame arithmetic never uses a rate of zero.
-			set { fps = value < 25 ? 25 : value; }
+			// Values below 1 are raised to 25, so the frame arithmetic never uses a rate of zero.
+			set { fps = value < 1 ? 25 : value; }
 		}
 		internal bool ConnectionDesignRect
 		{
@@ -141,11 +141,13 @@ namespace dorvoVel.Core
 						(midiTC.DeviceID == index) &&
 						(midiTC.IsStarted)
 					select midiTC;
-			foreach (var ot in o)
+			foreach (var ot in o.ToList())
 			{
 				ot.Stop();
 				ot.Close();
 				ot.MessageReceived -= InDevice_MessageReceived;
+				_MidiConnections.Remove(ot);
+				MidiTimeCodes.Remove(ot);
 			}
 		}
 
@@ -175,8 +177,8 @@ namespace dorvoVel.Core
 			this.OpenAndStartMidiDevice(_midiID);
 			var hs = new HashSet<string>(param.Skip(4));
 			var m1 = _MidiConnections.Keys.Where(mid => mid.DeviceID == _midiID).Single();
-			// Units that do not implement IMTCReader become null entries in the list here.
-			var imtcs = Units.Where(u => hs.Contains(u.Name)).Select(u => u as IMTCReader);
+			// Units that do not implement IMTCReader are skipped here.
+			var imtcs = Units.Where(u => hs.Contains(u.Name)).OfType<IMTCReader>();
 			_MidiConnections[m1].Clear();
 			_MidiConnections[m1].AddRange(imtcs);
 		}
@@ -233,9 +235,9 @@ namespace dorvoVel.Core
 
 				if (CurrTC.isComplete)
 				{
-					// Frames are capped at 24 before conversion, so a higher frame number never
-					// moves past the next second.
-					if (CurrTC.Frames > 24) CurrTC.Frames = 24;
+					// Frames are capped below the frame rate before conversion, so a higher frame
+					// number never moves past the next second.
+					if (CurrTC.Frames >= this.fps) CurrTC.Frames = this.fps - 1;
 					// Frame number counted from zero at the given rate. Example at 25 fps:
 					// 01:02:03 frame 10 gives ((1*60+2)*60+3)*25+10 = 93085.
 					var currFrame = (((CurrTC.Hours * 60) + CurrTC.Minutes) * 60 + CurrTC.Seconds) * this.fps + CurrTC.Frames;
@@ -249,9 +251,10 @@ namespace dorvoVel.Core
 			}
 			else if (e.IsSysExMessage)
 			{
-				if (e.EventType == MidiMessageEventType.SystemExclusive)
+				byte[] data = e.SysExMessage.Message;
+				if (e.EventType == MidiMessageEventType.SystemExclusive &&
+					data != null && data.Length > 8 && data[1] == 0x7F && data[3] == 0x01 && data[4] == 0x01)
 				{
-					byte[] data = e.SysExMessage.Message;
 
 					// A full-frame SysEx message carries hours in the low five bits of byte 5,
 					// with the rate code in the upper bits. Bytes 6, 7 and 8 hold minutes, seconds
@@ -401,9 +404,11 @@ namespace dorvoVel.Core
 
 			#region Load MIDI TC Connections
 
-			// MIDI connections come last because ConnectMTC looks up units by name. Clearing the
-			// map does not close devices that were already open.
+			// MIDI connections come last because ConnectMTC looks up units by name. Devices that
+			// were already open are closed before the maps are cleared.
+			this.StopAndCloseAllMidiDevices(new List<string>());
 			_MidiConnections.Clear();
+			MidiTimeCodes.Clear();
 
 			// init midi TC out from config file
 			var device = Config.SelectNodes("MidiConnections/MidiDevice");
@@ -593,6 +598,8 @@ namespace dorvoVel.Core
 			{
 				DevNull.RemoveStream(emptyPin.StreamID);
 			}
+
+			foreach (var readers in _MidiConnections.Values) readers.Remove(unit as IMTCReader);
 
 			unit.ExecuteCommand(new List<string>() { unit.Name, "Destroy" }, false);
 			Units.Remove(unit);
