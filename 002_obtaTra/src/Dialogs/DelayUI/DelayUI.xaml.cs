@@ -103,7 +103,7 @@ namespace obtaTra.Dialogs.DelayUI
         /// </summary>
         public override bool Execute(List<string> Commands)
         {
-            bool handled = false;
+            bool handled = true;
             if (Commands.Count <=2) return false;
             switch (Commands[1])
             {
@@ -133,6 +133,7 @@ namespace obtaTra.Dialogs.DelayUI
                     bFromMaster = false;
                     break;
                 default:
+                    handled = false;
                     break;
             }
             return handled;
