@@ -38,8 +38,8 @@ namespace obtaTra.Dialogs.DynamicPanningUI
             double thespeakerleft = (sourcemouseleft - speakerbgleft) / newzoom;
             double thespeakertop = (sourcemousetop - speakerbgtop) / newzoom;        
 
-            double diffx = speakerleft + 0.5 * currentspeaker.ActualWidth - (thespeakerleft + 0.5 * speakerheight);
-            double diffy = speakertop + 0.5 * currentspeaker.ActualHeight - (thespeakertop + 0.5 * speakerwidth);
+            double diffx = speakerleft + 0.5 * currentspeaker.ActualWidth - (thespeakerleft + 0.5 * speakerwidth);
+            double diffy = speakertop + 0.5 * currentspeaker.ActualHeight - (thespeakertop + 0.5 * speakerheight);
 
             double len = Math.Sqrt((diffx * diffx) + (diffy * diffy));
 
