@@ -755,19 +755,18 @@ namespace obtaTra.Dialogs.InputUI
             PopupInputBtn.PlacementTarget = (UIElement)btncross;
             PopupInputBtn.Placement = PlacementMode.MousePoint;
             PopupInputBtn.StaysOpen = false;
-            PopupInputBtn.IsOpen = true;
 
             TxTTitle.Text = btncross.Title;
             // Setting IsChecked in code does not raise Click, so no mute command goes out while
             // the popup is filled.
             chkBoxMute.IsChecked = btncross.Mute;
-            // The popup is already open here, so whenever these values differ from the sliders'
-            // current ones the ValueChanged handlers run, store the value back on the button and
-            // send it to the server. For the all-inputs button that also pushes it to every
-            // channel.
+            // The popup is still closed here, so the ValueChanged handlers send nothing while the
+            // sliders are filled.
             SliderGain.Value = 5.5555553f*btncross.Gain_dB;
             TxTGain.Text = btncross.Gain_dB.ToString("0.0", System.Globalization.CultureInfo.InvariantCulture);
             SliderVolume.Value = 100*btncross.Volume;
+            TxTVolume.Text = btncross.dB.ToString("0.0", System.Globalization.CultureInfo.InvariantCulture);
+            PopupInputBtn.IsOpen = true;
 
         }
 
