@@ -41,8 +41,8 @@ namespace obtaTra.Dialogs.MasterVolumeUI
             switch (CommandName)
             {
                 case "RespVolumeSet":
-                    // The server value 0..1 is scaled to 0..100, e.g. 0.25 gives 25. Setting
-                    // Volume sends SetVolume back to the server. Only ResSetPeak can return true.
+                    // The server value 0..1 is scaled to 0..100, e.g. 0.25 gives 25. It is stored
+                    // without sending SetVolume back. Only ResSetPeak can return true.
                     SetVolumeResp(XmlConvert.ToSingle(Commands[2]) * 100.0f);
                     break;
                 case "RespVolumeMute":
@@ -75,7 +75,7 @@ namespace obtaTra.Dialogs.MasterVolumeUI
             set 
             { 
                 volume = value;
-                // Every set sends a command, including sets that come from server responses. 25
+                // Every set sends a command. Server responses bypass this setter. 25
                 // goes out as "0.25".
                 OnCoreEvent(new List<string> { base.UnitName, "SetVolume", XmlConvert.ToString((double)volume / 100) });
                 NotifyPropertyChanged("Volume");
@@ -104,7 +104,8 @@ namespace obtaTra.Dialogs.MasterVolumeUI
 
         private void SetVolumeResp(float volume)
         {
-            Volume = volume;
+            this.volume = volume;
+            NotifyPropertyChanged("Volume");
         }
 
         private void SetMuteResp(bool mute)
