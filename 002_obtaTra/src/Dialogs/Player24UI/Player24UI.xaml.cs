@@ -146,8 +146,7 @@ namespace obtaTra.Dialogs.Player24UI
 					break;
 
 				case "ResVolume":
-					// The Volume setter also sends SetVolume, so each reported volume goes back to
-					// the server.
+					// The Volume setter shows the reported volume on the slider and the dB text.
 					Volume = XmlConvert.ToSingle(Commands[2]);
 					break;
 
@@ -561,7 +560,7 @@ namespace obtaTra.Dialogs.Player24UI
 			{
 				volume = value;
 				NotifyPropertyChanged(VOLUME);
-				SetVolume(volume);
+				ShowVolume(volume);
 			}
 		}
 
