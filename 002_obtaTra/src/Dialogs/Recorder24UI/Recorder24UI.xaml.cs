@@ -57,8 +57,8 @@ namespace obtaTra.Dialogs.Recorder24UI
                 case "ResRecConfig":
                     TimeSpan tsStart = XmlConvert.ToTimeSpan(Commands[2]);
                     // A start of one second or less is shown as zero time, with the milliseconds
-                    // divided by 40. For example, 0.5 s gives "00:00:00:12". Longer times divide
-                    // by 25, so 1.5 s gives "00:00:01:20".
+                    // divided by 40. For example, 0.5 s gives "00:00:00:12". Longer times also
+                    // divide by 40, so 1.48 s gives "00:00:01:12".
                     if (tsStart.TotalSeconds <= 1)
                     {
                         TimeSpan stemp = tsStart;
@@ -66,9 +66,9 @@ namespace obtaTra.Dialogs.Recorder24UI
                         MTB_StartTC.Text = tsStart.ToString() + ":" + (stemp.Milliseconds / (int)40).ToString("00"); //for reasons easier to hack this way
                     }
                     else
-                        MTB_StartTC.Text = tsStart.ToString() + ":" + (tsStart.Milliseconds / (int)25).ToString("00");
+                        MTB_StartTC.Text = new TimeSpan(tsStart.Ticks - tsStart.Ticks % TimeSpan.TicksPerSecond).ToString() + ":" + (tsStart.Milliseconds / (int)40).ToString("00");
                     TimeSpan tsEnd = XmlConvert.ToTimeSpan(Commands[3]);
-                    MTB_StopTC.Text = tsEnd.ToString() + ":" + (tsEnd.Milliseconds / (int)25).ToString("00");
+                    MTB_StopTC.Text = new TimeSpan(tsEnd.Ticks - tsEnd.Ticks % TimeSpan.TicksPerSecond).ToString() + ":" + (tsEnd.Milliseconds / (int)40).ToString("00");
 
                     B_RecTC.Active = XmlConvert.ToBoolean(Commands[4]);
                     
