@@ -73,14 +73,14 @@ namespace obtaTra.UserControls
             // A RoutedCommand is executed against CommandTarget. Any other ICommand ignores the
             // target and gets only the parameter.
             var routedcmd = command as RoutedCommand;
-            // When a RoutedCommand cannot execute, the else branch below still runs because
-            // command is not null. It then checks CanExecute again without the target.
+            // When a RoutedCommand cannot execute, nothing runs; the else branch below is only
+            // for commands that are not a RoutedCommand.
             if (routedcmd != null && routedcmd.CanExecute(parameter, target))
             {
                 routedcmd.Execute(parameter, target);
             }
 
-            else if (command != null)
+            else if (routedcmd == null && command != null)
             {
                 // normal command
                 if (command.CanExecute(parameter))
