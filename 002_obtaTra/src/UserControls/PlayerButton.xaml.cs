@@ -91,17 +91,21 @@ namespace obtaTra.UserControls
                     this.Timer1.Tick += new EventHandler(Timer1_Tick);
                 }
 
-                // Blink.Visibility is not reset on start, so blinking resumes from whatever state
-                // the last tick left.
+                // Blink.Visibility is not reset on start; after a stop it is hidden, so the first
+                // tick shows it.
                 this.Timer1.Interval = TimeSpan.FromMilliseconds(500);
                 this.Timer1.Start();
             }
             else
             {
-                // Timer1 is only created by a start call, so calling this with false before any
-                // start throws a NullReferenceException. Stopping leaves Blink in its current
-                // state, which may be Visible.
-                this.Timer1.Stop();
+                // Timer1 is only created by a start call, so stopping before any start only hides
+                // Blink. Stopping always leaves Blink hidden.
+                if (this.Timer1 != null)
+                {
+                    this.Timer1.Stop();
+                }
+
+                Blink.Visibility = Visibility.Hidden;
             }
         }
 
