@@ -62,18 +62,21 @@ namespace WaveMergeSplit
 
         private void InternalMerge(List<string> SrcFiles, string DstFileName)
         {
+            List<WaveFileReader> WFRs = new List<WaveFileReader>();
+            WaveFileWriter WFW = null;
+            try
+            {
             long TotalBytes = SrcFiles.Select(f => new FileInfo(f).Length).Sum();
             
-            List<WaveFileReader> WFRs = SrcFiles.Select(f => new WaveFileReader(f)).ToList();
+            foreach (string f in SrcFiles) WFRs.Add(new WaveFileReader(f));
             int OutputChannels = WFRs.Select(wfr => wfr.WaveFormat.Channels).Sum();
-            int MaxBlockAlign = WFRs.Select(wfr => wfr.WaveFormat.BlockAlign).Max();
-            // Holds one block from each source, source i at offset i * MaxBlockAlign. For example,
-            // sources with BlockAlign 4 and 2 give an 8-byte buffer.
-            byte[] Buffer = new byte[MaxBlockAlign * WFRs.Count];
+            // Holds one block from each source, placed one after another. For example,
+            // sources with BlockAlign 4 and 2 give a 6-byte buffer.
+            byte[] Buffer = new byte[WFRs.Select(wfr => wfr.WaveFormat.BlockAlign).Sum()];
             long MaxTotalBytes = WFRs.Select(wfr => wfr.Length).Max() * OutputChannels;
             WaveFormat WF = WFRs[0].WaveFormat;
             // The output takes its sample rate and bit depth from the first source only.
-            WaveFileWriter WFW = new WaveFileWriter(DstFileName, new WaveFormatExtensible(WF.SampleRate, WF.BitsPerSample, OutputChannels));
+            WFW = new WaveFileWriter(DstFileName, new WaveFormatExtensible(WF.SampleRate, WF.BitsPerSample, OutputChannels));
 
             int ProgressPercent = 0;
             int p;
@@ -88,6 +91,7 @@ namespace WaveMergeSplit
                 Array.Clear(Buffer, 0, Buffer.Length);
 
                 InnerLen = 0;
+                int Offset = 0;
 
                 for (int WFRI = 0; WFRI < WFRs.Count; WFRI++)
                 {
@@ -95,9 +99,10 @@ namespace WaveMergeSplit
                         InnerRead = 0;
                     else
                     {
-                        InnerRead = WFRs[WFRI].Read(Buffer, WFRI * MaxBlockAlign, MaxBlockAlign);
+                        InnerRead = WFRs[WFRI].Read(Buffer, Offset, WFRs[WFRI].WaveFormat.BlockAlign);
                         if (InnerRead > InnerLen) InnerLen = InnerRead;
                     }
+                    Offset += WFRs[WFRI].WaveFormat.BlockAlign;
                 }
 
                 // The loop ends only when no source returned any bytes.
@@ -123,13 +128,25 @@ namespace WaveMergeSplit
             WFW.Close();
 
             WFRs.ForEach(wfr => wfr.Close());
+            }
+            catch (Exception)
+            {
+                WFRs.ForEach(wfr => wfr.Close());
+                if (null != WFW) WFW.Close();
+                OnError();
+                return;
+            }
 
             OnCompleted();
         }
 
         private void InternalSplit(string SrcFileName, string DstFolder)
         {
-            WaveFileReader WFR = new WaveFileReader(SrcFileName);
+            WaveFileReader WFR = null;
+            List<WaveFileWriter> WFWs = new List<WaveFileWriter>();
+            try
+            {
+            WFR = new WaveFileReader(SrcFileName);
             
             int WFRN = WFR.WaveFormat.Channels;
 
@@ -140,7 +157,7 @@ namespace WaveMergeSplit
             // The channel count sets the digit width. For example, 12 channels give "00", so the
             // files are named "name01" through "name12".
             string NumFmt = "0".PadRight(WFRN.ToString().Length, '0');
-            List<WaveFileWriter> WFWs = Enumerable.Range(1, WFRN).Select(i => new WaveFileWriter(CommonSourceFileName + i.ToString(NumFmt) + ".wav", OutFormat)).ToList();
+            foreach (int i in Enumerable.Range(1, WFRN)) WFWs.Add(new WaveFileWriter(CommonSourceFileName + i.ToString(NumFmt) + ".wav", OutFormat));
 
             int ProgressPercent = 0;
             int p;
@@ -176,6 +193,14 @@ namespace WaveMergeSplit
             WFWs.ForEach(wfw => wfw.Close());
 
             WFR.Close();
+            }
+            catch (Exception)
+            {
+                WFWs.ForEach(wfw => wfw.Close());
+                if (null != WFR) WFR.Close();
+                OnError();
+                return;
+            }
             OnCompleted();
         }
     }
