@@ -31,6 +31,7 @@ namespace iSChromiumBrowser
 		bool isReload,
 		IJsDialogCallback callback)
 	  {
+		callback.Continue(true);
 		return true;
 	  }
 
