@@ -80,10 +80,10 @@ namespace iSDMXoverArtNET
                 i_Channel_Type = 2;
             }
             i_Channel_SettoValue = i_Value;//Max Value
-            // The cast truncates f_Time before scaling, so fractional seconds are dropped: 2.7 s
-            // gives (1000*2)/40+1 = 51 steps, and 0.5 s gives 1 step. One step is 40 ms, which is
+            // f_Time is scaled to milliseconds before the cast, so fractional seconds count: 2.7 s
+            // gives 2700/40+1 = 68 steps, and 0.5 s gives 13 steps. One step is 40 ms, which is
             // 25 per second.
-            i_Channel_Max_Step = (1000 * (int) f_Time) / 40 + 1;
+            i_Channel_Max_Step = (int) (1000 * f_Time) / 40 + 1;
             i_Channel_Current_Step = 0;
             s_Identifierer = s_identifierer;
             i_indexNr = i__IndexNr;
