@@ -634,6 +634,8 @@ namespace jalneLor
                 {
                     FEISC_DeleteReader(rd.ReaderHandle);
                 }
+                rd.ReaderHandle = -1;
+                rd.PortHandle = -1;
 
                 if (rd.MLConnect != null)
                 {
@@ -782,14 +784,21 @@ namespace jalneLor
                         // timer tick sees PortHandle < 0 and starts a new connect.
                         if (retCode < 0)
                         {
-                            this.Dispatcher.Invoke(new Action(() =>
+                            this.Dispatcher.BeginInvoke(new Action(() =>
                             {
                                 // Set on the dispatcher thread because the list items are bound to
                                 // the ListBox.
-                                rd.ReaderHandle = -1;
-                                rd.PortHandle = -1;
+                                if (rd.ReaderHandle == ReaderHandle)
+                                {
+                                    FEISC_DeleteReader(ReaderHandle);
+                                    if (rd.PortHandle > 0)
+                                    {
+                                        FETCP_DisConnect(rd.PortHandle);
+                                    }
+                                    rd.ReaderHandle = -1;
+                                    rd.PortHandle = -1;
+                                }
                             }));
-                            FEISC_DeleteReader(ReaderHandle);
                             rd.StopRdrThread = true;
                         }
                     }
@@ -890,6 +899,8 @@ namespace jalneLor
             {
                 FEISC_DeleteReader(rd.ReaderHandle);
             }
+            rd.ReaderHandle = -1;
+            rd.PortHandle = -1;
 
             if (rd.MLConnect != null)
             {
