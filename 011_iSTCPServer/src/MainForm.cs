@@ -225,12 +225,12 @@ namespace iSTCPServer
                 this.MLControl.Enabled = true;
                 // The Click handlers are detached while the radio state is set in code, so the
                 // change does not call Connect or Disconnect again.
-                this.rbLocal.CheckedChanged -= new System.EventHandler(this.rbLocal_CheckedChanged);
-                this.rbMaster.CheckedChanged -= new System.EventHandler(this.rbMaster_CheckedChanged);
+                this.rbLocal.Click -= new System.EventHandler(this.rbLocal_CheckedChanged);
+                this.rbMaster.Click -= new System.EventHandler(this.rbMaster_CheckedChanged);
                 this.rbLocal.Checked = false;
                 this.rbMaster.Checked = true;
-                this.rbLocal.CheckedChanged += new System.EventHandler(this.rbLocal_CheckedChanged);
-                this.rbMaster.CheckedChanged += new System.EventHandler(this.rbMaster_CheckedChanged);
+                this.rbLocal.Click += new System.EventHandler(this.rbLocal_CheckedChanged);
+                this.rbMaster.Click += new System.EventHandler(this.rbMaster_CheckedChanged);
 
                 // Server start/stop and renaming are locked while the controller owns the device.
                 this.StartServerBtn.Enabled = false;
@@ -248,12 +248,12 @@ namespace iSTCPServer
                 this.LMasterIP.Visible = false;
 
                 this.MLControl.Enabled = true;
-                this.rbLocal.CheckedChanged -= new System.EventHandler(this.rbLocal_CheckedChanged);
-                this.rbMaster.CheckedChanged -= new System.EventHandler(this.rbMaster_CheckedChanged);
+                this.rbLocal.Click -= new System.EventHandler(this.rbLocal_CheckedChanged);
+                this.rbMaster.Click -= new System.EventHandler(this.rbMaster_CheckedChanged);
                 this.rbLocal.Checked = true;
                 this.rbMaster.Checked = false;
-                this.rbLocal.CheckedChanged += new System.EventHandler(this.rbLocal_CheckedChanged);
-                this.rbMaster.CheckedChanged += new System.EventHandler(this.rbMaster_CheckedChanged);
+                this.rbLocal.Click += new System.EventHandler(this.rbLocal_CheckedChanged);
+                this.rbMaster.Click += new System.EventHandler(this.rbMaster_CheckedChanged);
 
                 this.EnableStartStopButton();
                 this.BChangeName.Enabled = true;
@@ -466,15 +466,16 @@ namespace iSTCPServer
         }
 
         /// <summary>
-        /// Every failure, including the ObjectDisposedException from Stop, ends the accept chain
-        /// until the listener is started again.
+        /// The ObjectDisposedException from Stop ends the accept chain until the listener is
+        /// started again; other failures drop the client and keep accepting.
         /// </summary>
         private void BeginAcceptTcpClientCompleted(IAsyncResult ar)
         {
+            ClientProperties clientProperties = null;
             try
             {
                 TcpClient tcpClient = listener.EndAcceptTcpClient(ar);
-                ClientProperties clientProperties = new ClientProperties(tcpClient);
+                clientProperties = new ClientProperties(tcpClient);
                 lock (this.tcpClientListLock)
                     this.tcpClientList.Add(clientProperties);
                 Send2ML("Connected", Slash.QSlash(clientProperties.IP));
@@ -484,7 +485,13 @@ namespace iSTCPServer
                 this.BeginAcceptTcpClient();
             }
             catch (ObjectDisposedException) { }
-            catch (Exception) { }
+            catch (Exception)
+            {
+                if (clientProperties != null)
+                    this.ClientDisconnected(clientProperties);
+                if (this.listenerActive)
+                    this.BeginAcceptTcpClient();
+            }
         }
 
         #endregion
@@ -561,14 +568,19 @@ namespace iSTCPServer
         }
 
         /// <summary>
-        /// Entries are not closed here, and this can run more than once for a client when both a
+        /// Entries are closed here, and this can run more than once for a client when both a
         /// read and a write fail.
         /// </summary>
         private void ClientDisconnected(ClientProperties clientProperties)
         {
             lock (this.tcpClientListLock)
                 this.tcpClientList.Remove(clientProperties);
-            Send2ML("Disconnected", Slash.QSlash(clientProperties.IP));
+            try
+            {
+                clientProperties.Close();
+                Send2ML("Disconnected", Slash.QSlash(clientProperties.IP));
+            }
+            catch (Exception) { }
         }
 
         #endregion
