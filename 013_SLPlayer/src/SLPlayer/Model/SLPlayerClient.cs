@@ -32,6 +32,8 @@ namespace SLPlayer.Model
     public class SLPlayerClient
     {
         string HostName;
+        int WebServicePort;
+        bool ChannelClosed;
         InstanceContext context;
         IiSConnectDataServiceContractClient iSConnectDataServiceClient;
         string EpAddress;
@@ -54,6 +56,7 @@ namespace SLPlayer.Model
         public bool Connect(string HostName, int WebServicePort)
         {
             this.HostName = HostName;
+            this.WebServicePort = WebServicePort;
 
             ThreadPool.QueueUserWorkItem((state) =>
             {
@@ -102,11 +105,21 @@ namespace SLPlayer.Model
 
         /// <summary>
         /// The proxy is null until the worker in Connect has run, and again after the channel
-        /// closes.
+        /// closes. A send without a proxy is dropped; after a close it starts a fresh Connect.
         /// </summary>
         private void BeginSendData(byte[] Data, int DataSize)
         {
-            iSConnectDataServiceClient.Send2ServiceAsync(Data, DataSize);
+            IiSConnectDataServiceContractClient client = iSConnectDataServiceClient;
+            if (client == null)
+            {
+                if (ChannelClosed)
+                {
+                    ChannelClosed = false;
+                    Connect(HostName, WebServicePort);
+                }
+                return;
+            }
+            client.Send2ServiceAsync(Data, DataSize);
         }
 
         void OnConnected()
@@ -150,12 +163,13 @@ namespace SLPlayer.Model
         }
 
         /// <summary>
-        /// Dropping the proxy here means every later send needs a fresh Connect.
+        /// Dropping the proxy here means the next send starts a fresh Connect.
         /// </summary>
         void Channel_Closed(object sender, EventArgs e)
         {
             iSConnectDataServiceClient = null;
             IsConnected = false;
+            ChannelClosed = true;
             OnDisconnected();
         }
 
