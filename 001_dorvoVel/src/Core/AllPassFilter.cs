@@ -164,10 +164,10 @@ namespace dorvoVel.Core
         protected override bool DestroyUnit()
         {
             // Input Streams zum Mixer entfernen
-            for (int i = 0; i < CountOfInputs; i++)
+            for (int i = CountOfOutputs; i < CountOfOutputs + CountOfInputs; i++)
             {
-                // Input pins come first in Streams; the output pin is freed separately below
-                // through _output.
+                // Input pins follow the output pin in Streams; the output pin is freed separately
+                // below through _output.
                 if (Streams[i] != null)
                 {
                     // Detach from the mixer before freeing, so the mixer no longer pulls from the

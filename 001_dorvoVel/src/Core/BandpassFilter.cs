@@ -88,8 +88,8 @@ namespace dorvoVel.Core
                 _input = BassMix.BASS_Mixer_StreamCreate(_samplerate, 1, (BASSFlag.BASS_MIXER_RESUME | BASSFlag.BASS_STREAM_DECODE));
                 BassMix.BASS_Mixer_StreamAddChannel(_output, _input, (BASSFlag.BASS_DEFAULT));
            
-			// Pin order matters: DestroyUnit treats the first CountOfInputs entries of Streams as
-			// inputs. With one input, index 0 is the output pin, added at line 61.
+			// Pin order matters: DestroyUnit frees the entries after the CountOfOutputs output
+			// pins as inputs.
 			Streams.Add(new PinHandle(Name, 1, PinTyp.In, _input));
             Bass.BASS_ChannelLock(_output, false);
 
@@ -201,9 +201,9 @@ namespace dorvoVel.Core
 
 		protected override bool DestroyUnit()
 		{
-			// Only the first CountOfInputs pins are freed here. The output handle is freed
-			// separately below and zeroed so later calls do not reuse it.
-			for (int i = 0; i < CountOfInputs; i++)
+			// Only the input pins, which follow the output pin, are freed here. The output handle
+			// is freed separately below and zeroed so later calls do not reuse it.
+			for (int i = CountOfOutputs; i < CountOfOutputs + CountOfInputs; i++)
 			{
 				if (this.Streams[i] != null)
 				{

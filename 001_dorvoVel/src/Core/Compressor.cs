@@ -261,9 +261,9 @@ namespace dorvoVel.Core
             *                                     */
             protected override bool DestroyUnit()
             {
-                // With CountOfInputs 1 this frees Streams[0], which by construction order is the
-                // output pin, then frees _output again and sets it to 0.
-                for (int i = 0; i < CountOfInputs; i++)
+                // With CountOfInputs 1 this frees Streams[1], which by construction order is the
+                // input pin, then frees _output and sets it to 0.
+                for (int i = CountOfOutputs; i < CountOfOutputs + CountOfInputs; i++)
                 {
                     if (Streams[i] != null)
                     {
@@ -280,7 +280,7 @@ namespace dorvoVel.Core
                     _output = 0;
                 }
 
-                // Clearing removes both pin handles, including the input pin that the loop does
+                // Clearing removes both pin handles, including the output pin that the loop does
                 // not dispose.
                 Streams.Clear(); //Loescht Input1 und Output0
 

@@ -200,13 +200,13 @@ namespace dorvoVel.Core
         }
 
         /// <summary>
-        /// Only the first CountOfInputs entries of Streams are visited; with the output added
-        /// first, index 0 is the output pin, and _output is freed again below.
+        /// Only the input pins of Streams are visited; they follow the output pin, which is freed
+        /// below through _output.
         /// </summary>
         protected override bool DestroyUnit()
         {
             // Streams entfernen
-            for (int i = 0; i < CountOfInputs; i++)
+            for (int i = CountOfOutputs; i < CountOfOutputs + CountOfInputs; i++)
             {
                 if (Streams[i] != null)
                 {

@@ -210,13 +210,13 @@ namespace dorvoVel.Core
         }
 
         /// <summary>
-        /// Only the first CountOfInputs entries of Streams are visited, then _output is freed
-        /// separately.
+        /// Only the input pins of Streams, which follow the output pin, are visited, then _output
+        /// is freed separately.
         /// </summary>
         protected override bool DestroyUnit()
         {
             // Streams entfernen
-            for (int i = 0; i < CountOfInputs; i++)
+            for (int i = CountOfOutputs; i < CountOfOutputs + CountOfInputs; i++)
             {
                 if (Streams[i] != null)
                 {

@@ -226,7 +226,7 @@ namespace dorvoVel.Core
         {
             // CountOfInputs is 1, so this runs once and frees the input stream at index 1 as well
             // as the output mixer.
-            for (int i = 0; i < CountOfInputs; i++)
+            for (int i = CountOfOutputs; i < CountOfOutputs + CountOfInputs; i++)
             {
                 if (this.Streams[i] != null)
                 {

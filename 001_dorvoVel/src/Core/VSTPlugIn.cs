@@ -368,9 +368,9 @@ namespace dorvoVel.Core
 
         protected override bool DestroyUnit()
         {
-            // Walks the first CountOfInputs entries of Streams. Outputs were added first in the
-            // constructor, so with both counts equal these indices are the output pins.
-            for (int i = 0; i < CountOfInputs; i++)
+            // Walks every entry of Streams, the output pins first, as the constructor added them,
+            // then the input pins.
+            for (int i = 0; i < Streams.Count; i++)
             {
                 if (Streams[i] != null)
                 {
