@@ -156,6 +156,11 @@ namespace dorvoVel.Tests
             Send("MV=ToggleMute");
             Assert.Equal("MV=VolumedB/-6.0000", Ask("MV=GetVolumedB", "MV=VolumedB/"));
             Assert.Equal(0.5012f, Vol(Pin("MV", "Out2")), 4);
+            Send("MV=ToggleMute");
+            Send("MV=FadeTo/'00:00:00:00'/50");                  // muted: only the level is kept
+            Assert.Equal("MV=MuteState/TRUE", Ask("MV=GetMute", "MV=MuteState/"));
+            System.Threading.Thread.Sleep(100);
+            Assert.Equal(0f, Vol(Pin("MV", "Out2")));
         }
 
         [Fact]
@@ -400,11 +405,15 @@ namespace dorvoVel.Tests
         }
 
         [Fact]
-        public void ParametricEqAndLowShelf_KeepBandsAndGainThroughBypassAndProject()
+        public void EqsAndLowShelf_KeepBandsAndGainThroughBypassAndProject()
         {
             Run("Controller", "ProjectNew", "Eq");
             Create("ParameticEQ", "KE", "5", 1, 1);
             Create("LowShelfFilter", "KS", "", 1, 1);
+            Create("OctaveEQ", "KO", "10", 1, 1);
+            Send("KO=SetEQBand/3/6");
+            Send("KO=SetBypass/TRUE");
+            Send("KO=SetEQBand/4/3");                            // bypassed: kept, not heard
             Send("KE=SetEQBand/2/500/-3/0.5");
             Send("KE=SetEQBand/4/2000/6/0.3");
             Send("KE=SetBypass");
@@ -418,6 +427,9 @@ namespace dorvoVel.Tests
             Send("KS=SetGain/6");
             Send("KS=SetCutOff/300");
             Ask("KS=GetGain", "KS=GetGain/");                    // the commands above have run
+            var band = new BASS_BFX_PEAKEQ { lBand = 3 };
+            Assert.True(Bass.BASS_FXGetParameters(Field<int>("KO", "fxEQ"), band));
+            Assert.Equal(0f, band.fGain);
 
             SaveAndReload("Eq");
             Assert.Equal("KE=GetEQBand/2/500.0000/-3.0000/0.5000", Ask("KE=GetEQBand/2", "KE=GetEQBand/"));
@@ -425,6 +437,7 @@ namespace dorvoVel.Tests
             Assert.Equal("KS=GetGain/6.0000", Ask("KS=GetGain", "KS=GetGain/"));
             Assert.Equal("KS=GetCutOff/300.0000", Ask("KS=GetCutOff", "KS=GetCutOff/"));
             Assert.False(Field<bool>("KE", "_isActive"));
+            Assert.Equal("KO=GetEQBand/3/125.0/6.0000", Ask("KO=GetEQBand/3", "KO=GetEQBand/"));
         }
 
         [Fact]
