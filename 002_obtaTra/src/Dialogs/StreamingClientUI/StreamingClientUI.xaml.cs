@@ -181,7 +181,7 @@ namespace obtaTra.Dialogs.StreamingClientUI
 
         private float volume;
         /// <summary>
-        /// Every assignment, including one from a ResVolume message, sends SetVolume to the server.
+        /// Every assignment sends SetVolume to the server; a ResVolume message sets the field instead.
         /// </summary>
         public float Volume
         {
@@ -284,8 +284,9 @@ namespace obtaTra.Dialogs.StreamingClientUI
                     }
                 case "ResVolume":
                     {
-                        // indicate New Volume value
-                        Volume = XmlConvert.ToSingle(Commands[2]);
+                        // indicate New Volume value; set on the field so it is not sent back
+                        volume = XmlConvert.ToSingle(Commands[2]);
+                        NotifyPropertyChanged(VOLUME);
                         break;
                     }
                 case "ResBalance":
