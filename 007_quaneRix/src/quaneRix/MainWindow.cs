@@ -922,12 +922,14 @@ namespace quaneRix
 
 		private void rbLocal_CheckedChanged (object sender, System.EventArgs e)
 		{
-			masterLink.Disconnect ();
+			if (rbLocal.Checked)
+				masterLink.Disconnect ();
 		}
 		
 		private void rbMaster_CheckedChanged (object sender, System.EventArgs e)
 		{
-			masterLink.Connect ();
+			if (rbMaster.Checked)
+				masterLink.Connect ();
 		}
 
 		private void BSend_Click(object sender, EventArgs e)
