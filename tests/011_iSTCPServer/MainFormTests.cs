@@ -44,6 +44,14 @@ namespace Tests.iSTCPServer
                         master.WaitFor(l => l == "tcp: event\tNack/\"Bad input format - must start with '0x'\"");
                     }
                     master.WaitFor(l => l == "tcp: event\tDisconnected/\"127.0.0.1\"");
+
+                    using (TcpClient leaving = new TcpClient())
+                    {
+                        leaving.Connect(IPAddress.Loopback, port);
+                        leaving.Client.Shutdown(SocketShutdown.Send);  // the server drops this client and closes it
+                        leaving.ReceiveTimeout = 10000;
+                        Assert.Equal(0, leaving.GetStream().Read(new byte[1], 0, 1));
+                    }
                 }
                 finally
                 {

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.IO;
 using System.Net;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using dorvoVel.Tests;
@@ -57,13 +58,19 @@ namespace Tests.SLPlayer
 			Assert.Equal("", Poll(port, "watcher"));
 			UiThread.Invoke(() => System.Windows.Application.Start(new App(), "http://127.0.0.1/SLPlayer.html?ServicePort=" + port + "&UnitName=Player1"));
 			MainViewModel main = ViewModelLocator.MainStatic;
-			// The proxy is built on a pool thread after Connect; a command before that fails.
-			WaitUntil(() => { try { UiThread.Invoke(() => main.PlayCommand.Execute(null)); return true; } catch (Exception) { return false; } });
+			// The proxy is built on a pool thread after Connect; a command before that is dropped.
+			var client = (global::SLPlayer.Model.SLPlayerClient)typeof(MainViewModel).GetField("client", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(main);
+			WaitUntil(() => client.IsConnected);
+			UiThread.Invoke(() => main.PlayCommand.Execute(null));
 			fx.Master.WaitFor(l => l == "Player1: event\tNewTrack/1/\"p.wav\"");
 			string reply = Poll(port, "watcher");
 			Assert.Contains("http://tempuri.org/IiSConnectDataServiceContract/Send2Client", reply);
 			Assert.Contains("<Data>" + Convert.ToBase64String(Encoding.UTF8.GetBytes("Player1=NewTrack/1/\"p.wav\"")) + "</Data>", reply);
 			Action<string> state = st => WaitUntil(() => { fx.Master.SendCommand("Player1", "GetState"); Thread.Sleep(100); return fx.Master.Lines.Contains("Player1: event\tState/\"" + st + "\""); });
+			// A channel closed after 20 s without traffic: the next send starts a fresh Connect.
+			typeof(global::SLPlayer.Model.SLPlayerClient).GetMethod("Channel_Closed", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(client, new object[] { null, EventArgs.Empty });
+			UiThread.Invoke(() => main.PauseCommand.Execute(null));
+			WaitUntil(() => client.IsConnected);
 			UiThread.Invoke(() => main.PauseCommand.Execute(null));
 			state("Pause");
 			UiThread.Invoke(() => main.StopCommand.Execute(null));
