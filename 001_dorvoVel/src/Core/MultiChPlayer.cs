@@ -1037,7 +1037,10 @@ namespace dorvoVel.Core
         return false;
       int num;
       if (bFromMaster)
-        num = TC_Functions.Timecode2Time((int) this.fps, param[2]) * 1000;
+      {
+        num = TC_Functions.Timecode2Time((int) this.fps, param[2]);
+        if (num != -1) num *= 1000;
+      }
       else
         num = XmlConvert.ToInt32(param[2]);
       if (num == -1)

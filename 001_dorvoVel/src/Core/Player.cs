@@ -752,7 +752,7 @@ namespace dorvoVel.Core
 		{
 			lock (TrklistLock)
 			{
-				if (Trklist.Count >= 1)
+				if (Trklist.Count >= 1 && Trackindex < Trklist.Count)
 				{
 					string trkdest = Trklist[Trackindex].FileDest;
 					trkdest = Slash.QSlash(trkdest);
@@ -775,7 +775,7 @@ namespace dorvoVel.Core
 		{
 			lock (TrklistLock)
 			{
-				if (Trklist.Count >= 1)
+				if (Trklist.Count >= 1 && Trackindex < Trklist.Count)
 				{
 					string trkparam = Trklist[Trackindex].FreeParam;
 					trkparam = Slash.QSlash(trkparam);
@@ -1493,7 +1493,10 @@ namespace dorvoVel.Core
             int fadeInTime;
 
             if (bFromMaster)
-            fadeInTime = TC_Functions.Timecode2Time((int)fps, param[2]) * 1000;
+            {
+            fadeInTime = TC_Functions.Timecode2Time((int)fps, param[2]);
+            if (fadeInTime != -1) fadeInTime *= 1000;
+            }
             else
             fadeInTime = XmlConvert.ToInt32(param[2]);
            

@@ -230,7 +230,7 @@ namespace dorvoVel.Core.Sounddevices
             {
                 vol = 0;
             }
-            else if (volume > 4)
+            else if (Utils.DBToLevel(volume, 1.0) > 4.0)
             {
                 vol = 4;
             }
@@ -374,7 +374,7 @@ namespace dorvoVel.Core.Sounddevices
             {
                 vol = 0;
             }
-            else if (volume > 4)
+            else if (Utils.DBToLevel(volume, 1.0) > 4.0)
             {
                 vol = 4;
             }
@@ -474,8 +474,14 @@ namespace dorvoVel.Core.Sounddevices
         /// </summary>
         public void Dispose()
         {
-            DestroyInput();
-            DestroyOutput();
+            if (wasapiInputHandlers != null)
+            {
+                DestroyInput();
+            }
+            if (wasapiOutputHandlers != null)
+            {
+                DestroyOutput();
+            }
         }
 
         #endregion
