@@ -265,10 +265,15 @@ namespace dorvoVel.Tests
 
         static void SendFullFrame(int hours, int minutes, int seconds, int frames)
         {
+            SendSysEx(0xF0, 0x7F, 0x7F, 0x01, 0x01, (byte)hours, (byte)minutes, (byte)seconds, (byte)frames, 0xF7);
+        }
+
+        static void SendSysEx(params byte[] message)
+        {
             var midi = new MidiOutputDevice(0);
             Assert.True(midi.Open());
             var sysex = new MidiSysExMessage(false, midi.Device);
-            sysex.CreateBuffer(new byte[] { 0xF0, 0x7F, 0x7F, 0x01, 0x01, (byte)hours, (byte)minutes, (byte)seconds, (byte)frames, 0xF7 });
+            sysex.CreateBuffer(message);
             Assert.True(midi.Send(sysex));
             midi.Close();
         }
@@ -342,11 +347,8 @@ namespace dorvoVel.Tests
         {
             Run("Controller", "ProjectSave", project);
             Run("Controller", "ProjectNew", "Empty");
-            // Loading drops the open timecode devices from its map without closing them; closed
-            // here, so later timecode meets no device the map has lost.
-            var isas = (UnitManager)typeof(Controller).GetProperty("isas", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Controller.Instance);
-            isas.StopAndCloseAllMidiDevices(null);
             Run("Controller", "ProjectLoad", project);
+            var isas = (UnitManager)typeof(Controller).GetProperty("isas", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Controller.Instance);
             // Load joins the units' events, which carry the replies, on a background task.
             var unitEvent = typeof(AudioUnitBase).GetField("Event", BindingFlags.NonPublic | BindingFlags.Instance);
             foreach (AudioUnitBase unit in isas.Units)
@@ -448,6 +450,7 @@ namespace dorvoVel.Tests
             Run("KP", "SetConfig", PanningConfig);
             Run("Controller", "SetMidiDevtoUnit", "0", MidiInputDevice.GetDeviceDescription(0), "KP");
             int[,] splits = Field<int[,]>("KP", "_tempStreams");
+            SendSysEx(0xF0, 0x7E, 0x7F, 0x06, 0x01, 0xF7);      // a SysEx that is no timecode is passed over
             Run("KP", "InsertKeyFrame", "S1", "'00:00:00:00'", "0.25", "0", "0.5");
             Send("KP=SetStartTime/'00:00:00:12'");               // a timecode as the master sends it
             Assert.Equal("KP=RespStartTime/'00:00:00:480'", Ask("KP=GetStartTime", "KP=RespStartTime/"));
@@ -469,6 +472,7 @@ namespace dorvoVel.Tests
             Send("K2=SetSpeakerPosition/1/0.25/0");
             Ask("K2=GetStartTime", "K2=RespStartTime/");
             SaveAndReload("Pan");
+            SendFullFrame(0, 0, 0, 12);                          // the project's timecode device is open again
             Assert.Equal("K2=RespStartTime/'00:00:10:480'", Ask("K2=GetStartTime", "K2=RespStartTime/"));
             Assert.Equal("K2=RespEndTime/'00:00:20:00'", Ask("K2=GetEndTime", "K2=RespEndTime/"));
             Send("K2=CalcVolume/'00:00:11:00'/0.25/0");

@@ -196,6 +196,8 @@ namespace dorvoVel.Tests
             Expect("WEB", "AllTracksEnd");
             Assert.Equal(1, fx.Master.Lines.Count(l => l.StartsWith("WEB: event\tPlayListEntry/")));
             Expect("WEB", "PlayListEntry/\"http://127.0.0.1:9/radio\"/\"R1\"");
+            Ml("WEB", "SetFadeInTime/'00:00:01:99'");              // frame 99 does not exist
+            Expect("WEB", "Nack/" + "Unzulässige Zeiteingabe | Player, SetPosition".QSlash());
 
             // The flags the GUI sets reach the client.
             Ml("WEB", "SetLoopFlag/FALSE");
@@ -260,6 +262,9 @@ namespace dorvoVel.Tests
             Ml("IN", "SetVolumedB/2/-6");
             Ml("IN", "GetVolume/2");
             Expect("IN", "Volume/2/0.5012");
+            Ml("IN", "SetVolumedB/2/6");
+            Ml("IN", "GetVolume/2");
+            Expect("IN", "Volume/2/1.9953");
         }
 
         [Fact]
