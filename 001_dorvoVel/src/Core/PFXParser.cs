@@ -151,23 +151,23 @@ namespace dorvoVel.Core
 
             // The double casts parse culture-invariant XML number text, so "1.5" reads the same on
             // every system locale.
-            this.SizeX = (double)(double)xml.Element("Size").Attribute("x");
-            this.SizeY = (double)(double)xml.Element("Size").Attribute("y");
+            this.SizeX = (double)xml.Element("Size").Attribute("x");
+            this.SizeY = (double)xml.Element("Size").Attribute("y");
 
             foreach (XElement SpeakerItem in xml.Element("Speakers").Elements("Speaker"))
             {
                 Speaker Speaker = new Speaker(SpeakerItem.Attribute("Name").Value);
-                Speaker.x = (double)(double)SpeakerItem.Attribute("x");
-                Speaker.y = (double)(double)SpeakerItem.Attribute("y");
-                Speaker.Volume = (double)(double)SpeakerItem.Attribute("v");
+                Speaker.x = (double)SpeakerItem.Attribute("x");
+                Speaker.y = (double)SpeakerItem.Attribute("y");
+                Speaker.Volume = (double)SpeakerItem.Attribute("v");
 
                 foreach (XElement SpeakerKeyFrameItem in SpeakerItem.Element("KeyFrames").Elements("KeyFrame"))
                 {
                     SpeakerKeyFrame SpeakerKeyFrame = new SpeakerKeyFrame();
                     SpeakerKeyFrame.t = (TimeSpan)SpeakerKeyFrameItem.Attribute("Time");
-                    SpeakerKeyFrame.x = (double)(double)SpeakerKeyFrameItem.Attribute("x");
-                    SpeakerKeyFrame.y = (double)(double)SpeakerKeyFrameItem.Attribute("y");
-                    SpeakerKeyFrame.Volume = (double)(double)SpeakerKeyFrameItem.Attribute("v");
+                    SpeakerKeyFrame.x = (double)SpeakerKeyFrameItem.Attribute("x");
+                    SpeakerKeyFrame.y = (double)SpeakerKeyFrameItem.Attribute("y");
+                    SpeakerKeyFrame.Volume = (double)SpeakerKeyFrameItem.Attribute("v");
                     // KeyFrames is keyed by time. A second keyframe with the same Time makes Add
                     // throw ArgumentException, and the list keeps keyframes in ascending time
                     // order whatever their order in the file.
@@ -185,17 +185,17 @@ namespace dorvoVel.Core
                 {
                     Source.Speakers.Add(SpeakerItem.Attribute("Name").Value);
                 }
-                Source.x = (double)(double)SourceItem.Attribute("x");
-                Source.y = (double)(double)SourceItem.Attribute("y");
-                Source.Range = (double)(double)SourceItem.Attribute("r");
+                Source.x = (double)SourceItem.Attribute("x");
+                Source.y = (double)SourceItem.Attribute("y");
+                Source.Range = (double)SourceItem.Attribute("r");
 
                 foreach (XElement SourceKeyFrameItem in SourceItem.Element("KeyFrames").Elements("KeyFrame"))
                 {
                     SourceKeyFrame SourceKeyFrame = new SourceKeyFrame();
                     SourceKeyFrame.t = (TimeSpan)SourceKeyFrameItem.Attribute("Time");
-                    SourceKeyFrame.x = (double)(double)SourceKeyFrameItem.Attribute("x");
-                    SourceKeyFrame.y = (double)(double)SourceKeyFrameItem.Attribute("y");
-                    SourceKeyFrame.Range = (double)(double)SourceKeyFrameItem.Attribute("r");
+                    SourceKeyFrame.x = (double)SourceKeyFrameItem.Attribute("x");
+                    SourceKeyFrame.y = (double)SourceKeyFrameItem.Attribute("y");
+                    SourceKeyFrame.Range = (double)SourceKeyFrameItem.Attribute("r");
                     
                     Source.KeyFrames.Add(SourceKeyFrame.t, SourceKeyFrame);
                 }
