@@ -63,12 +63,12 @@ namespace obtaTra.Dialogs.Recorder24UI
                     {
                         TimeSpan stemp = tsStart;
                         tsStart = new TimeSpan();
-                        MTB_StartTC.Text = tsStart.ToString() + ":" + (stemp.Milliseconds / (int)40).ToString("00"); //for reasons easier to hack this way
+                        MTB_StartTC.Text = tsStart.ToString() + ":" + (stemp.Milliseconds / 40).ToString("00"); //for reasons easier to hack this way
                     }
                     else
-                        MTB_StartTC.Text = new TimeSpan(tsStart.Ticks - tsStart.Ticks % TimeSpan.TicksPerSecond).ToString() + ":" + (tsStart.Milliseconds / (int)40).ToString("00");
+                        MTB_StartTC.Text = new TimeSpan(tsStart.Ticks - tsStart.Ticks % TimeSpan.TicksPerSecond).ToString() + ":" + (tsStart.Milliseconds / 40).ToString("00");
                     TimeSpan tsEnd = XmlConvert.ToTimeSpan(Commands[3]);
-                    MTB_StopTC.Text = new TimeSpan(tsEnd.Ticks - tsEnd.Ticks % TimeSpan.TicksPerSecond).ToString() + ":" + (tsEnd.Milliseconds / (int)40).ToString("00");
+                    MTB_StopTC.Text = new TimeSpan(tsEnd.Ticks - tsEnd.Ticks % TimeSpan.TicksPerSecond).ToString() + ":" + (tsEnd.Milliseconds / 40).ToString("00");
 
                     B_RecTC.Active = XmlConvert.ToBoolean(Commands[4]);
                     
