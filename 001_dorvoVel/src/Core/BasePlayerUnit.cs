@@ -635,7 +635,7 @@ namespace dorvoVel.Core
 
             // das wird irgendwie durcheinander gebracht, der Netzwerktimer im PlayerUnit und der MTC - Timer
             // Midi tcs Timer hält an, sobald ein neues midiDevice geöffnet wird, deshalb erst verwenden!
-            midiOut = new radio42.Multimedia.Midi.MidiOutputDevice((int)DeviceNo);
+            midiOut = new radio42.Multimedia.Midi.MidiOutputDevice(DeviceNo);
 
             if (midiOut == null)
             {
@@ -646,7 +646,7 @@ namespace dorvoVel.Core
             // When Open fails, a Nack is sent, midiOut is cleared and the method returns false.
             if (midiOut.Open())
             {
-                string videxoname = radio42.Multimedia.Midi.MidiOutputDevice.GetDeviceDescription((int)DeviceNo);
+                string videxoname = radio42.Multimedia.Midi.MidiOutputDevice.GetDeviceDescription(DeviceNo);
                 videxoname = Slash.QSlash(videxoname);
                 OnEvent("OpenMidiInterface/" + videxoname);
             }
