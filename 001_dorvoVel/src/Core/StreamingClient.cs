@@ -103,7 +103,6 @@ namespace dorvoVel.Core
         int Trk;
         object _streamLock = new object();
         int _streamRequest;
-        List<string> _startPos;
 
         List<string> gdEventInfo;
 
@@ -715,9 +714,10 @@ namespace dorvoVel.Core
         /// Stops whatever plays, then opens entry i on a background thread so the network connect
         /// does not block the command handler. An index at or past Count only stops playback.
         /// State, _sourceStream and playing change on that thread, so callers that read State right
-        /// after this call still see the value from before the stream opened.
+        /// after this call still see the value from before the stream opened. A start position is
+        /// applied through SetPos, with bFromMaster false, once the new stream has opened.
         /// </summary>
-        void streamIt(int i)
+        void streamIt(int i, List<string> startPos = null)
         {
             int request;
             lock (_streamLock)
@@ -729,8 +729,6 @@ namespace dorvoVel.Core
                 }
                 request = ++_streamRequest;
             }
-            List<string> startPos = _startPos;
-            _startPos = null;
 
             Trackindex = i;
 
@@ -1057,12 +1055,8 @@ namespace dorvoVel.Core
                     Trk = trno;
                     break;
             }
-            // The start position is handed to streamIt, which applies it through SetPos with
-            // bFromMaster false once the new stream has opened.
-            if (param.Count == 4) _startPos = paramC;
-
             // ein streaming nach process schicken
-            streamIt(Trk);
+            streamIt(Trk, param.Count == 4 ? paramC : null);
 
 
             gdEventInfo = new List<string> { Name, "ResState" };
