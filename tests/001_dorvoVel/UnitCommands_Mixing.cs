@@ -10,6 +10,7 @@ using GUILink.Events;
 using radio42.Multimedia.Midi;
 using Un4seen.Bass;
 using Un4seen.Bass.AddOn.Fx;
+using Un4seen.Bass.AddOn.Mix;
 using Xunit;
 using static dorvoVel.Tests.ObteLorFixture;
 
@@ -87,7 +88,7 @@ namespace dorvoVel.Tests
             return isas.GetUnitByName(name);
         }
 
-        static T Field<T>(string unit, string field)
+        internal static T Field<T>(string unit, string field)
         {
             object u = Unit(unit);
             return (T)u.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(u);
@@ -102,22 +103,31 @@ namespace dorvoVel.Tests
             return value;
         }
 
-        static float Vol(int stream) { return Attr(stream, BASSAttribute.BASS_ATTRIB_VOL); }
+        internal static float Vol(int stream) { return Attr(stream, BASSAttribute.BASS_ATTRIB_VOL); }
 
         [Fact]
         public void MixersAndRouters_SetVolumesRoutesAndCrosspoints()
         {
+            Run("Controller", "ProjectNew", "Mix");
             Create("Mixer", "MX", "", 2, 1);
             Send("MX=SetVolume/0.5");
             Send("MX=SetMute");                                  // no value: toggles
             Assert.Equal("MX=Mute/TRUE", Ask("MX=GetMute", "MX=Mute/"));
+            Send("MX=SetVolume/0.4");                            // muted: only the level is kept
+            Assert.Equal("MX=Volume/0.4000", Ask("MX=GetVolume", "MX=Volume/"));
             Assert.Equal(0f, Vol(Pin("MX", "Out1")));
             Send("MX=SetMute");
             Assert.Equal("MX=Mute/FALSE", Ask("MX=GetMute", "MX=Mute/"));
-            Assert.Equal(0.5f, Vol(Pin("MX", "Out1")));
-            Assert.StartsWith("MX=Nack/", Ask("MX=SetVolume/1.5", "MX=Nack/"));
+            Assert.Equal(0.4f, Vol(Pin("MX", "Out1")));
+            Assert.StartsWith("MX=Nack/", Ask("MX=SetVolume/5", "MX=Nack/"));
             Send("MX=SetVolumedB/-6");
             Assert.Equal("MX=VolumedB/-6.0000", Ask("MX=GetVolumedB", "MX=VolumedB/"));
+            Send("MX=SetVolumedB/4.5");                          // above +4 dB: the level of +4 dB
+            Send("MX=SetMute/TRUE");
+            Ask("MX=GetMute", "MX=Mute/");
+            SaveAndReload("Mix");
+            Assert.Equal("MX=Volume/1.5849", Ask("MX=GetVolume", "MX=Volume/"));
+            Assert.Equal("MX=Mute/TRUE", Ask("MX=GetMute", "MX=Mute/"));
 
             Create("MatrixMixer", "MM", "", 2, 2);
             int split = Field<int[,]>("MM", "_tempStreams")[0, 1];
@@ -141,6 +151,12 @@ namespace dorvoVel.Tests
             Assert.StartsWith("MS=Nack/", Ask("MS=DeleteRoute/1/1", "MS=Nack/"));
             Run("MS", "DeleteRoute", "1", "1");                  // the GUI counts from 0
             Assert.Equal("MS=Route/2/2/FALSE", Ask("MS=GetRoute/2/2", "MS=Route/"));
+            Run("Controller", "NewPreset", "Open", "MS");        // a preset without routes
+            Send("MS=SetRoute/1/1");
+            Assert.Equal("MS=Route/1/1/TRUE", Ask("MS=GetRoute/1/1", "MS=Route/"));
+            Run("Controller", "LoadPreset", "Open");
+            Assert.Equal("MS=Route/1/1/FALSE", Ask("MS=GetRoute/1/1", "MS=Route/"));
+            Assert.False(BassMix.BASS_Mixer_ChannelRemove(Pin("MS", "In1")));  // its link went with the route
 
             Create("Splitter", "SP", "", 1, 2);
             Send("SP=SetVolume/2/0.3");
@@ -266,6 +282,16 @@ namespace dorvoVel.Tests
         static void SendFullFrame(int hours, int minutes, int seconds, int frames)
         {
             SendSysEx(0xF0, 0x7F, 0x7F, 0x01, 0x01, (byte)hours, (byte)minutes, (byte)seconds, (byte)frames, 0xF7);
+        }
+
+        static void SendQuarterFrames(int hours, int minutes, int seconds, int frames)
+        {
+            var midi = new MidiOutputDevice(0);
+            Assert.True(midi.Open());
+            int[] values = { frames, seconds, minutes, hours };
+            for (int piece = 0; piece < 8; piece++)
+                Assert.True(midi.Send(new MidiShortMessage(MIDIStatus.MidiTimeCode, 0, (byte)(piece << 4 | (values[piece / 2] >> (piece % 2 * 4)) & 0x0F), 0, 0L)));
+            midi.Close();
         }
 
         static void SendSysEx(params byte[] message)
@@ -457,9 +483,13 @@ namespace dorvoVel.Tests
             SendFullFrame(0, 0, 0, 12);
             Assert.Equal(0.5f, Vol(splits[0, 0]));               // the new keyframe, at the new start
             Assert.Equal(1f, Vol(splits[0, 1]));
+            SendQuarterFrames(0, 0, 0, 14);                      // running timecode: a tick is two frames from the start
+            Assert.Equal(0.52f, Vol(splits[0, 0]), 4);
+            SendQuarterFrames(0, 0, 0, 16);                      // the tick found at 14 is applied
+            Assert.Equal(0.52f, Vol(splits[0, 0]), 4);
             Run("KP", "DeleteKeyFrame", "S1", "'00:00:02:00'");
-            SendFullFrame(0, 0, 2, 0);
-            Assert.NotEqual(1f, Vol(splits[0, 0]));              // between the remaining keyframes, not at x 0
+            SendFullFrame(0, 0, 2, 0);                           // 38 frames after the start: tick 19 of 50 to x 0
+            Assert.Equal(0.69f, Vol(splits[0, 0]), 4);
             Run("KP", "GetConfig");
             string config = Wait(gui, "KP/GetConfigResp/");
             Assert.Contains("Time=\"PT0.48S\"", config);

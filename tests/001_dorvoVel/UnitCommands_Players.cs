@@ -100,6 +100,12 @@ namespace dorvoVel.Tests
             Ml("MCP", "SetVolumedB/-6");
             Ml("MCP", "GetVolumedB");
             Expect("MCP", "VolumedB/-6.0000");
+            Ml("MCP", "SetFadeInFlag/TRUE");
+            Ml("MCP", "SetFadeInTime/'00:00:10:00'");            // longer than the track: no fade-in
+            Ml("MCP", "Play");
+            fx.Master.WaitFor(l => l.StartsWith("MCP: event\tNack/") && l.Contains("Skipped FadeInFlag"));
+            Assert.Equal(0.5012f, UnitCommandsMixingTests.Vol(UnitCommandsMixingTests.Field<List<int>>("MCP", "splitStreams")[0]), 4);
+            Ml("MCP", "Stop");
         }
 
         [Fact]
@@ -124,6 +130,10 @@ namespace dorvoVel.Tests
                 Assert.StartsWith("CPos ", got);
                 double seconds = double.Parse(got.Substring(5), CultureInfo.InvariantCulture);
                 Assert.InRange(seconds, 10.48, 12.48); // 10 s 12 frames at 25 fps + up to 2 s played
+                Ml("TC", "SetMTCOffset/'00:00:00:12'/FALSE");    // negative: the position moves back
+                for (int n = 0; n < 100 && (n == 0 || seconds > 2); n++)  // before 0.48 s played it is the day before
+                    seconds = double.Parse(Encoding.ASCII.GetString(udp.Receive(ref from)).Substring(5), CultureInfo.InvariantCulture);
+                Assert.InRange(seconds, 0, 1.52);
                 Ml("TC", "DisableNetTCSender");
                 Ml("TC", "Stop");
             }
@@ -152,6 +162,13 @@ namespace dorvoVel.Tests
             Ml("REC", "GetEndTime");
             Expect("REC", "EndTime/'00:00:00:00'");
             Assert.True(File.Exists(folder + "Take0002.wav"));
+            Assert.True(Run("REC", "StopRecording"));
+            Assert.True(Run("REC", "StartRecording", "InitRecording"));  // the same name again is numbered on
+            Assert.True(File.Exists(folder + "Take0003.wav"));
+            Create("MultiChRecorder", "REC2", "", 2, 0);
+            Assert.True(Run("REC2", "SetAudioPath", folder));
+            Assert.True(Run("REC2", "StartRecording", "InitRecording"));  // no name set: the default one
+            Assert.True(File.Exists(folder + "Multichannel0000.wav"));
 
             Assert.True(Run("REC", "SetStartTime", "00:00:10:12"));
             Ml("REC", "GetStartTime");
@@ -216,6 +233,7 @@ namespace dorvoVel.Tests
             Expect("VST", "Nack/" + "Dieser Parameter existiert nicht".QSlash());
             Ml("VST", "GetAllParams");
             Expect("VST", "GetAllParams/");
+            Assert.True(Run("VST", "OpenEditor"));                // no plug-in, no editor
             Assert.True(Run("Controller", "DeleteUnit", "VST"));
         }
 

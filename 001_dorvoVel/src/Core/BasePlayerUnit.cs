@@ -312,6 +312,7 @@ namespace dorvoVel.Core
             // the same shifted time.
             double abspos = GetAbsPos();
             abspos += MTCMilliSecOffset;
+            abspos %= 86400000;
             // Converts to seconds with millisecond precision, e.g. 12345.6 ms plus a zero offset
             // gives 12.346 s.
             abspos = Math.Round(0.001 * abspos, 3);
@@ -474,6 +475,7 @@ namespace dorvoVel.Core
         byte[] Millisec2Timecode(int fps, double ms)
         {
             ms += MTCMilliSecOffset;
+            ms %= 86400000;
 
             byte hour = (byte)(ms / 3600000); // wie weit ist die Pos. in Stunden
             // The cast to uint truncates the fractional milliseconds before the remainder is
@@ -539,6 +541,7 @@ namespace dorvoVel.Core
         bool BuildAndSendFullFrameTimecode(int fps, double ms)
         {
             ms += MTCMilliSecOffset;
+            ms %= 86400000;
 
             byte hour = (byte)(ms / 3600000); // wie weit ist die Pos. in Stunden
             uint hourcorr = ((uint)ms % 3600000);// Rest für Stunden abziehen
@@ -684,14 +687,15 @@ namespace dorvoVel.Core
 
             MTCOffsetPositive = Convert.ToBoolean(param[3]);
 
-            // A negative offset is stored as its complement to 23:59:59:24, so it is added like a
-            // positive offset and the time wraps back a day.
+            // A negative offset is stored as its complement to a full day (23:59:59 and one
+            // second of frames), so it is added like a positive offset, and the sum wraps at
+            // 86400000 ms.
             if (!MTCOffsetPositive)
             {
                 MTCTemp[0] = (byte)(MTCFullDay[0] - MTCTemp[0]);
                 MTCTemp[1] = (byte)(MTCFullDay[1] - MTCTemp[1]);
                 MTCTemp[2] = (byte)(MTCFullDay[2] - MTCTemp[2]);
-                MTCTemp[3] = (byte)(MTCFullDay[3] - MTCTemp[3]);
+                MTCTemp[3] = (byte)(fps - MTCTemp[3]);
             }
 
             // Frames are converted with integer division, e.g. 00:00:10:12 at 25 fps gives 10000 +

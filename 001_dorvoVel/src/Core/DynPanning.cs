@@ -734,10 +734,10 @@ namespace dorvoVel.Core
         public void UpdateMTC(int frames)
         {
             // The animation starts only when timecode enters [BeginTimeFrames, EndTimeFrames). The
-            // first tick is taken relative to the start.
+            // first tick is taken relative to the start, two frames to a tick.
             if (!this._aniIsWorking && frames >= this.BeginTimeFrames && frames < this.EndTimeFrames)
             {
-                this._tick = frames - this.BeginTimeFrames;
+                this._tick = (frames - this.BeginTimeFrames) >> 1;
                 this._aniIsWorking = true;
             }
             // Reaching the end stops the updates and resets the tick. The volumes from the last
@@ -752,17 +752,17 @@ namespace dorvoVel.Core
             {
                 SetVolumeFrame();
                 // The volume for the current tick is applied first, then the next tick is derived
-                // from the absolute timecode frame halved.
-                this._tick = frames >> 1; // divide by 2 (converted to frame2)
+                // from the frames since the start, halved.
+                this._tick = (frames - this.BeginTimeFrames) >> 1; // divide by 2 (converted to frame2)
             }
         }
 
         public void SetMTC(int Frame)
         {
-            // A seek applies a single volume frame at the position relative to the start.
+            // A seek applies a single volume frame at the tick relative to the start.
             // Positions outside the animation window are ignored.
-            this._tick = Frame - this.BeginTimeFrames;
-            if (this._tick < 0 || this._tick >= this.EndTimeFrames)
+            this._tick = (Frame - this.BeginTimeFrames) >> 1;
+            if (this._tick < 0 || Frame >= this.EndTimeFrames)
                 return;
 
             SetVolumeFrame();

@@ -186,8 +186,10 @@ namespace dorvoVel.Core
         protected override void ClearParameter()
         {
 
-            // Resets every crosspoint flag, but removes no BASSmix link. The GUI is sent a delete
-            // response for each of the In×Out cells, with 0-based indices.
+            // Removes every input from its output mixer and resets every crosspoint flag. The GUI
+            // is sent a delete response for each of the In×Out cells, with 0-based indices.
+            for (int a = 0; a < CountOfInputs; a++)
+                BassMix.BASS_Mixer_ChannelRemove(_input[a]);
             _Connection = new bool[CountOfInputs, CountOfOutputs];
             for (int a = 0; a < CountOfInputs; a++)
             {

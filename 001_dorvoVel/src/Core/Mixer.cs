@@ -173,9 +173,9 @@ namespace dorvoVel.Core
         {
         }
         /// <summary>
-        /// Accepts a linear value from 0 to 1, inclusive at both ends. Outside that range a Nack is
-        /// sent. SetVolume does not check the mute state, so a new volume is heard at once even
-        /// while muted.
+        /// Accepts a linear value from 0 to 4, inclusive at both ends, the range SetVolumedB gives
+        /// and Load restores. Outside that range a Nack is sent. While muted, only the value is
+        /// kept; unmuting writes it to the output.
         /// </summary>
         private bool SetVolume(List<string> param, bool bFromMaster)
         {
@@ -186,25 +186,25 @@ namespace dorvoVel.Core
             float vol = XmlConvert.ToSingle(param[2]);
             ResVolume = new List<string>() { this.Name, "ResVolume" };
             ResVolume.Add(XmlConvert.ToString(vol));
-            if (vol <= 1.0 & vol >= 0)
+            if (vol <= 4.0 & vol >= 0)
             {
-                Bass.BASS_ChannelSetAttribute(_output, BASSAttribute.BASS_ATTRIB_VOL, vol);
+                if (!_muteState)
+                    Bass.BASS_ChannelSetAttribute(_output, BASSAttribute.BASS_ATTRIB_VOL, vol);
                 _volumePuffer = vol;
                 OnGUIEvent(ResVolume);
                 return (true);
             }
             else
             {
-                string nack = "ungültiger Lautstärkewert, Wertebereich 0.0 - 1.0";
+                string nack = "ungültiger Lautstärkewert, Wertebereich 0.0 - 4.0";
                 nack = Slash.QSlash(nack);
                 OnEvent("Nack/" + nack);
                 return (false);
             }
         }
         /// <summary>
-        /// Input in dB is clamped. Below -60 becomes silence (0). Above +4 becomes linear 4, which
-        /// is not the linear value of +4 dB. Example: -6 dB gives about 0.501, and +4 dB gives
-        /// about 1.585.
+        /// Input in dB is clamped. Below -60 becomes silence (0). Above +4 dB becomes the linear
+        /// value of +4 dB. Example: -6 dB gives about 0.501, and +4 dB gives about 1.585.
         /// </summary>
         private bool SetVolumedB(List<string> param, bool bFromMaster)
         {
@@ -220,7 +220,7 @@ namespace dorvoVel.Core
             }
             else if (temp > +4)
             {
-                vol = 4;
+                vol = (float)Utils.DBToLevel(4, 1);
             }
             else
             {
@@ -232,7 +232,8 @@ namespace dorvoVel.Core
             // DBToLevel returns a value outside that range.
             if (vol <= 4 & vol >= 0)
             {
-                Bass.BASS_ChannelSetAttribute(_output, BASSAttribute.BASS_ATTRIB_VOL, vol);
+                if (!_muteState)
+                    Bass.BASS_ChannelSetAttribute(_output, BASSAttribute.BASS_ATTRIB_VOL, vol);
                 _volumePuffer = vol;
                 OnGUIEvent(ResVolumedB);
                 return (true);

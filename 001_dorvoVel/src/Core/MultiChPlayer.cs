@@ -420,9 +420,9 @@ namespace dorvoVel.Core
     {
       lock (this.Lock_splitStreams)
       {
-        // A running chain is torn down first, since the old split streams would otherwise stay
-        // attached to the output mixers next to the new ones.
-        if (this.playing)
+        // A running chain, or one left by a failed build, is torn down first, since the old split
+        // streams would otherwise stay attached to the output mixers next to the new ones.
+        if (this.playing || this._sourceStream != 0)
         {
           this.Stop();
           this.playing = false;
@@ -498,10 +498,9 @@ namespace dorvoVel.Core
               double num3 = Bass.BASS_ChannelBytes2Seconds(this._sourceStream, bytes);
               // The fade-in runs only when it is shorter than the whole track. FadeInTime is in
               // milliseconds and num3 is in seconds, so a 300 s track allows fade-in times below
-              // 300000 ms. Once a channel is skipped, flag stays true, so every later channel
-              // fades in while the skip Nack is sent once. Channel 0 can therefore keep its
-              // default volume while the others fade.
-              if ((double) this.FadeInTime < num3 * 1000.0 | flag)
+              // 300000 ms. Otherwise every channel starts at TrackVolume, and flag sends the skip
+              // Nack once.
+              if ((double) this.FadeInTime < num3 * 1000.0)
               {
                 // The volume is set to 0 first so the slide starts from silence and rises to
                 // TrackVolume over FadeInTime milliseconds.
@@ -510,10 +509,14 @@ namespace dorvoVel.Core
               }
               else
               {
-                flag = true;
-                string Message = "Skipped FadeInFlag | FadeInTime Max: " + TC_Functions.Time2Timecode((int) this.fps, num3 * 1000.0);
-                string QSlash = Slash.QSlash(Message);
-                this.OnEvent("Nack/" + QSlash);
+                Bass.BASS_ChannelSetAttribute(this.splitStreams[channel1], BASSAttribute.BASS_ATTRIB_VOL, this.TrackVolume);
+                if (!flag)
+                {
+                  flag = true;
+                  string Message = "Skipped FadeInFlag | FadeInTime Max: " + TC_Functions.Time2Timecode((int) this.fps, num3 * 1000.0);
+                  string QSlash = Slash.QSlash(Message);
+                  this.OnEvent("Nack/" + QSlash);
+                }
               }
             }
             else

@@ -401,6 +401,8 @@ namespace dorvoVel.Core
             switch (param[2].ToString())
             {
                 case "InitRecording":
+                    SetFileName(new List<string>() { Name, "SetFileName", sFileName }, false);
+                    sCompleteFileName = sPath + sFileWithoutPath;
                     StartRecordInit(sCompleteFileName);
                     break;
                 case "StartRecording":
@@ -416,6 +418,7 @@ namespace dorvoVel.Core
         [MethodImpl(MethodImplOptions.NoInlining)]
         private bool StartRecordTimer(List<string> param, bool bFromMaster)
         {
+            SetFileName(new List<string>() { Name, "SetFileName", sFileName }, false);
             sCompleteFileName = sPath + sFileWithoutPath;
             _attention = true;
             StartRecordInit(sCompleteFileName);

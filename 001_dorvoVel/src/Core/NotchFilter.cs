@@ -157,7 +157,7 @@ namespace dorvoVel.Core
         /// </summary>
         protected override bool DestroyUnit()
         {
-            for (int i = 0; i < this.CountOfInputs; i++)
+            for (int i = this.CountOfOutputs; i < this.CountOfOutputs + this.CountOfInputs; i++)
             {
                 if (this.Streams[i] != null)
                 {

@@ -329,7 +329,8 @@ namespace dorvoVel.Core
         {
 
             // IsOpened prevents a second editor window for the same plug-in while one is running.
-            if (BVI.hasEditor && !IsOpened)
+            // A plug-in that failed to load has no BVI and no editor.
+            if (BVI != null && BVI.hasEditor && !IsOpened)
             {
                 IsOpened = true;
                 Form F = new Form();

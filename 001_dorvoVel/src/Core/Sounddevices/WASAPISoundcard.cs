@@ -343,17 +343,17 @@ namespace dorvoVel.Core.Sounddevices
             return null;
         }
 
-        internal override bool SetOutputVolume(int inputnum, float volume)
+        internal override bool SetOutputVolume(int outputnum, float volume)
         {
-            if (inputnum < InputCount && inputnum >= 0)
+            if (outputnum < OutputCount && outputnum >= 0)
             {
                 if (volume <= 4 && volume >= 0)
                 {
-                    if (!inputMuteState[inputnum])
+                    if (!outputMuteState[outputnum])
                     {
-                        wasapiInputHandlers[inputnum].Volume = volume;
+                        wasapiOutputHandlers[outputnum].Volume = volume;
                     }
-                    inputVolumePuffer[inputnum] = volume;
+                    outputVolumePuffer[outputnum] = volume;
                     return true;
                 }
                 else
@@ -367,7 +367,7 @@ namespace dorvoVel.Core.Sounddevices
             }
         }
 
-        internal override bool SetOutputVolumedB(int inputnum, float volume)
+        internal override bool SetOutputVolumedB(int outputnum, float volume)
         {
             float vol = 1;
             if (volume < -60)
@@ -382,12 +382,12 @@ namespace dorvoVel.Core.Sounddevices
             {
                 vol = (float)Utils.DBToLevel(volume, 1.0);
             }
-            if (inputnum < InputCount && inputnum >= 0)
+            if (outputnum < OutputCount && outputnum >= 0)
             {
                 if (vol <= 4 && vol >= 0)
                 {
-                    wasapiInputHandlers[inputnum].Volume = vol;
-                    inputVolumePuffer[inputnum] = vol;
+                    wasapiOutputHandlers[outputnum].Volume = vol;
+                    outputVolumePuffer[outputnum] = vol;
                     return true;
                 }
                 else
