@@ -205,10 +205,11 @@ namespace obtaTra.UserControls
                             temp2.Connections.Remove(f);
                     }
                 }
-                // The Connection element is removed from the canvas before the local list is
-                // cleared, because it is read through Connections[0].
+                // The Connection element is removed from the canvas before it leaves the local
+                // list, because it is read through Connections[0]. Further connections stay for
+                // the next click.
                 GetDesignerCanvas(this.Parent).Children.Remove(this.Connections[0]);
-                this.Connections.Clear();
+                this.Connections.RemoveAt(0);
 
             }
 

@@ -229,6 +229,9 @@ namespace obtaTra.Dialogs.MixerUI
 
         private void LV_Out_Ports_SelectionChanged( object sender, SelectionChangedEventArgs e )
         {
+            // A cleared selection (index -1) has no slider to scroll to.
+            if ( LV_Out_Ports.SelectedIndex < 0 )
+                return;
             object ob = LV_Out_Slider.Items.GetItemAt( LV_Out_Ports.SelectedIndex );
             LV_Out_Slider.ScrollIntoView( ob );
         }
@@ -311,10 +314,12 @@ namespace obtaTra.Dialogs.MixerUI
 
         private void Grid_MouseRightButtonUp( object sender, MouseButtonEventArgs e )
         {
+            // The first selected crosspoint decides the new state; Set_Crosspoint_Mute sets it on
+            // every selected crosspoint and sends one command for each.
             foreach ( Crosspoint CP in LV_Crosspoints.SelectedItems )
             {
                 Set_Crosspoint_Mute( !CP.bMute );
-                Command_MuteCrosspoint( CP );
+                break;
             }
         }
 

@@ -143,8 +143,8 @@ namespace obtaTra.Dialogs.PeakMeterUI
                             yPeak = 0;
                         }
                         pk.dPeak = yPeak;
-                        count++;
                     }
+                    count++;
                 }
             }
             return true;
