@@ -33,8 +33,8 @@ namespace iSChromiumBrowser
 		//Browser Setting
 		string s_homeURL = "";
 		/// <summary>
-		/// True until the first open creates BrowserFrm; while true, every window command except
-		/// the two open commands would hit a null BrowserForm.
+		/// True until the first open creates BrowserFrm; while true, the window commands answer
+		/// an error instead of reaching the null BrowserForm.
 		/// </summary>
 		bool b_browserisClose = true;
 		string[] _blacklist = new string[] { };
@@ -523,10 +523,14 @@ namespace iSChromiumBrowser
 					mlcommandargs.Error = "Invalid parameter count";
 					return -1;
 				}
+				if (b_browserisClose)
+				{
+					mlcommandargs.Error = "Browser is not open";
+					return -1;
+				}
 
 
-				// Hide and SetBackground send the same request; neither checks that the browser
-				// was ever opened.
+				// Hide and SetBackground send the same request.
 				hfn_WindowState(false);
 
 				return 0;
@@ -547,6 +551,11 @@ namespace iSChromiumBrowser
 				if (mlcommandargs.Count != 1)
 				{
 					mlcommandargs.Error = "Invalid parameter count";
+					return -1;
+				}
+				if (b_browserisClose)
+				{
+					mlcommandargs.Error = "Browser is not open";
 					return -1;
 				}
 
@@ -593,6 +602,11 @@ namespace iSChromiumBrowser
 					mlcommandargs.Error = "Invalid parameter count";
 					return -1;
 				}
+				if (b_browserisClose)
+				{
+					mlcommandargs.Error = "Browser is not open";
+					return -1;
+				}
 
 				// Only SetForeground makes the window TopMost; ShowBrowser brings it forward
 				// without that.
@@ -616,6 +630,11 @@ namespace iSChromiumBrowser
 				if (mlcommandargs.Count != 1)
 				{
 					mlcommandargs.Error = "Invalid parameter count";
+					return -1;
+				}
+				if (b_browserisClose)
+				{
+					mlcommandargs.Error = "Browser is not open";
 					return -1;
 				}
 

@@ -37,6 +37,10 @@ namespace Tests.iSChromiumBrowser
 				try
 				{
 					string name = global::iSChromiumBrowser.Properties.Settings.Default.MLName;
+					master.SendCommand(name, "ShowBrowser");
+					Task<string> notOpen = Task.Run(() => master.WaitFor(l => l.StartsWith(name + ": event\tNack/")));
+					PumpUntil(() => notOpen.IsCompleted);
+					Assert.Equal(name + ": event\tNack/\"Browser is not open\"", notOpen.Result);
 					master.SendCommand(name, "OpenBrowserHome");
 					PumpUntil(() => OpenBrowser() != null);
 					Assert.Equal("http://127.0.0.1/home", UiThread.Invoke(() => OpenBrowser().browser.Address));
@@ -45,7 +49,7 @@ namespace Tests.iSChromiumBrowser
 					PumpUntil(() => OpenBrowser().browser.Address == "http://127.0.0.1/page?a=1");
 
 					master.SendCommand(name, "UpdateBrowserURL");
-					Task<string> nack = Task.Run(() => master.WaitFor(l => l.StartsWith(name + ": event\tNack/")));
+					Task<string> nack = Task.Run(() => master.WaitFor(l => l.StartsWith(name + ": event\tNack/") && l != notOpen.Result));
 					PumpUntil(() => nack.IsCompleted);
 					Assert.Equal(name + ": event\tNack/\"Invalid parameter count\"", nack.Result);
 				}
