@@ -89,14 +89,15 @@ namespace iSContentControl
         string GetParentDir(string path)
         {
             // Only the local platform's separator is searched for. With a backslash, "a\b\c" gives
-            // "a\b". If the last separator sits at index 0 or 1, or there is none, the path comes
-            // back unchanged.
+            // "a\b". If the last separator sits at index 0 or 1, or there is none, the parent is
+            // the root, an empty path, as in the window's GetParentDir.
             int len = path.Length;
             if (!string.IsNullOrEmpty(path))
             {
                 int pos = path.LastIndexOf(Path.DirectorySeparatorChar);
                 if (pos > 1)
                     return path.Substring(0, pos);
+                return string.Empty;
             }
             return path;
         }

@@ -70,6 +70,7 @@ namespace iSContentControl.Tests
             var list = fm.GetRemoteData("*");
             Assert.Equal(new[] { "..", "c.wav" }, list.Select(f => f.Name).ToArray());
             Assert.Equal(-1, list[0].Length);
+            Assert.Equal("", list[0].Parent);                    // one level deep: back up is the root
             Assert.Equal(Path.Combine(User("Live"), "c.wav"), list[1].FullName);
         }
 
