@@ -188,11 +188,10 @@ namespace dorvoVel.Core
 
             // Removes every input from its output mixer and resets every crosspoint flag. The GUI
             // is sent a delete response for each of the In×Out cells, with 0-based indices.
-            for (int a = 0; a < CountOfInputs; a++)
-                BassMix.BASS_Mixer_ChannelRemove(_input[a]);
             _Connection = new bool[CountOfInputs, CountOfOutputs];
             for (int a = 0; a < CountOfInputs; a++)
             {
+                BassMix.BASS_Mixer_ChannelRemove(_input[a]);
                 for (int b = 0; b < CountOfOutputs; b++)
                 {
                     ResDeleteRoute = new List<string>() { this.Name, "ResDeleteRoute" };
