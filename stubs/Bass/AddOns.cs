@@ -229,6 +229,7 @@ namespace Un4seen.Bass.AddOn.Tags
         public string[] NativeTags = new string[0];
         readonly List<byte[]> pictures = new List<byte[]>();
 
+        public TAG_INFO() { }
         public TAG_INFO(string FileName) { title = Path.GetFileNameWithoutExtension(FileName ?? string.Empty); }
 
         public int PictureCount { get { return pictures.Count; } }

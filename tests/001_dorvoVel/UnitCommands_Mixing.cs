@@ -150,6 +150,10 @@ namespace dorvoVel.Tests
             Assert.Equal("MS=Route/2/2/TRUE", Ask("MS=GetRoute/2/2", "MS=Route/"));
             Assert.StartsWith("MS=Nack/", Ask("MS=DeleteRoute/1/1", "MS=Nack/"));
             Run("MS", "DeleteRoute", "1", "1");                  // the GUI counts from 0
+            Assert.Equal("MS/ResDeleteRoute/1/1", Wait(gui, "MS/ResDeleteRoute/"));
+            Send("MS=SetRoute/1/1");
+            Send("MS=DeleteRoute/1/1");                          // the master counts from 1, the reply from 0
+            Assert.Equal("MS/ResDeleteRoute/0/0", Wait(gui, "MS/ResDeleteRoute/"));
             Assert.Equal("MS=Route/2/2/FALSE", Ask("MS=GetRoute/2/2", "MS=Route/"));
             Run("Controller", "NewPreset", "Open", "MS");        // a preset without routes
             Send("MS=SetRoute/1/1");
@@ -487,9 +491,13 @@ namespace dorvoVel.Tests
             Assert.Equal(0.52f, Vol(splits[0, 0]), 4);
             SendQuarterFrames(0, 0, 0, 16);                      // the tick found at 14 is applied
             Assert.Equal(0.52f, Vol(splits[0, 0]), 4);
+            SendFullFrame(0, 0, 2, 6);                           // tick 22: the 2 s keyframe is reached at tick 20
+            Assert.Equal(1f, Vol(splits[0, 0]));
             Run("KP", "DeleteKeyFrame", "S1", "'00:00:02:00'");
             SendFullFrame(0, 0, 2, 0);                           // 38 frames after the start: tick 19 of 50 to x 0
             Assert.Equal(0.69f, Vol(splits[0, 0]), 4);
+            Run("KP", "InsertKeyFrame", "S1", "'00:00:06:480'", "0", "0", "0.5");
+            Assert.Equal("KP=RespEndTime/'00:00:06:480'", Ask("KP=GetEndTime", "KP=RespEndTime/"));
             Run("KP", "GetConfig");
             string config = Wait(gui, "KP/GetConfigResp/");
             Assert.Contains("Time=\"PT0.48S\"", config);

@@ -71,6 +71,8 @@ namespace dorvoVel.Tests
         public void Player_PlaylistVolumeAndState_AndAMissingFileAnswersNack()
         {
             Create("Player", "PL", "", 0, 2);
+            Ml("PL", "GetFileLength/" + Path.Combine(dir, "track01.cda").QSlash());   // a CD track before any list
+            Expect("PL", "FileLength/'00:00:00:00'");
             Ml("PL", "AddToPlaylist/" + Wav("a.wav", 2).QSlash());
             Ml("PL", "AddToPlaylist/" + Wav("b.wav", 1).QSlash());
             Ml("PL", "GetPlaylistLength");
@@ -85,9 +87,19 @@ namespace dorvoVel.Tests
             Ml("PL", "Play/2");
             Ml("PL", "GetCurrentListIndex");
             Expect("PL", "CurrentListIndex/2");
+            Ml("PL", "SetMute/TRUE");
+            Ml("PL", "SetVolumedB/-3");
+            Ml("PL", "GetVolumedB");
+            Expect("PL", "VolumedB/-3.0000");
+            Assert.Equal(0f, UnitCommandsMixingTests.Vol(UnitCommandsMixingTests.Field<int>("PL", "_sourceStream")));   // still muted
+            Ml("PL", "RemoveFromPlaylist/1");                   // an earlier entry: the playing track moves up
+            Ml("PL", "GetCurrentListIndex");
+            Expect("PL", "CurrentListIndex/1");
 
             Ml("PL", "AddToPlaylist/" + Path.Combine(dir, "none.wav").QSlash());
             fx.Master.WaitFor(l => l.StartsWith("PL: event\tNack/") && l.Contains("none.wav"));
+            Ml("PL", "InsertIntoPlaylist/" + Path.Combine(dir, "gone.wav").QSlash() + "/1");
+            fx.Master.WaitFor(l => l.StartsWith("PL: event\tNack/") && l.Contains("vorhanden"));
         }
 
         [Fact]

@@ -114,7 +114,7 @@ namespace dorvoVel.Core
 
 			#endregion
 			#region Events
-			Events.Add(new ASEventArgs.ASEvent(null, "GetBandPass", "/[FLOAT]/[FLOAT]", "/Center/Bandwith"));
+			Events.Add(new ASEventArgs.ASEvent(null, "GetBandPass", "/[FLOAT]/[FLOAT]/[FLOAT]", "/Center/Gain/Bandwith"));
 			Events.Add(new ASEventArgs.ASEvent(null, "GetGain", "/[FLOAT]", "/Gain"));
 			Events.Add(new ASEventArgs.ASEvent(null, "GetCenter", "/[FLOAT]", "/Center"));
 			Events.Add(new ASEventArgs.ASEvent(null, "GetBandwith", "/[FLOAT]", "/Quality"));

@@ -339,8 +339,10 @@ namespace dorvoVel.Core
                 TimeSpan ts = TC_Functions.iSyTC2TimeSpan(param[2]);
 
                 this.DPC.StartTime = ts;
-                // The timecode follows BeginTime; GetConfig and Save follow DPCCurrentString.
+                // The timecode follows BeginTime and the volumes are rebuilt for the new start;
+                // GetConfig and Save follow DPCCurrentString.
                 this.BeginTime = ts;
+                this.PreCalculation();
                 this.DPCCurrentString = this.DPC.Save();
                 return true;
             }
@@ -406,11 +408,11 @@ namespace dorvoVel.Core
                 string SourceName = param[2];
 
                 // The timecode arrives in the quoted form that RespStartTime emits. The first
-                // character of the first field and everything after two characters of the last
-                // field are dropped before parsing.
+                // character of the first field and the last character of the last field (the
+                // quotes) are dropped before parsing.
                 string[] vs = param[3].Split(':');
                 vs[0] = vs[0].Remove(0, 1);
-                vs[3] = vs[3].Remove(2);
+                vs[3] = vs[3].Remove(vs[3].Length - 1);
 
                 skf.t = new TimeSpan(0,
                                   Convert.ToInt32(vs[0]),
@@ -460,7 +462,7 @@ namespace dorvoVel.Core
 
                 string[] vs = param[3].Split(':');
                 vs[0] = vs[0].Remove(0, 1);
-                vs[3] = vs[3].Remove(2);
+                vs[3] = vs[3].Remove(vs[3].Length - 1);
 
                 TimeSpan t = new TimeSpan(0,
                                   Convert.ToInt32(vs[0]),
@@ -626,9 +628,10 @@ namespace dorvoVel.Core
                             // its delta per tick.
                             deltaT = (hinten.t.TotalSeconds - vorne.t.TotalSeconds) * this._fps / 2;
                             stepCountForDeltas = 0;
-                            // The later keyframe's time is converted to ticks with half-up
-                            // rounding, the same formula CalcTicks uses.
-                            nextKeyFrameExactFrame = 0.5 + ((hinten.t.TotalSeconds * (double)this._fps) / 2);
+                            // The later keyframe's time, counted from the start like the tick,
+                            // is converted to ticks with half-up rounding, the same formula
+                            // CalcTicks uses.
+                            nextKeyFrameExactFrame = 0.5 + (((hinten.t - this.DPC.StartTime).TotalSeconds * (double)this._fps) / 2);
 
                             deltaXframe = deltaX / deltaT;
                             deltaYframe = deltaY / deltaT;

@@ -278,7 +278,7 @@ namespace dorvoVel.Core
 
         /// <summary>
         /// Like SetRoute, commands from the master are 1-based and get shifted down by one. The
-        /// response echoes the values from before the shift.
+        /// response carries the 0-based pair.
         /// </summary>
         private bool DeleteRoute(List<string> param, bool bFromMaster)
         {
@@ -289,13 +289,13 @@ namespace dorvoVel.Core
             }
             int i = XmlConvert.ToInt32(param[2]);
             int o = XmlConvert.ToInt32(param[3]);
-            ResDeleteRoute.Add(XmlConvert.ToString(i));
-            ResDeleteRoute.Add(XmlConvert.ToString(o));
             if (bFromMaster)
             {
                 i -= 1;
                 o -= 1;
             }
+            ResDeleteRoute.Add(XmlConvert.ToString(i));
+            ResDeleteRoute.Add(XmlConvert.ToString(o));
             if ((i < 0) || (o < 0) || (i >= CountOfInputs) || (o >= CountOfOutputs))
             {
                 return (false);

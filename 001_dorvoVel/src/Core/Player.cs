@@ -846,7 +846,7 @@ namespace dorvoVel.Core
 				{
 					lock (TrklistLock)
 					{
-						if (Trklist[Trackindex].FileDest.EndsWith("cda"))
+						if (Trackindex < Trklist.Count && Trklist[Trackindex].FileDest.EndsWith("cda"))
 							return false;
 					}
 					int stream = BassCd.BASS_CD_StreamCreateFile(path, BASSFlag.BASS_SAMPLE_FLOAT | BASSFlag.BASS_STREAM_DECODE | BASSFlag.BASS_STREAM_PRESCAN);
@@ -1428,7 +1428,7 @@ namespace dorvoVel.Core
 				return false;
 			}
             TrackVolume = value;
-			if (_output != 0)
+			if (_output != 0 && !Muteflag)
 			{
 				Bass.BASS_ChannelSetAttribute(_sourceStream, BASSAttribute.BASS_ATTRIB_VOL, value);
 				if(bFromMaster)
@@ -1973,7 +1973,7 @@ namespace dorvoVel.Core
 								length = Bass.BASS_ChannelBytes2Seconds(stream, Bass.BASS_ChannelGetLength(stream));
 
 								//ID3 Tag-Werte
-								TAG_INFO ti = BassTags.BASS_TAG_GetFromFile(len[1], false, true);
+								TAG_INFO ti = BassTags.BASS_TAG_GetFromFile(len[1], false, true) ?? new TAG_INFO();
 								string filename = fi.Name;
 								long filesize = fi.Length;
 								DateTime filedate = fi.LastWriteTime;
@@ -2288,7 +2288,7 @@ namespace dorvoVel.Core
 														BASSFlag.BASS_SAMPLE_FLOAT | BASSFlag.BASS_STREAM_DECODE | BASSFlag.BASS_STREAM_PRESCAN);// konvertiert auf WAV
 				double len = Bass.BASS_ChannelBytes2Seconds(stream, Bass.BASS_ChannelGetLength(stream) * 1000);
 
-				TAG_INFO ti = BassTags.BASS_TAG_GetFromFile(path, false, true);
+				TAG_INFO ti = BassTags.BASS_TAG_GetFromFile(path, false, true) ?? new TAG_INFO();
 				string songtitel = (ti.title == null) ? string.Empty : ti.title;
 				string songartist = (ti.artist == null) ? string.Empty : ti.artist;
 				string songalbum = (ti.album == null) ? string.Empty : ti.album;
@@ -2589,7 +2589,7 @@ namespace dorvoVel.Core
 					double len = Bass.BASS_ChannelBytes2Seconds(stream, Bass.BASS_ChannelGetLength(stream) * 1000);
 					nInfo.Length = len;
 
-					TAG_INFO ti = BassTags.BASS_TAG_GetFromFile(nInfo.FileDest, false, true);
+					TAG_INFO ti = BassTags.BASS_TAG_GetFromFile(nInfo.FileDest, false, true) ?? new TAG_INFO();
 					nInfo.TagTitle = (ti.title == null) ? string.Empty : ti.title;
 					nInfo.TagArtist = (ti.artist == null) ? string.Empty : ti.artist;
 					nInfo.TagAlbumTitle = (ti.album == null) ? string.Empty : ti.album;
@@ -2785,6 +2785,8 @@ namespace dorvoVel.Core
 					Stop();
 				}
 				Trklist.RemoveAt(index);
+				if (index < Trk) Trk--;
+				if (index < Trackindex) Trackindex--;
 			}
 			GDUTrack = new List<string>()
 						{

@@ -49,7 +49,8 @@ namespace obtaTra.UserControls
         {
             get
             {
-                return pinName;
+                // Falls back to Name, which XAML sets only after the constructor has run.
+                return string.IsNullOrEmpty(pinName) ? this.Name : pinName;
             }
             set
             {
@@ -75,8 +76,8 @@ namespace obtaTra.UserControls
         public ConnectorPin()
         {
             this.InitializeComponent();
-            // Name is only set by XAML after the constructor runs, so at this point PinName holds
-            // the value before any x:Name is applied.
+            // Name is only set by XAML after the constructor runs, so this stores the empty name
+            // and PinName falls back to Name when read.
             this.PinName = this.Name;
         }
 

@@ -71,7 +71,7 @@ namespace dorvoVel.Core.Sounddevices
             }
             bwi = BassWasapi.BASS_WASAPI_GetInfo();
             bdi = BassWasapi.BASS_WASAPI_GetDeviceInfo(CardID);
-            if (bwi == null || bdi.name != this.CardName || bdi.mixchans != this.InputCount)
+            if (bwi == null || bdi == null || bdi.name != this.CardName || bdi.mixchans != this.InputCount)
             {
                 inputstate = false;
                 bdi = new BASS_WASAPI_DEVICEINFO();
@@ -80,7 +80,7 @@ namespace dorvoVel.Core.Sounddevices
             }
 
             // The configured input count wins. Only when it is 0 does the channel count reported
-            // by the device decide.
+            // by the device decide; a device that cannot be read keeps the configured count.
             int ch = 0;
             if (this.InputCount > 0)
             {
@@ -88,7 +88,7 @@ namespace dorvoVel.Core.Sounddevices
             }
             else
             {
-                ch = bwi.chans;
+                ch = (bwi != null) ? bwi.chans : bdi.mixchans;
             }
 
             this.CardName = bdi.name;
@@ -174,7 +174,7 @@ namespace dorvoVel.Core.Sounddevices
         /// </summary>
         internal override bool DestroyInput()
         {
-            for (int i = 0; i < InputCount; i++)
+            for (int i = 0; i < wasapiInputHandlers.Length; i++)
             {
                 if (wasapiInputHandlers[i] != null)
                 {
@@ -242,7 +242,10 @@ namespace dorvoVel.Core.Sounddevices
             {
                 if (vol <= 4 && vol >= 0)
                 {
-                    wasapiInputHandlers[inputnum].Volume = vol;
+                    if (!inputMuteState[inputnum])
+                    {
+                        wasapiInputHandlers[inputnum].Volume = vol;
+                    }
                     inputVolumePuffer[inputnum] = vol;
                     return true;
                 }
@@ -386,7 +389,10 @@ namespace dorvoVel.Core.Sounddevices
             {
                 if (vol <= 4 && vol >= 0)
                 {
-                    wasapiOutputHandlers[outputnum].Volume = vol;
+                    if (!outputMuteState[outputnum])
+                    {
+                        wasapiOutputHandlers[outputnum].Volume = vol;
+                    }
                     outputVolumePuffer[outputnum] = vol;
                     return true;
                 }
